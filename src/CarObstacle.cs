@@ -106,7 +106,7 @@ public class CarObstacle : MonoBehaviour {
 
 		if (canDrive) {	
 			// si es carrera single lap es distancia menor que 130
-			if (GameManager.Instance.selectedTrack.trackLaps == TrackItem.trackLapsType.Single) {
+			if ((int)GameManager.Instance.selectedTrack.trackLaps == 1) {
 				// si el jugador esta a menos de 130 metros
 				if (Vector3.Distance (playerCar.transform.position, transform.position) < 130f) {			
 					// salida disponible
@@ -147,7 +147,7 @@ public class CarObstacle : MonoBehaviour {
 			
 		//Check is in the limit
 		bool outOfLimit = false;
-		if (GameManager.Instance.selectedTrack.trackLaps == TrackItem.trackLapsType.Single) {
+		if ((int)GameManager.Instance.selectedTrack.trackLaps == 1) {
 			// si esta encima de la meta
 			if (percent < 0 || percent > 1) {
 				canDrive = false;

@@ -255,7 +255,7 @@ public class GUIScreenFriendList : MonoBehaviour
         GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tut_friends_4"), string.Empty, tutorialAddRival, string.Empty);
         // Only the last page gets the "ok" button text; the earlier pages pass an empty string.
         GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tut_friends_6"), string.Empty, tutorialChallenge, LanguageManager.Instance.GetLocalizedString("ok"));
-        GameManager.Instance.guiElements.infoView.Init(GUIInfo.Character.Girl);
+        GameManager.Instance.guiElements.infoView.Init(GUIInfo.Character.Girl, null);
     }
 
     public void FadeIn()

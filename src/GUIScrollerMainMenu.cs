@@ -209,7 +209,7 @@ public class GUIScrollerMainMenu : MonoBehaviour
 		}
 		else if(!GameManager.Instance.guiElements.challengeView.firstInit)
 		{
-			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_chal_unavailable"));
+			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_chal_unavailable"), true);
 			BackendManager.Instance.StartCoroutine(BackendManager.Instance.NET_RefreshChallenges());
 		}
 		else
@@ -230,13 +230,13 @@ public class GUIScrollerMainMenu : MonoBehaviour
 		}
 		else if(!GameManager.Instance.guiElements.tournamentView.firstInit)
 		{
-			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_tour_unavailable"));
+			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_tour_unavailable"), true);
 			BackendManager.Instance.StartCoroutine(BackendManager.Instance.NET_GetTournamentResults(true));
 			BackendManager.Instance.StartCoroutine(BackendManager.Instance.NET_GetTournamentResults(false));
 		}
 		else if(GameManager.Instance.tournamentList.Count == 0)
 		{
-			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_tour_disabled"));
+			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_tour_disabled"), true);
 		}
 		else
 		{

@@ -29,8 +29,8 @@ public class INFO_InstantOffer : MonoBehaviour {
 				continue;
 			}
 
-			// Only offers ranked at tier 3 or below by enum order qualify.
-			if (_o.priceTier <= PurchaseManager.PRICETIER.PRICETIER_3) {
+			// Only offers at price tier 3 or below qualify.
+			if ((int)_o.priceTier <= 3) {
 				temp.Add(_o);
 			}
 		}

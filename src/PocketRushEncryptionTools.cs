@@ -69,7 +69,7 @@ public class PocketRushEncryptionTools : MonoBehaviour
 		}
 	}
 
-	private string CompressString( string text )
+	public static string CompressString( string text )
 	{
 		// The text is reversed before encoding; DecompressString reverses it back after decoding,
 		// so both steps must stay mirrored.
@@ -104,7 +104,7 @@ public class PocketRushEncryptionTools : MonoBehaviour
 		return Convert.ToBase64String(final);
 	}
 
-	private string DecompressString(string compressedText)
+	public static string DecompressString(string compressedText)
 	{
 		byte[] gZipBuffer = Convert.FromBase64String(compressedText);
 		
@@ -133,7 +133,7 @@ public class PocketRushEncryptionTools : MonoBehaviour
 		}
 	}
 
-	private string GenerateHMACSHA1( string data, string key, bool toBase64 )
+	public static string GenerateHMACSHA1( string data, string key, bool toBase64 )
 	{
 		ASCIIEncoding encoder = new ASCIIEncoding();
   		byte[] keyByte = encoder.GetBytes( key );

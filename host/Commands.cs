@@ -1,0 +1,163 @@
+// The player's input: one command a line, as DESIGN.md "The start" lists them.
+using System;
+using System.Globalization;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class Commands
+{
+	// Runs one command; false when the run should end.
+	public static bool Run(string line)
+	{
+		if (line.Length == 0 || line.StartsWith("#"))
+			return true;
+		string[] parts = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+		try
+		{
+			switch (parts[0])
+			{
+				case "tap":
+					Tap(parts[1], parts[2], parts.Length > 3 ? parts[3] : null);
+					break;
+				case "press":
+					Press(parts[1], parts[2]);
+					break;
+				case "type":
+					TypeText(parts[1], parts[2], parts.Length > 3 ? parts[3] : "");
+					break;
+				case "wait":
+					Player.Step(float.Parse(parts[1], CultureInfo.InvariantCulture));
+					break;
+				case "show":
+					Show(parts[1]);
+					break;
+				case "pref":
+					Console.WriteLine(parts[1] + " = " + PrefText(parts[1]));
+					break;
+				case "quit":
+					return false;
+				default:
+					Console.WriteLine("Unknown command: " + parts[0]);
+					break;
+			}
+		}
+		catch (Exception e)
+		{
+			Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			Console.WriteLine("Exception: " + inner.GetType().Name + ": " + inner.Message);
+			Console.WriteLine(inner.StackTrace);
+		}
+		// The command happens during a frame, as a tap does.
+		Player.Frame();
+		return true;
+	}
+
+	// The scene's object of that type: an active one first.
+	static Component Find(string typeName)
+	{
+		Type type = FindType(typeName);
+		if (type == null)
+			throw new ArgumentException("No type " + typeName);
+		Component found = (Component)UnityEngine.Object.FindObjectOfType(type);
+		if (found == null)
+			throw new ArgumentException("No object of type " + typeName + " in the scene");
+		return found;
+	}
+
+	static Type FindType(string name)
+	{
+		return typeof(GameManager).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType(name);
+	}
+
+	static void Tap(string typeName, string methodName, string argument)
+	{
+		Component target = Find(typeName);
+		foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+		{
+			ParameterInfo[] parameters = method.GetParameters();
+			if (method.Name != methodName || parameters.Length != (argument == null ? 0 : 1))
+				continue;
+			object[] args = argument == null ? new object[0] : new object[] { Convert(argument, parameters[0].ParameterType) };
+			method.Invoke(target, args);
+			return;
+		}
+		throw new ArgumentException("No public method " + typeName + "." + methodName + " taking " + (argument == null ? "nothing" : "one argument"));
+	}
+
+	static object Convert(string text, Type type)
+	{
+		if (type == typeof(string))
+			return text;
+		if (type.IsEnum)
+			return Enum.Parse(type, text);
+		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+	}
+
+	static object FieldValue(string typeName, string fieldName)
+	{
+		Component target = Find(typeName);
+		FieldInfo field = target.GetType().GetField(fieldName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+		if (field == null)
+			throw new ArgumentException("No field " + typeName + "." + fieldName);
+		return field.GetValue(target);
+	}
+
+	static T Held<T>(object value) where T : Component
+	{
+		if (value is T held)
+			return held;
+		if (value is GameObject obj)
+			return obj.GetComponent<T>();
+		if (value is Component component)
+			return component.GetComponent<T>();
+		return null;
+	}
+
+	static void Press(string typeName, string fieldName)
+	{
+		Button button = Held<Button>(FieldValue(typeName, fieldName));
+		if (button == null)
+			throw new ArgumentException(typeName + "." + fieldName + " holds no Button");
+		button.onClick.Invoke();
+	}
+
+	static void TypeText(string typeName, string fieldName, string text)
+	{
+		InputField field = Held<InputField>(FieldValue(typeName, fieldName));
+		if (field == null)
+			throw new ArgumentException(typeName + "." + fieldName + " holds no InputField");
+		field.text = text;
+		Text shown;
+		if (FirstScene.inputTexts.TryGetValue(field, out shown))
+			shown.text = text;
+	}
+
+	// The stand-in for the screen: the text of every active Text under that object, while it is shown.
+	static void Show(string typeName)
+	{
+		Component screen = Find(typeName);
+		Transform handle = screen.transform.Find("AnimationHandle");
+		if (!handle.gameObject.activeInHierarchy)
+		{
+			Console.WriteLine(typeName + " is hidden");
+			return;
+		}
+		foreach (Text text in screen.GetComponentsInChildren<Text>())
+		{
+			if (text.gameObject.activeInHierarchy && !string.IsNullOrEmpty(text.text))
+				Console.WriteLine(text.name + ": " + text.text);
+		}
+	}
+
+	static string PrefText(string key)
+	{
+		if (!PlayerPrefs.HasKey(key))
+			return "(none)";
+		string text = PlayerPrefs.GetString(key);
+		if (!string.IsNullOrEmpty(text))
+			return text;
+		float number = PlayerPrefs.GetFloat(key);
+		return number != 0 ? number.ToString(CultureInfo.InvariantCulture) : PlayerPrefs.GetInt(key).ToString();
+	}
+}

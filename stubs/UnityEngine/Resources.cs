@@ -1,0 +1,48 @@
+// Stand-in for the Unity engine (UnityEngine.CoreModule): Resources. No asset is written, so every
+// load gives a blank placeholder of the asked type, the same one for the same path.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+
+		// The type follows the game's Resources folders: prefabs, materials, textures.
+		public static Object Load(string path)
+		{
+			Type type = path.StartsWith("Prefabs/") ? typeof(GameObject)
+				: path.StartsWith("Skyboxes/") || path.StartsWith("Materials/") ? typeof(Material)
+				: typeof(Texture2D);
+			return Load(path, type);
+		}
+
+		static Object Load(string path, Type type)
+		{
+			string key = type.FullName + ":" + path;
+			if (loaded.TryGetValue(key, out Object o) && o) return o;
+			string name = path.Substring(path.LastIndexOf('/') + 1);
+			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			{
+				// A prefab: a placeholder outside the scene, which comes to life only in its copies.
+				GameObject go = new GameObject(name) { isAsset = true, isPlaceholder = true };
+				o = type == typeof(GameObject) ? go : go.GetComponent(type);
+			}
+			else
+			{
+				if (type.IsAbstract && type.IsAssignableFrom(typeof(Texture2D))) type = typeof(Texture2D);
+				o = (Object)Activator.CreateInstance(type, true);
+				o.name = name;
+			}
+			loaded[key] = o;
+			return o;
+		}
+
+		public static Object[] LoadAll(string path) { return new Object[0]; }
+
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(true); }
+	}
+}
