@@ -1,5 +1,6 @@
 // The player's input: one command a line, as DESIGN.md "The start" lists them.
 using System;
+using System.Collections;
 using System.Globalization;
 using System.Reflection;
 using UnityEngine;
@@ -53,13 +54,15 @@ public static class Commands
 		return true;
 	}
 
-	// The scene's object of that type: an active one first.
+	// The scene's object of that type: an active one first. "Type:name" picks one of several (track
+	// bubbles, unlock bubbles) by its object's name.
 	static Component Find(string typeName)
 	{
-		Type type = FindType(typeName);
+		string[] named = typeName.Split(':');
+		Type type = FindType(named[0]);
 		if (type == null)
-			throw new ArgumentException("No type " + typeName);
-		Component found = (Component)UnityEngine.Object.FindObjectOfType(type);
+			throw new ArgumentException("No type " + named[0]);
+		Component found = (Component)Array.Find(UnityEngine.Object.FindObjectsOfType(type), o => named.Length == 1 || o.name == named[1]);
 		if (found == null)
 			throw new ArgumentException("No object of type " + typeName + " in the scene");
 		return found;
@@ -76,21 +79,37 @@ public static class Commands
 		foreach (MethodInfo method in target.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
 		{
 			ParameterInfo[] parameters = method.GetParameters();
-			if (method.Name != methodName || parameters.Length != (argument == null ? 0 : 1))
+			// A call that code makes (a round result, a leaderboard query) takes several arguments,
+			// space-separated, the last one the rest of the line; "null" passes none.
+			string[] given = argument == null ? new string[0] : argument.Split(' ', Math.Max(1, parameters.Length));
+			if (method.Name != methodName || parameters.Length != given.Length)
 				continue;
-			object[] args = argument == null ? new object[0] : new object[] { Convert(argument, parameters[0].ParameterType) };
-			method.Invoke(target, args);
+			object[] args = new object[given.Length];
+			for (int i = 0; i < given.Length; i++)
+				args[i] = Convert(given[i], parameters[i].ParameterType);
+			object result = method.Invoke(target, args);
+			// A method that is a coroutine runs as one on its object.
+			if (result is IEnumerator routine)
+				((MonoBehaviour)target).StartCoroutine(routine);
 			return;
 		}
-		throw new ArgumentException("No public method " + typeName + "." + methodName + " taking " + (argument == null ? "nothing" : "one argument"));
+		throw new ArgumentException("No public method " + typeName + "." + methodName + " taking " + (argument == null ? "nothing" : "these arguments"));
 	}
 
 	static object Convert(string text, Type type)
 	{
+		if (text == "null" && !type.IsValueType)
+			return null;
 		if (type == typeof(string))
 			return text;
 		if (type.IsEnum)
 			return Enum.Parse(type, text);
+		// Obscured values take the plain value they convert from.
+		foreach (MethodInfo cast in type.GetMethods(BindingFlags.Public | BindingFlags.Static))
+		{
+			if (cast.Name == "op_Implicit" && cast.ReturnType == type && cast.GetParameters()[0].ParameterType != type)
+				return cast.Invoke(null, new object[] { Convert(text, cast.GetParameters()[0].ParameterType) });
+		}
 		return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 	}
 
@@ -114,9 +133,19 @@ public static class Commands
 		return null;
 	}
 
+	// A path after the field ("container/1/ButtonArea") goes down to a Button that code made: a
+	// number is a child's index, as for the paint thumbnails of the cars screen.
 	static void Press(string typeName, string fieldName)
 	{
-		Button button = Held<Button>(FieldValue(typeName, fieldName));
+		string[] path = fieldName.Split('/');
+		object held = FieldValue(typeName, path[0]);
+		for (int i = 1; i < path.Length; i++)
+		{
+			Transform parent = Held<Transform>(held);
+			int index;
+			held = int.TryParse(path[i], out index) ? parent.GetChild(index) : parent.Find(path[i]);
+		}
+		Button button = Held<Button>(held);
 		if (button == null)
 			throw new ArgumentException(typeName + "." + fieldName + " holds no Button");
 		button.onClick.Invoke();

@@ -26,7 +26,7 @@ public static class FirstScene
 		game.gameObject.AddComponent<PauseManager>();
 		Make<BackendManager>(roots, "BackendManager");
 		Make<TimeManager>(roots, "TimeManager");
-		Make<PurchaseManager>(roots, "PurchaseManager");
+		PurchaseManager purchases = Make<PurchaseManager>(roots, "PurchaseManager");
 		Make<FuelManager>(roots, "FuelManager");
 		Make<FacebookManager>(roots, "FacebookManager");
 		AvatarManager avatars = Make<AvatarManager>(roots, "AvatarManager");
@@ -34,7 +34,7 @@ public static class FirstScene
 		Make<GoogleAdsManager>(roots, "GoogleAdsManager");
 		Make<NotificationManager>(roots, "NotificationManager");
 		Make<LogManager>(roots, "LogManager");
-		Make<SceneryTrackList>(roots, "SceneryTrackList");
+		SceneryTrackList trackLists = Make<SceneryTrackList>(roots, "SceneryTrackList");
 		Make<SimulationSystem>(roots, "SimulationSystem");
 		Make<GoogleAnalyticsV4>(roots, "GoogleAnalyticsV4");
 		Make<Camera>(roots, "UIcamera");
@@ -52,6 +52,7 @@ public static class FirstScene
 		game.guiElements.loadingPanel.SortBottom = sortBottom;
 		// The age popup's InputField shows its text in ageText.
 		inputTexts[game.guiElements.agePopup.inputField] = game.guiElements.agePopup.ageText;
+		LinkEconomy(game.guiElements, purchases, trackLists);
 
 		// Every screen holds its content under its AnimationHandle, hidden until the screen fades in.
 		foreach (FieldInfo field in typeof(GameManager.GUIElements).GetFields())
@@ -62,6 +63,97 @@ public static class FirstScene
 
 		foreach (GameObject root in roots)
 			root.SetActive(true);
+	}
+
+	// The links of the popup, the shop and the scenery and track lists.
+	static void LinkEconomy(GameManager.GUIElements gui, PurchaseManager purchases, SceneryTrackList lists)
+	{
+		// Each popup button sits with its label in a group that the popup shows or hides.
+		GUICustomizablePopup popup = gui.customPopup;
+		Group(popup.transform, popup.leftButton, popup.leftTextObject);
+		Group(popup.transform, popup.centerButton, popup.centerTextObject);
+		Group(popup.transform, popup.rightButton, popup.rightTextObject);
+		Group(popup.transform, popup.closeButton);
+
+		// The slot machine's three pull arrows; a value bar each for cash, fuel and energy (coins are
+		// the default); the offer bundles are pages of the shop's offer section.
+		GUIScreenShop shop = gui.shopView;
+		shop.arrows = new Image[] { Part<Image>(shop.transform, "Arrow1"), Part<Image>(shop.transform, "Arrow2"), Part<Image>(shop.transform, "Arrow3") };
+		shop.cashBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Cash;
+		shop.fuelBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Fuel;
+		shop.energyBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Energy;
+		purchases.bundleScroller.SetParent(shop.shopOffer.transform, false);
+
+		// Prefabs: the instant offer page, the bubble pages (stars hidden until shown) and the bubbles.
+		GameObject folder = new GameObject("Prefabs");
+		folder.SetActive(false);
+		INFO_InstantOffer instantOffer = Prefab<INFO_InstantOffer>(folder, "Page_InstantOffer");
+		instantOffer.bundlePage.isInstantOffer = true;
+		gui.infoView.pageInstantOffer = instantOffer.gameObject;
+		PAGETrackMain trackPage = Prefab<PAGETrackMain>(folder, "Page_TrackMain");
+		foreach (GameObject star in new[] { trackPage.starOne, trackPage.starTwo, trackPage.starThree, trackPage.starOne_prev, trackPage.starTwo_prev, trackPage.starThree_prev })
+			star.SetActive(false);
+		GameObject[] pages = { Prefab<PAGESceneryMain>(folder, "Page_SceneryMain").gameObject, Prefab<PAGESceneryLocked>(folder, "Page_SceneryLocked").gameObject, trackPage.gameObject };
+		ITEMScenery scenery = Prefab<ITEMScenery>(folder, "ItemScenery");
+		scenery.pageManager.availablePages = pages;
+		lists.itemScenery = scenery.gameObject;
+		ITEMTrack track = Prefab<ITEMTrack>(folder, "ItemTrack");
+		track.pageManager.availablePages = pages;
+		lists.itemTrack = track.gameObject;
+
+		// The bubbles go in the lists of the screens, each track list in its scroll view, with an
+		// unlock bubble first.
+		GUIScrollerSelectScenery sceneries = gui.scrollerSelectScenery;
+		GUIScrollerSelectTrack tracks = gui.scrollerSelectTrack;
+		lists.sceneryScroller = sceneries.scrollGroup;
+		lists.circuitScroller = tracks.scrollerCircuit;
+		lists.countryScroller = tracks.scrollerCountry;
+		lists.coastScroller = tracks.scrollerCoast;
+		lists.desertScroller = tracks.scrollerDesert;
+		lists.mountainScroller = tracks.scrollerMountain;
+		tracks.scrollerCircuit.transform.SetParent(tracks.tracksCircuit.transform, false);
+		tracks.scrollerCountry.transform.SetParent(tracks.tracksCountry.transform, false);
+		tracks.scrollerCoast.transform.SetParent(tracks.tracksCoast.transform, false);
+		tracks.scrollerDesert.transform.SetParent(tracks.tracksDesert.transform, false);
+		tracks.scrollerMountain.transform.SetParent(tracks.tracksMountain.transform, false);
+		Unlock(sceneries.unlockBubble, sceneries.scrollGroup, ITEMUnlock.Mode.Sceneries, 0);
+		Unlock(tracks.unlockBubbleCircuit, tracks.scrollerCircuit, ITEMUnlock.Mode.Tracks, 100);
+		Unlock(tracks.unlockBubbleCountry, tracks.scrollerCountry, ITEMUnlock.Mode.Tracks, 200);
+		Unlock(tracks.unlockBubbleCoast, tracks.scrollerCoast, ITEMUnlock.Mode.Tracks, 300);
+		Unlock(tracks.unlockBubbleDesert, tracks.scrollerDesert, ITEMUnlock.Mode.Tracks, 400);
+		Unlock(tracks.unlockBubbleMountain, tracks.scrollerMountain, ITEMUnlock.Mode.Tracks, 500);
+	}
+
+	// The lists ask their children for components they may not have: an unlock bubble holds what it
+	// uses and is no placeholder, so nothing else is made on request (the bubble prefabs neither).
+	static void Unlock(ITEMUnlock bubble, GameObject list, ITEMUnlock.Mode mode, int sceneryID)
+	{
+		bubble.mode = mode;
+		bubble.sceneryID = sceneryID;
+		bubble.gameObject.AddComponent<CanvasGroup>();
+		bubble.gameObject.AddComponent<LayoutElement>();
+		bubble.gameObject.isPlaceholder = false;
+		bubble.transform.SetParent(list.transform, false);
+	}
+
+	// A prefab of the scene, under an inactive folder: only its copies come to life.
+	static T Prefab<T>(GameObject folder, string name) where T : Component
+	{
+		return Part<T>(folder.transform, name);
+	}
+
+	static T Part<T>(Transform owner, string name) where T : Component
+	{
+		GameObject obj = new GameObject(name);
+		obj.transform.SetParent(owner, false);
+		return obj.AddComponent<T>();
+	}
+
+	static void Group(Transform owner, params Component[] members)
+	{
+		Transform group = Part<Transform>(owner, members[0].name + "Group");
+		foreach (Component member in members)
+			member.transform.SetParent(group, false);
 	}
 
 	static T Make<T>(List<GameObject> roots, string name) where T : Component

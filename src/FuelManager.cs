@@ -40,7 +40,8 @@ public class FuelManager : MonoBehaviour
 
 	#endregion
 
-	public enum FreePlayStatus { Off, None, Timed, Unlimited }
+	// Off is None's other name (no free play): RaceManager reads it as Off, the fuel counter as None.
+	public enum FreePlayStatus { None, Off = None, Timed, Unlimited }
 
 	[HideInInspector] public ObscuredInt maxFuelTanks = 10;
 	// Timestamps at which the missing tanks come back, earliest first; one per missing tank.

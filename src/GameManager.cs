@@ -204,17 +204,20 @@ public class GameManager : MonoBehaviour
 	{
 		Log("Booting, version " + Application.version + ".");
 
-		// A first run takes the device's language and the default settings
+		// A first run takes the device's language; a new save (no tutorial raced) the default settings
 		if (string.IsNullOrEmpty(ObscuredPrefs.GetString("settings_language")))
 		{
 			LanguageManager.Instance.SaveLanguage();
-			ObscuredPrefs.SetInt("settings_music", (int)SettingsState.On);
-			ObscuredPrefs.SetInt("settings_sound", (int)SettingsState.On);
-			ObscuredPrefs.SetInt("settings_graphicQuality", 3);
-			// The purse of a new save, as BackendManager.GenerateEmptySaveData fills it
-			ObscuredPrefs.SetInt("user_coins", 2300);
-			ObscuredPrefs.SetInt("user_energy", 5);
-			Log("First run: language and settings set.");
+			if (ObscuredPrefs.GetInt("tutorial_firstTime") == 0)
+			{
+				ObscuredPrefs.SetInt("settings_music", (int)SettingsState.On);
+				ObscuredPrefs.SetInt("settings_sound", (int)SettingsState.On);
+				ObscuredPrefs.SetInt("settings_graphicQuality", 3);
+				// The purse of a new save, as BackendManager.GenerateEmptySaveData fills it
+				ObscuredPrefs.SetInt("user_coins", 2300);
+				ObscuredPrefs.SetInt("user_energy", 5);
+				Log("First run: language and settings set.");
+			}
 		}
 		LanguageManager.Instance.SetLanguage();
 		Log("Language: " + ObscuredPrefs.GetString("settings_language") + ".");

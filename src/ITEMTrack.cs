@@ -31,8 +31,9 @@ public class ITEMTrack : MonoBehaviour
 		// The first track of a scenery is always open; the others open once the track before
 		// them has stars (IDs are consecutive: 105 follows 104).
 		locked = (int)trackNumber > 1 && ObscuredPrefs.GetInt("trk_" + (int.Parse(trackID) - 1) + "_stars") == 0;
-		// Unlocking the scenery's tracks and GameManager.unlockAll both override the star check.
-		if(ObscuredPrefs.GetInt("scn_" + sceneryID + "_unlocked") == 1 || GameManager.Instance.unlockAll)
+		// Unlocking the scenery's tracks, unlocking all (the card that sells it removes the
+		// per-scenery ones) and GameManager.unlockAll all override the star check.
+		if(ObscuredPrefs.GetInt("scn_" + sceneryID + "_unlocked") == 1 || ObscuredPrefs.GetInt("scn_all_unlocked") == 1 || GameManager.Instance.unlockAll)
 		{
 			locked = false;
 		}

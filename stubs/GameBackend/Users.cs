@@ -64,10 +64,11 @@ static class Users
 		}
 
 		// The sent progress is kept when the user is new, when the client asks to overwrite (reset), or
-		// when it comes from the save the server last handed out; else another device wrote since.
+		// when it comes from the save the server last handed out; else another device wrote since, or
+		// this one never synced with this user (no mark): external_sync lets the player choose.
 		bool sameUser = idLogin == user.IdText;
 		string sync = Program.Str(request["game_sync_timestamp"]);
-		bool store = isNew || Program.Flag(request["request"]?["reset"]) || (sameUser && (sync == null || sync == user.Timestamp));
+		bool store = isNew || Program.Flag(request["request"]?["reset"]) || (sameUser && sync == user.Timestamp);
 		if (store)
 			Store(user, request);
 

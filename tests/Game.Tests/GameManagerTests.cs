@@ -1,0 +1,75 @@
+// GameManager's rules, through the game booted in this process: the level curve, the selected car's
+// data, time formatting.
+using System.Collections;
+using CodeStage.AntiCheat.ObscuredTypes;
+using Xunit;
+
+[Collection("InProcess")]
+public class GameManagerTests
+{
+	readonly GameManager game;
+
+	public GameManagerTests(InProcessGame booted)
+	{
+		game = GameManager.Instance;
+	}
+
+	[Fact]
+	public void ExperienceClimbsTheLevelCurve()
+	{
+		ObscuredPrefs.SetInt("user_exp", 0);
+		Assert.Equal(1, game.GetPlayerLevel());
+		Assert.Equal(100, game.GetExperienceNeeded());
+
+		// A race at 0.9 gives 90: still level 1; one at 0.5 crosses into level 2 with 40 of 150.
+		Assert.False(game.AddExperience(0.9f));
+		Assert.Equal(90, game.GetCurrentLevelExperience());
+		Assert.True(game.AddExperience(0.5f));
+		Assert.Equal(2, game.GetPlayerLevel());
+		Assert.Equal(40, game.GetCurrentLevelExperience());
+		Assert.Equal(150, game.GetExperienceNeeded());
+
+		ObscuredPrefs.SetInt("user_exp", 250);
+		Assert.Equal(3, game.GetPlayerLevel());
+		Assert.Equal(0, game.GetCurrentLevelExperience());
+	}
+
+	[Fact]
+	public void SelectedCarDataRoundTrips()
+	{
+		ObscuredPrefs.SetString("user_cars", "");
+		game.guiElements.carsView.AddCar("100", "101");
+		game.guiElements.carsView.AddCar("200", "201");
+		ObscuredPrefs.SetString("user_selectedCar", "200");
+
+		Hashtable car = game.GetSelectedCar();
+		Assert.Equal(0.0, (double)car["setup_grip"]);
+		car["setup_grip"] = (int)(double)car["setup_grip"] + 3;
+		game.SaveCar(car);
+
+		// Each read is a fresh decode: a change not saved stays out.
+		game.GetSelectedCar()["setup_grip"] = 9;
+		Assert.Equal(3.0, (double)game.GetSelectedCar()["setup_grip"]);
+		Assert.Equal("201", (string)((ArrayList)game.GetSelectedCar()["paints"])[0]);
+		Assert.Equal(0.0, (double)game.GetUserCarByID("100")["setup_grip"]);
+		Assert.Null(game.GetUserCarByID("300"));
+	}
+
+	[Fact]
+	public void TimesAreFormatted()
+	{
+		Assert.Equal("01:23.456", game.ConvertSecondsToTime(83.456f));
+		Assert.Equal("01", game.GetMinutesFromTime(83.456f));
+		Assert.Equal("23", game.GetSecondsFromTime(83.456f));
+		Assert.Equal("456", game.GetMillisecondsFromTime(83.456f));
+
+		Assert.Equal("1.500", game.ConvertSecondsToGap(1.5f));
+		Assert.Equal("01:15.250", game.ConvertSecondsToGap(75.25f));
+
+		Assert.Equal("04:59", game.ConvertSecondsToRemainingTime(299f));
+		Assert.Equal("3h 12m", game.ConvertSecondsToRemainingTime(3 * 3600 + 12 * 60 + 5));
+		Assert.Equal("2d 5h", game.ConvertSecondsToRemainingTime(2 * 86400 + 5 * 3600));
+		Assert.Equal("53:04:59", game.ConvertSecondsToRemainingTime(53 * 3600 + 4 * 60 + 59, true));
+		Assert.Equal("00:00", game.ConvertSecondsToRemainingTime(-5f));
+	}
+}
