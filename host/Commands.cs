@@ -33,6 +33,10 @@ public static class Commands
 				case "show":
 					Show(parts[1]);
 					break;
+				// The app sent to the background (true) or brought back (false): OnApplicationPause.
+				case "pause":
+					Player.Pause(bool.Parse(parts[1]));
+					break;
 				case "pref":
 					Console.WriteLine(parts[1] + " = " + PrefText(parts[1]));
 					break;

@@ -43,6 +43,9 @@ public static class FirstScene
 
 		language.languageFile = new TextAsset(File.ReadAllText(Path.Combine(dataFolder, "lang.json")));
 		game.availableCars = LoadCars(Path.Combine(dataFolder, "cars.json"));
+		// A single race's rivals: RaceManager.InitGrid reads the row of the player's star count (0-150),
+		// the chances that the third, second and first rival is held back.
+		game.difficultyLevels = new TextAsset(File.ReadAllText(Path.Combine(dataFolder, "difficulty.txt")));
 		// The avatar pictures: AvatarManager picks one of 15 default avatars by id, and the matchmaking
 		// roller of the challenge screen cycles through the fake ones.
 		avatars.defaultAvatars = Blanks("avatar_", 15);
@@ -53,6 +56,8 @@ public static class FirstScene
 		// The age popup's InputField shows its text in ageText.
 		inputTexts[game.guiElements.agePopup.inputField] = game.guiElements.agePopup.ageText;
 		LinkEconomy(game.guiElements, purchases, trackLists);
+		LinkOnline(game.guiElements);
+		LinkMenus(game.guiElements);
 
 		// Every screen holds its content under its AnimationHandle, hidden until the screen fades in.
 		foreach (FieldInfo field in typeof(GameManager.GUIElements).GetFields())
@@ -75,6 +80,22 @@ public static class FirstScene
 		Group(popup.transform, popup.rightButton, popup.rightTextObject);
 		Group(popup.transform, popup.closeButton);
 
+		// The cars screen's labels are on the buttons and bar they name.
+		GUIScreenCars cars = gui.carsView;
+		cars.textUse.transform.SetParent(cars.buttonUse.transform, false);
+		cars.textSelected.transform.SetParent(cars.buttonSelected.transform, false);
+		cars.textLocked.transform.SetParent(cars.buttonLocked.transform, false);
+		cars.textPriceButton.transform.SetParent(cars.buttonPrice.transform, false);
+		cars.textOrPurchase.transform.SetParent(cars.orPurchaseStatusBar.transform, false);
+
+		// Each repair cost of the garage shows in its group, hidden once the part is full.
+		GUIScreenGarage garage = gui.garageView;
+		garage.gripCostText.transform.SetParent(garage.gripCostGroup.transform, false);
+		garage.suspCostText.transform.SetParent(garage.suspCostGroup.transform, false);
+		garage.brakeCostText.transform.SetParent(garage.brakeCostGroup.transform, false);
+		garage.accelCostText.transform.SetParent(garage.accelCostGroup.transform, false);
+		garage.speedCostText.transform.SetParent(garage.speedCostGroup.transform, false);
+
 		// The slot machine's three pull arrows; a value bar each for cash, fuel and energy (coins are
 		// the default); the offer bundles are pages of the shop's offer section.
 		GUIScreenShop shop = gui.shopView;
@@ -89,6 +110,7 @@ public static class FirstScene
 		folder.SetActive(false);
 		INFO_InstantOffer instantOffer = Prefab<INFO_InstantOffer>(folder, "Page_InstantOffer");
 		instantOffer.bundlePage.isInstantOffer = true;
+		instantOffer.gameObject.AddComponent<LayoutElement>();
 		gui.infoView.pageInstantOffer = instantOffer.gameObject;
 		PAGETrackMain trackPage = Prefab<PAGETrackMain>(folder, "Page_TrackMain");
 		foreach (GameObject star in new[] { trackPage.starOne, trackPage.starTwo, trackPage.starThree, trackPage.starOne_prev, trackPage.starTwo_prev, trackPage.starThree_prev })
@@ -122,6 +144,39 @@ public static class FirstScene
 		Unlock(tracks.unlockBubbleCoast, tracks.scrollerCoast, ITEMUnlock.Mode.Tracks, 300);
 		Unlock(tracks.unlockBubbleDesert, tracks.scrollerDesert, ITEMUnlock.Mode.Tracks, 400);
 		Unlock(tracks.unlockBubbleMountain, tracks.scrollerMountain, ITEMUnlock.Mode.Tracks, 500);
+	}
+
+	// The challenge screen's ten bet chips (50 to 5M), the challenge detail's track bubble page and
+	// the tournament ladder's podium (its first three rows).
+	static void LinkOnline(GameManager.GUIElements gui)
+	{
+		for (int i = 1; i <= 10; i++)
+			Part<ENTRYChallengeBet>(gui.challengeView.ficheList, "Bet" + i);
+		GameObject folder = new GameObject("OnlinePrefabs");
+		folder.SetActive(false);
+		gui.challengeDetailView.pageManager.availablePages = new[] { Prefab<PAGEChallengeMain>(folder, "Page_ChallengeMain").gameObject };
+		Transform ladder = gui.tournamentLadderView.transform.Find("AnimationHandle");
+		gui.tournamentLadderView.entriesPodium = new GUITournamentEntry[3];
+		for (int i = 0; i < 3; i++)
+		{
+			gui.tournamentLadderView.entriesPodium[i] = Part<GUITournamentEntry>(ladder, "Podium" + (i + 1));
+			gui.tournamentLadderView.entriesPodium[i].isPodium = true;
+		}
+	}
+
+	// The info panel's pages scroll in its ScrollRect, snapped page by page; its level-up page shows
+	// the prize on a page of its own.
+	static void LinkMenus(GameManager.GUIElements gui)
+	{
+		GUIInfo info = gui.infoView;
+		info.scroller.SetParent(info.scrollRect.transform, false);
+		info.scrollRect.gameObject.AddComponent<GUISnapScroller>().group = info.scroller;
+		GameObject folder = new GameObject("MenuPrefabs");
+		folder.SetActive(false);
+		INFO_LevelUp levelUp = Prefab<INFO_LevelUp>(folder, "Page_LevelUp");
+		levelUp.gameObject.AddComponent<LayoutElement>();
+		levelUp.pageManager.availablePages = new[] { Prefab<PAGESingleLevelPrize>(folder, "Page_SingleLevelPrize").gameObject };
+		info.pageLevelUp = levelUp.gameObject;
 	}
 
 	// The lists ask their children for components they may not have: an unlock bubble holds what it

@@ -1944,6 +1944,8 @@ public class BackendManager : MonoBehaviour
 			GameManager.Instance.Log("---------- Flag known");
 			string countryCode = string.Empty;
 			
+			// Java is there on Android only (as GameManager.GetAndroidLocale checks): elsewhere the flag is unknown
+			if (Application.platform == RuntimePlatform.Android)
             using (AndroidJavaClass java_locale = new AndroidJavaClass("java.util.Locale"))
             {
                 using (AndroidJavaObject def_locale = java_locale.CallStatic<AndroidJavaObject>("getDefault"))

@@ -434,7 +434,12 @@ public class GUIScreenRace : MonoBehaviour
 	IEnumerator DoSelectExit()
 	{
 		GameManager.GameMode mode = GameManager.Instance.currentGameMode;
+		// Leaving ends the retries: the next race gets a new palette, field and victory roll, as
+		// GUIScreenPause.Exit does.
 		GameManager.Instance.lastPalette = -1;
+		GameManager.Instance.previousOpponents.Clear();
+		GameManager.Instance.previousOpponentsPaints.Clear();
+		GameManager.Instance.previousProbability = -1;
 		GoogleAdsManager.Instance.Invoke("ShowInterstitial", 0.3f);
 
 		yield return StartCoroutine(GameManager.Instance.DoLoadLevel(GameManager.Instance.GetRandomRacetrack(), true, true, false));

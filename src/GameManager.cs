@@ -246,6 +246,9 @@ public class GameManager : MonoBehaviour
 			yield return StartCoroutine(((SceneryTrackList)trackLists[0]).GenerateSceneryTracks());
 		Log("Sceneries and tracks ready: " + availableSceneries.Count + " sceneries, " + availableTracks.Count + " tracks.");
 
+		// The day's shop offers, on the server time, before the menu shows their bubble
+		PurchaseManager.Instance.EvaluateOffers();
+
 		// A new player races the tutorial from the title screen; a returning one gets the menu
 		// with a demo race behind it
 		bool firstTime = ObscuredPrefs.GetInt("tutorial_firstTime") == 0;

@@ -402,10 +402,10 @@ public class LogManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Retries run only in the menus (Undefined mode), never during a race.
+    /// Retries run only in the menus (Undefined mode while booting, Main after), never during a race.
     /// </summary>
     public void SendLogsFromQueue () {
-        if (GameManager.Instance.currentGameMode == GameManager.GameMode.Undefined) {
+        if (GameManager.Instance.currentGameMode == GameManager.GameMode.Undefined || GameManager.Instance.currentGameMode == GameManager.GameMode.Main) {
             StartCoroutine("DoSendLogsFromQueue");
         }
     }

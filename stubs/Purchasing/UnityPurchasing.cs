@@ -1,6 +1,7 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a store where nothing is ever paid. Only a
 // test's own call (CompleteTestPurchase) makes a purchase go through.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.Purchasing.Extension;
 
@@ -36,8 +37,20 @@ namespace UnityEngine.Purchasing
 
 			public Store(ProductCollection products) { this.products = products; }
 
+			// The store answers once its payment sheet is closed, never within this call: a frame
+			// later here (on the listener's object, where it has one).
 			public void InitiatePurchase(Product product)
 			{
+				MonoBehaviour owner = listener as MonoBehaviour;
+				if (owner != null)
+					owner.StartCoroutine(Decline(product));
+				else
+					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+			}
+
+			IEnumerator Decline(Product product)
+			{
+				yield return null;
 				listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
 			}
 
