@@ -23,9 +23,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 	{
 		float value;
 
-		public ObscuredFloat(float value) { this.value = value; }
-
-		public static implicit operator ObscuredFloat(float x) { return new ObscuredFloat(x); }
+		public static implicit operator ObscuredFloat(float x) { return new ObscuredFloat { value = x }; }
 		public static implicit operator float(ObscuredFloat x) { return x.value; }
 
 		public override string ToString() { return value.ToString(); }
@@ -72,7 +70,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 		public float y { get { return value.y; } set { this.value.y = value; } }
 
 		public static implicit operator ObscuredVector2(Vector2 v) { return new ObscuredVector2 { value = v }; }
-		public static implicit operator Vector2(ObscuredVector2 v) { return v.value; }
 	}
 }
 

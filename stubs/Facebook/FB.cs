@@ -28,7 +28,7 @@ namespace Facebook.Unity
 		public static bool IsInitialized { get; private set; }
 		public static bool IsLoggedIn { get { return false; } }
 
-		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+		public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
 		{
 			IsInitialized = true;
 			if (onInitComplete != null)
@@ -38,37 +38,37 @@ namespace Facebook.Unity
 		public static void ActivateApp() { }
 
 		// The login dialog is closed without an account.
-		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
 			if (callback != null)
 				callback(new Result(null, true));
 		}
 
-		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData)
 		{
 			if (callback != null)
 				callback(new Result("Not logged in.", false));
 		}
 
-		public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null, int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
+		public static void AppRequest(string message, IEnumerable<string> to, IEnumerable<object> filters, IEnumerable<string> excludeIds, int? maxRecipients, string data, string title, FacebookDelegate<IAppRequestResult> callback)
 		{
 			if (callback != null)
 				callback(new Result("Not logged in.", false));
 		}
 
-		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+		public static void LogAppEvent(string logEvent, float? valueToSum, Dictionary<string, object> parameters)
 		{
 			Debug.Log("Facebook app event: " + logEvent + " " + valueToSum);
 		}
 
-		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
+		public static void LogPurchase(float logPurchase, string currency, Dictionary<string, object> parameters)
 		{
 			Debug.Log("Facebook purchase event: " + logPurchase + " " + currency);
 		}
 
 		public static class Mobile
 		{
-			public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl = null, FacebookDelegate<IAppInviteResult> callback = null) { }
+			public static void AppInvite(Uri appLinkUrl, Uri previewImageUrl, FacebookDelegate<IAppInviteResult> callback) { }
 		}
 	}
 }

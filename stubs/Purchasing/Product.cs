@@ -62,7 +62,7 @@ namespace UnityEngine.Purchasing
 	{
 		internal readonly List<string> ids = new List<string>();
 
-		public static ConfigurationBuilder Instance(IPurchasingModule first, params IPurchasingModule[] rest)
+		public static ConfigurationBuilder Instance(IPurchasingModule first)
 		{
 			return new ConfigurationBuilder();
 		}

@@ -38,14 +38,10 @@ namespace UnityEngine.Purchasing
 			public Store(ProductCollection products) { this.products = products; }
 
 			// The store answers once its payment sheet is closed, never within this call: a frame
-			// later here (on the listener's object, where it has one).
+			// later here (on the listener's object, the game's store script).
 			public void InitiatePurchase(Product product)
 			{
-				MonoBehaviour owner = listener as MonoBehaviour;
-				if (owner != null)
-					owner.StartCoroutine(Decline(product));
-				else
-					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+				((MonoBehaviour)listener).StartCoroutine(Decline(product));
 			}
 
 			IEnumerator Decline(Product product)

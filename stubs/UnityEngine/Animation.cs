@@ -40,32 +40,25 @@ namespace UnityEngine
 		public float speed { get; set; } = 1f;
 	}
 
-	public enum ParticleSystemSimulationSpace { Local, World }
+	public enum ParticleSystemSimulationSpace { Local }
 
 	public class ParticleSystem : Component
 	{
+		// Nothing reads a start colour back: it is not kept.
 		public struct MinMaxGradient
 		{
-			Color value;
-
-			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient { value = color }; }
+			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(); }
 		}
 
-		// A view on its system, as in Unity: setting a value sets it on the system.
 		public struct MainModule
 		{
-			readonly ParticleSystem system;
-
-			internal MainModule(ParticleSystem system) { this.system = system; }
-
-			public MinMaxGradient startColor { set { system.startColor = value; } }
+			public MinMaxGradient startColor { set { } }
 		}
 
-		MinMaxGradient startColor;
 		bool playing;
 
 		public bool isPlaying { get { return playing; } }
-		public MainModule main { get { return new MainModule(this); } }
+		public MainModule main { get { return new MainModule(); } }
 		public ParticleSystemSimulationSpace simulationSpace { get; set; }
 
 		public void Emit(int count) { }

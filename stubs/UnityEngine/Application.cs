@@ -7,7 +7,7 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXPlayer = 1, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
 
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+	public enum NetworkReachability { NotReachable = 0, ReachableViaLocalAreaNetwork = 2 }
 
 	// Unity's order, so the values are Unity's.
 	public enum SystemLanguage
@@ -39,7 +39,7 @@ namespace UnityEngine
 		public static string version { get { return "1.0"; } }
 		public static string identifier { get { return "com.example.racing"; } }
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
-		public static int targetFrameRate { get; set; } = 60;
+		public static int targetFrameRate { get { return 60; } }
 
 		// The only network here is the server stand-in of GAME_SERVER.
 		public static NetworkReachability internetReachability

@@ -5,25 +5,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
-	{
-		internal readonly float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
 	// Waits while keepWaiting is true; checked once a frame, after Update.
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public virtual void Reset() { }
 	}
 
 	public class WaitForSecondsRealtime : CustomYieldInstruction
@@ -33,40 +20,35 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return Time.unscaledNow < until; } }
 	}
 
-	public class AsyncOperation : YieldInstruction
+	public class AsyncOperation
 	{
 		internal AsyncOperation(bool done) { isDone = done; }
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	// A running coroutine. It runs at once up to its first yield, then in the frame loop: null after
-	// Update of the next frame, WaitForSeconds once that much scaled time has passed, WaitForEndOfFrame
-	// after LateUpdate, WaitForFixedUpdate after the next FixedUpdate, a CustomYieldInstruction (WWW,
+	// Update of the next frame, WaitForEndOfFrame after LateUpdate, a CustomYieldInstruction (WWW,
 	// WaitForSecondsRealtime) or AsyncOperation once done; a nested IEnumerator runs inside it at once,
 	// a Coroutine is waited for. It stops when its object is deactivated or destroyed.
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
-		internal enum Phase { Fixed, Update, EndOfFrame }
-		enum Wait { Frame, Seconds, EndOfFrame, Fixed, Until, Routine }
+		internal enum Phase { Update, EndOfFrame }
+		enum Wait { Frame, EndOfFrame, Until, Routine }
 
 		static readonly List<Coroutine> running = new List<Coroutine>();
 
 		internal readonly MonoBehaviour owner;
-		internal readonly IEnumerator routine;
 		internal readonly string method;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		bool done;
 		Wait wait;
 		int frame;
-		double until;
 		object target;
 		List<Coroutine> waiters;
 
 		Coroutine(MonoBehaviour owner, IEnumerator routine, string method)
 		{
 			this.owner = owner;
-			this.routine = routine;
 			this.method = method;
 			stack.Push(routine);
 		}
@@ -123,8 +105,7 @@ namespace UnityEngine
 					(other.waiters ?? (other.waiters = new List<Coroutine>())).Add(this);
 					return;
 				}
-				if (y is WaitForSeconds s) { wait = Wait.Seconds; until = Time.now + s.seconds; return; }
-				wait = y is WaitForEndOfFrame ? Wait.EndOfFrame : y is WaitForFixedUpdate ? Wait.Fixed : Wait.Frame;
+				wait = y is WaitForEndOfFrame ? Wait.EndOfFrame : Wait.Frame;
 				return;
 			}
 		}
@@ -173,9 +154,7 @@ namespace UnityEngine
 				switch (c.wait)
 				{
 					case Wait.Frame: due = phase == Phase.Update && later; break;
-					case Wait.Seconds: due = phase == Phase.Update && later && Time.now + 1e-6 >= c.until; break;
 					case Wait.EndOfFrame: due = phase == Phase.EndOfFrame; break;
-					case Wait.Fixed: due = phase == Phase.Fixed; break;
 					case Wait.Until: due = phase == Phase.Update && later && c.Ready(); break;
 					default: due = false; break;
 				}

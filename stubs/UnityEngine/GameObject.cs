@@ -114,13 +114,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return GetComponent(typeof(T)) is T t ? t : default(T); }
 
-		public T[] GetComponents<T>()
-		{
-			List<T> found = new List<T>();
-			foreach (Component c in components) if (c is T t) found.Add(t);
-			return found.ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			Component c = FindInChildren(typeof(T), false);
@@ -144,7 +137,7 @@ namespace UnityEngine
 			return null;
 		}
 
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
 			List<T> found = new List<T>();
 			CollectInChildren(found, includeInactive);
@@ -158,23 +151,11 @@ namespace UnityEngine
 			foreach (Transform child in m_Transform.children) child.m_GameObject.CollectInChildren(found, includeInactive);
 		}
 
-		// By name or by path ("a/b/c", "/root/child"); active objects only; null when none has it.
+		// By name (the game passes no paths); active objects only; null when none has it.
 		public static GameObject Find(string name)
 		{
-			bool rooted = name.StartsWith("/");
-			string[] parts = name.Trim('/').Split('/');
 			foreach (GameObject go in all)
-			{
-				if (!go.activeInHierarchy || go.name != parts[parts.Length - 1]) continue;
-				Transform t = go.m_Transform;
-				bool match = true;
-				for (int i = parts.Length - 2; i >= 0 && match; i--)
-				{
-					t = t.m_Parent;
-					match = t != null && t.name == parts[i];
-				}
-				if (match && (!rooted || t.m_Parent == null)) return go;
-			}
+				if (go.activeInHierarchy && go.name == name) return go;
 			return null;
 		}
 
@@ -184,30 +165,15 @@ namespace UnityEngine
 		public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options); }
 
-		// The message goes to this object and all its active children.
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			if (!Deliver(methodName, parameter, parameter != null, true) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-
+		// Messages are not sent to inactive objects; disabled scripts get them.
 		void Send(string methodName, object value, bool hasValue, SendMessageOptions options)
 		{
-			if (!Deliver(methodName, value, hasValue, false) && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		// Messages are not sent to inactive objects; disabled scripts get them.
-		bool Deliver(string methodName, object value, bool hasValue, bool children)
-		{
-			if (!activeInHierarchy) return false;
 			bool received = false;
-			foreach (Component c in components.ToArray())
-				if (c is MonoBehaviour mb && !mb.destroyed && mb.Receive(methodName, value, hasValue)) received = true;
-			if (children)
-				foreach (Transform child in m_Transform.children.ToArray())
-					if (child.m_GameObject.Deliver(methodName, value, hasValue, true)) received = true;
-			return received;
+			if (activeInHierarchy)
+				foreach (Component c in components.ToArray())
+					if (c is MonoBehaviour mb && !mb.destroyed && mb.Receive(methodName, value, hasValue)) received = true;
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
 		internal override void DestroyNow()

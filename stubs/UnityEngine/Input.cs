@@ -3,9 +3,9 @@ using System;
 
 namespace UnityEngine
 {
-	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+	public enum TouchPhase { Ended = 3 }
 
-	public enum KeyCode { None = 0, Space = 32, F4 = 285 }
+	public enum KeyCode { Space = 32, F4 = 285 }
 
 	public struct Touch
 	{

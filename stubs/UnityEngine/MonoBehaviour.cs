@@ -134,8 +134,6 @@ namespace UnityEngine
 
 		// By name: only the coroutines started by name, as in Unity.
 		public void StopCoroutine(string methodName) { Coroutine.Stop(this, c => c.method == methodName); }
-		public void StopCoroutine(IEnumerator routine) { Coroutine.Stop(this, c => c.routine == routine); }
-		public void StopCoroutine(Coroutine routine) { Coroutine.Stop(this, c => c == routine); }
 		public void StopAllCoroutines() { Coroutine.StopAll(this); }
 
 		// Invoke, in scaled time; it runs while the script exists, active or not.

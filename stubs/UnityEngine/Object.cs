@@ -61,35 +61,18 @@ namespace UnityEngine
 			return (Object[])result;
 		}
 
-		public static T[] FindObjectsOfType<T>() where T : Object { return (T[])FindObjectsOfType(typeof(T)); }
-
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] found = FindObjectsOfType(type);
-			return found.Length > 0 ? found[0] : null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-
 		public static Object Instantiate(Object original) { return Clone(original, null, false, Vector3.zero, Quaternion.identity); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, Vector3.zero, Quaternion.identity); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, Vector3.zero, Quaternion.identity); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, true, position, rotation); }
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, true, position, rotation); }
 
-		// A deep copy of the GameObject (or of a component's GameObject) with its children and components.
+		// A deep copy of the GameObject (the game copies nothing else) with its children and components.
 		// It is built inactive, so that every field is copied before the copy's Awake and OnEnable run.
 		static Object Clone(Object original, Transform parent, bool setPose, Vector3 position, Quaternion rotation)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-			GameObject source = original as GameObject;
-			if (source == null && original is Component comp) source = comp.gameObject;
-			if (source == null)
-			{
-				Object copy = (Object)original.MemberwiseClone();
-				copy.name = original.name + "(Clone)";
-				return copy;
-			}
+			GameObject source = (GameObject)original;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			List<Component> sources = new List<Component>();
 			GameObject root = source.CloneTree(map, sources);
@@ -104,7 +87,7 @@ namespace UnityEngine
 				root.transform.rotation = rotation;
 			}
 			root.SetActive(active);
-			return map[original];
+			return root;
 		}
 	}
 }

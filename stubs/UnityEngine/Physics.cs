@@ -1,9 +1,7 @@
 // Stand-in for the Unity engine (PhysicsModule): bodies and colliders hold their values, nothing is simulated.
-using System;
-
 namespace UnityEngine
 {
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum ForceMode { Force = 0, VelocityChange = 2, Acceleration = 5 }
 
 	public struct LayerMask
 	{
@@ -14,7 +12,7 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		public float mass { get; set; } = 1f;
+		public float mass { get; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool isKinematic { get; set; }

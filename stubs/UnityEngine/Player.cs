@@ -31,9 +31,6 @@ namespace UnityEngine
 		internal static bool inFrame;
 		internal static readonly List<Object> pendingDestroy = new List<Object>();
 
-		// Set by Quit.
-		public static bool HasQuit { get; private set; }
-
 		// One frame: Start of new scripts, FixedUpdate (once per fixed step due), Start of scripts made
 		// there, Update, Invokes and coroutines due, LateUpdate, end-of-frame coroutines, then the
 		// objects destroyed during the frame go.
@@ -54,7 +51,6 @@ namespace UnityEngine
 					Time.fixedNow += Step_;
 					Time.inFixed = true;
 					Broadcast(m => m.fixedUpdate);
-					Coroutine.Resume(Coroutine.Phase.Fixed);
 					Time.inFixed = false;
 				}
 				RunStarts();
@@ -97,7 +93,6 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in MonoBehaviour.all.ToArray())
 				if (mb.awoken && !mb.destroyed && mb.gameObject.activeInHierarchy) mb.Call(mb.messages.quit);
 			PlayerPrefs.Save();
-			HasQuit = true;
 		}
 
 		static void RunStarts()

@@ -43,9 +43,9 @@ namespace UnityEngine
 			}
 		}
 
-		public static int GetInt(string key, int defaultValue = 0) { return Prefs.ints.TryGetValue(key, out int v) ? v : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.floats.TryGetValue(key, out float v) ? v : defaultValue; }
-		public static string GetString(string key, string defaultValue = "") { return Prefs.strings.TryGetValue(key, out string v) ? v : defaultValue; }
+		public static int GetInt(string key) { return Prefs.ints.TryGetValue(key, out int v) ? v : 0; }
+		public static float GetFloat(string key) { return Prefs.floats.TryGetValue(key, out float v) ? v : 0f; }
+		public static string GetString(string key) { return Prefs.strings.TryGetValue(key, out string v) ? v : ""; }
 
 		public static bool HasKey(string key)
 		{
@@ -57,14 +57,6 @@ namespace UnityEngine
 		public static void SetFloat(string key, float value) { Remove(key); Prefs.floats[key] = value; Save(); }
 		public static void SetString(string key, string value) { Remove(key); Prefs.strings[key] = value ?? ""; Save(); }
 		public static void DeleteKey(string key) { Remove(key); Save(); }
-		public static void DeleteAll()
-		{
-			Store s = Prefs;
-			s.ints.Clear();
-			s.floats.Clear();
-			s.strings.Clear();
-			Save();
-		}
 
 		// Written through after every change; a new file replaces the old one whole, so a killed process leaves one or the other.
 		public static void Save()

@@ -1,25 +1,24 @@
 // Stand-in for the Unity engine (rendering, assets, camera, lights): objects hold the values set, nothing is drawn.
-using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
 	public enum ShadowCastingMode { Off, On }
-	public enum LightProbeUsage { Off, BlendProbes }
-	public enum ReflectionProbeUsage { Off, BlendProbes }
+	public enum LightProbeUsage { Off }
+	public enum ReflectionProbeUsage { Off }
 }
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, Color = 2, Depth = 3, Nothing = 4 }
-	public enum FogMode { Linear = 1, Exponential, ExponentialSquared }
-	public enum LightShadows { None, Hard, Soft }
+	public enum CameraClearFlags { Skybox = 1 }
+	public enum FogMode { ExponentialSquared = 3 }
+	public enum LightShadows { None = 0, Soft = 2 }
 	public enum ShadowProjection { CloseFit, StableFit }
-	public enum ShadowResolution { Low, Medium, High, VeryHigh }
-	public enum MotionVectorGenerationMode { Camera, Object, ForceNoMotion }
-	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum VerticalWrapMode { Truncate, Overflow }
+	public enum ShadowResolution { Low, Medium, High }
+	public enum MotionVectorGenerationMode { ForceNoMotion = 2 }
+	public enum HorizontalWrapMode { Overflow = 1 }
+	public enum VerticalWrapMode { Overflow = 1 }
 
 	public class Shader : Object
 	{
@@ -174,8 +173,8 @@ namespace UnityEngine
 		public bool receiveShadows { get; set; } = true;
 		public bool useLightProbes { get; set; } = true;
 		public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-		public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
-		public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
+		public LightProbeUsage lightProbeUsage { get; set; }
+		public ReflectionProbeUsage reflectionProbeUsage { get; set; }
 		public MotionVectorGenerationMode motionVectorGenerationMode { get; set; }
 		// Nothing is measured: the bounds sit at the transform, of no size.
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }

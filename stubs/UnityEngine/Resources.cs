@@ -11,11 +11,11 @@ namespace UnityEngine
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
-		// The type follows the game's Resources folders: prefabs, materials, textures.
+		// The type follows the game's Resources folders: prefabs, skybox materials, textures.
 		public static Object Load(string path)
 		{
 			Type type = path.StartsWith("Prefabs/") ? typeof(GameObject)
-				: path.StartsWith("Skyboxes/") || path.StartsWith("Materials/") ? typeof(Material)
+				: path.StartsWith("Skyboxes/") ? typeof(Material)
 				: typeof(Texture2D);
 			return Load(path, type);
 		}
@@ -25,15 +25,11 @@ namespace UnityEngine
 			string key = type.FullName + ":" + path;
 			if (loaded.TryGetValue(key, out Object o) && o) return o;
 			string name = path.Substring(path.LastIndexOf('/') + 1);
-			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-			{
-				// A prefab: a placeholder outside the scene, which comes to life only in its copies.
-				GameObject go = new GameObject(name) { isAsset = true, isPlaceholder = true };
-				o = type == typeof(GameObject) ? go : go.GetComponent(type);
-			}
+			// A prefab: a placeholder outside the scene, which comes to life only in its copies.
+			if (type == typeof(GameObject))
+				o = new GameObject(name) { isAsset = true, isPlaceholder = true };
 			else
 			{
-				if (type.IsAbstract && type.IsAssignableFrom(typeof(Texture2D))) type = typeof(Texture2D);
 				o = (Object)Activator.CreateInstance(type, true);
 				o.name = name;
 			}

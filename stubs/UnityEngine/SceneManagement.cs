@@ -6,8 +6,6 @@ namespace UnityEngine.SceneManagement
 {
 	public struct Scene
 	{
-		public string name { get { return "Main"; } }
-
 		// The scene's root objects, inactive ones too; DontDestroyOnLoad objects are not in it.
 		public GameObject[] GetRootGameObjects()
 		{
@@ -23,14 +21,9 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene() { return new Scene(); }
 
 		// As Unity does for a scene that is not in the build: an error, and nothing loads.
-		public static void LoadScene(string sceneName)
-		{
-			Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-		}
-
 		public static AsyncOperation LoadSceneAsync(string sceneName)
 		{
-			LoadScene(sceneName);
+			Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
 			return new AsyncOperation(true);
 		}
 	}

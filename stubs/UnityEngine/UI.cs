@@ -29,7 +29,6 @@ namespace UnityEngine.UI
 	public class Graphic : UIBehaviour
 	{
 		public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
-		public virtual Texture mainTexture { get { return null; } }
 	}
 
 	public class Image : Graphic
@@ -47,7 +46,7 @@ namespace UnityEngine.UI
 		public Texture texture { get; set; }
 
 		// As in Unity, an empty RawImage shows a white texture.
-		public override Texture mainTexture
+		public Texture mainTexture
 		{
 			get
 			{
@@ -96,11 +95,11 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public enum MovementType { Unrestricted, Elastic, Clamped }
+		public enum MovementType { Elastic = 1, Clamped = 2 }
 
 		// Serialized as in Unity, so a scene (here the placeholder rule) wires it.
 		[SerializeField] RectTransform m_Content;
-		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+		public RectTransform content { get { return m_Content; } }
 		public MovementType movementType { get; set; } = MovementType.Elastic;
 		public bool vertical { get; set; } = true;
 		public Vector2 velocity { get; set; }
@@ -119,7 +118,7 @@ namespace UnityEngine.UI
 
 	public class ContentSizeFitter : UIBehaviour
 	{
-		public enum FitMode { Unconstrained, MinSize, PreferredSize }
+		public enum FitMode { PreferredSize = 2 }
 
 		public FitMode horizontalFit { get; set; }
 		public FitMode verticalFit { get; set; }
@@ -128,12 +127,12 @@ namespace UnityEngine.UI
 	public class GridLayoutGroup : UIBehaviour
 	{
 		public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
-		public Vector2 spacing { get; set; }
+		public Vector2 spacing { get; }
 	}
 
 	public class AspectRatioFitter : UIBehaviour
 	{
-		public enum AspectMode { None, WidthControlsHeight, HeightControlsWidth, FitInParent, EnvelopeParent }
+		public enum AspectMode { EnvelopeParent = 4 }
 
 		public AspectMode aspectMode { get; set; }
 		public float aspectRatio { get; set; } = 1f;

@@ -60,7 +60,6 @@ namespace UnityEngine
 		public override bool keepWaiting { get { return !isDone; } }
 		public bool isDone { get { return true; } }
 		public string error { get { return Live(err); } }
-		public byte[] bytes { get { return Live(data); } }
 		public string text { get { return Encoding.UTF8.GetString(Live(data)); } }
 		public Dictionary<string, string> responseHeaders { get { return Live(headers); } }
 
