@@ -11,7 +11,7 @@ public static class Commands
 	// Runs one command; false when the run should end.
 	public static bool Run(string line)
 	{
-		if (line.Length == 0 || line.StartsWith("#"))
+		if (line.Length == 0)
 			return true;
 		string[] parts = line.Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
 		try
@@ -63,18 +63,13 @@ public static class Commands
 	static Component Find(string typeName)
 	{
 		string[] named = typeName.Split(':');
-		Type type = FindType(named[0]);
+		Type type = typeof(GameManager).Assembly.GetType(named[0]);
 		if (type == null)
 			throw new ArgumentException("No type " + named[0]);
 		Component found = (Component)Array.Find(UnityEngine.Object.FindObjectsOfType(type), o => named.Length == 1 || o.name == named[1]);
 		if (found == null)
 			throw new ArgumentException("No object of type " + typeName + " in the scene");
 		return found;
-	}
-
-	static Type FindType(string name)
-	{
-		return typeof(GameManager).Assembly.GetType(name) ?? typeof(GameObject).Assembly.GetType(name);
 	}
 
 	static void Tap(string typeName, string methodName, string argument)

@@ -1,5 +1,5 @@
 // The first scene, as its scene file would hold it: one object per manager, the objects found by
-// name, and the scene's data (language file, cars, and the few links a field needs).
+// name, its data (language file, cars, difficulty table, avatars) and the few links a job needs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +15,8 @@ public static class FirstScene
 
 	// Where an InputField shows its text: its text component in the scene.
 	public static readonly Dictionary<InputField, Text> inputTexts = new Dictionary<InputField, Text>();
+	// The scene's prefabs, under an inactive folder: only their copies come to life.
+	static Transform prefabs;
 
 	public static void Load()
 	{
@@ -37,9 +39,14 @@ public static class FirstScene
 		SceneryTrackList trackLists = Make<SceneryTrackList>(roots, "SceneryTrackList");
 		Make<SimulationSystem>(roots, "SimulationSystem");
 		Make<GoogleAnalyticsV4>(roots, "GoogleAnalyticsV4");
+		// Found by name: the cars screen's camera.
 		Make<Camera>(roots, "UIcamera");
-		Transform sortTop = Make<Transform>(roots, "SortTop");
-		Transform sortBottom = Make<Transform>(roots, "SortBottom");
+		// The two sort anchors of the UI that the loading panel moves between, outside the panel itself.
+		Transform sortTop = new GameObject("SortTop").transform;
+		Transform sortBottom = new GameObject("SortBottom").transform;
+		GameObject folder = new GameObject("Prefabs");
+		folder.SetActive(false);
+		prefabs = folder.transform;
 
 		language.languageFile = new TextAsset(File.ReadAllText(Path.Combine(dataFolder, "lang.json")));
 		game.availableCars = LoadCars(Path.Combine(dataFolder, "cars.json"));
@@ -50,7 +57,6 @@ public static class FirstScene
 		// roller of the challenge screen cycles through the fake ones.
 		avatars.defaultAvatars = Blanks("avatar_", 15);
 		avatars.fakeRollerAvatars = Blanks("roller_", 15);
-		// The loading panel moves between two sort anchors of the UI, outside the panel itself.
 		game.guiElements.loadingPanel.SortTop = sortTop;
 		game.guiElements.loadingPanel.SortBottom = sortBottom;
 		// The age popup's InputField shows its text in ageText.
@@ -105,21 +111,17 @@ public static class FirstScene
 		shop.energyBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Energy;
 		purchases.bundleScroller.SetParent(shop.shopOffer.transform, false);
 
-		// Prefabs: the instant offer page, the bubble pages (stars hidden until shown) and the bubbles.
-		GameObject folder = new GameObject("Prefabs");
-		folder.SetActive(false);
-		INFO_InstantOffer instantOffer = Prefab<INFO_InstantOffer>(folder, "Page_InstantOffer");
+		// Prefabs: the instant offer page (an info page: sized by its LayoutElement), the bubble pages
+		// and the bubbles.
+		INFO_InstantOffer instantOffer = Part<INFO_InstantOffer>(prefabs, "Page_InstantOffer");
 		instantOffer.bundlePage.isInstantOffer = true;
 		instantOffer.gameObject.AddComponent<LayoutElement>();
 		gui.infoView.pageInstantOffer = instantOffer.gameObject;
-		PAGETrackMain trackPage = Prefab<PAGETrackMain>(folder, "Page_TrackMain");
-		foreach (GameObject star in new[] { trackPage.starOne, trackPage.starTwo, trackPage.starThree, trackPage.starOne_prev, trackPage.starTwo_prev, trackPage.starThree_prev })
-			star.SetActive(false);
-		GameObject[] pages = { Prefab<PAGESceneryMain>(folder, "Page_SceneryMain").gameObject, Prefab<PAGESceneryLocked>(folder, "Page_SceneryLocked").gameObject, trackPage.gameObject };
-		ITEMScenery scenery = Prefab<ITEMScenery>(folder, "ItemScenery");
+		GameObject[] pages = { Part<PAGESceneryMain>(prefabs, "Page_SceneryMain").gameObject, Part<PAGESceneryLocked>(prefabs, "Page_SceneryLocked").gameObject, Part<PAGETrackMain>(prefabs, "Page_TrackMain").gameObject };
+		ITEMScenery scenery = Part<ITEMScenery>(prefabs, "ItemScenery");
 		scenery.pageManager.availablePages = pages;
 		lists.itemScenery = scenery.gameObject;
-		ITEMTrack track = Prefab<ITEMTrack>(folder, "ItemTrack");
+		ITEMTrack track = Part<ITEMTrack>(prefabs, "ItemTrack");
 		track.pageManager.availablePages = pages;
 		lists.itemTrack = track.gameObject;
 
@@ -152,9 +154,7 @@ public static class FirstScene
 	{
 		for (int i = 1; i <= 10; i++)
 			Part<ENTRYChallengeBet>(gui.challengeView.ficheList, "Bet" + i);
-		GameObject folder = new GameObject("OnlinePrefabs");
-		folder.SetActive(false);
-		gui.challengeDetailView.pageManager.availablePages = new[] { Prefab<PAGEChallengeMain>(folder, "Page_ChallengeMain").gameObject };
+		gui.challengeDetailView.pageManager.availablePages = new[] { Part<PAGEChallengeMain>(prefabs, "Page_ChallengeMain").gameObject };
 		Transform ladder = gui.tournamentLadderView.transform.Find("AnimationHandle");
 		gui.tournamentLadderView.entriesPodium = new GUITournamentEntry[3];
 		for (int i = 0; i < 3; i++)
@@ -164,18 +164,16 @@ public static class FirstScene
 		}
 	}
 
-	// The info panel's pages scroll in its ScrollRect, snapped page by page; its level-up page shows
-	// the prize on a page of its own.
+	// The info panel's pages scroll in its ScrollRect, snapped page by page; its level-up page (sized by
+	// its LayoutElement, as every page) shows the prize on a page of its own.
 	static void LinkMenus(GameManager.GUIElements gui)
 	{
 		GUIInfo info = gui.infoView;
 		info.scroller.SetParent(info.scrollRect.transform, false);
 		info.scrollRect.gameObject.AddComponent<GUISnapScroller>().group = info.scroller;
-		GameObject folder = new GameObject("MenuPrefabs");
-		folder.SetActive(false);
-		INFO_LevelUp levelUp = Prefab<INFO_LevelUp>(folder, "Page_LevelUp");
+		INFO_LevelUp levelUp = Part<INFO_LevelUp>(prefabs, "Page_LevelUp");
 		levelUp.gameObject.AddComponent<LayoutElement>();
-		levelUp.pageManager.availablePages = new[] { Prefab<PAGESingleLevelPrize>(folder, "Page_SingleLevelPrize").gameObject };
+		levelUp.pageManager.availablePages = new[] { Part<PAGESingleLevelPrize>(prefabs, "Page_SingleLevelPrize").gameObject };
 		info.pageLevelUp = levelUp.gameObject;
 	}
 
@@ -189,12 +187,6 @@ public static class FirstScene
 		bubble.gameObject.AddComponent<LayoutElement>();
 		bubble.gameObject.isPlaceholder = false;
 		bubble.transform.SetParent(list.transform, false);
-	}
-
-	// A prefab of the scene, under an inactive folder: only its copies come to life.
-	static T Prefab<T>(GameObject folder, string name) where T : Component
-	{
-		return Part<T>(folder.transform, name);
 	}
 
 	static T Part<T>(Transform owner, string name) where T : Component
@@ -216,7 +208,7 @@ public static class FirstScene
 		GameObject obj = new GameObject(name);
 		obj.SetActive(false);
 		roots.Add(obj);
-		return obj.GetComponent<T>() ?? obj.AddComponent<T>();
+		return obj.AddComponent<T>();
 	}
 
 	static Texture2D[] Blanks(string name, int count)
@@ -228,16 +220,14 @@ public static class FirstScene
 	}
 
 	// Each entry of cars.json is a car prefab: a Car component whose fields are the entry's keys, and
-	// the renderer its model held. The prefabs stay out of the scene under an inactive folder.
+	// the renderer its model held.
 	static List<GameObject> LoadCars(string path)
 	{
-		GameObject folder = new GameObject("Cars");
-		folder.SetActive(false);
 		List<GameObject> cars = new List<GameObject>();
 		foreach (Hashtable entry in (ArrayList)JSON.JsonDecode(File.ReadAllText(path)))
 		{
 			GameObject obj = new GameObject("Car_" + entry["ID"]);
-			obj.transform.SetParent(folder.transform);
+			obj.transform.SetParent(prefabs);
 			obj.AddComponent<MeshRenderer>();
 			Set(obj.AddComponent<Car>(), entry);
 			cars.Add(obj);
@@ -250,11 +240,11 @@ public static class FirstScene
 		foreach (DictionaryEntry entry in values)
 		{
 			FieldInfo field = target.GetType().GetField((string)entry.Key);
-			field.SetValue(target, Value(entry.Value, field.FieldType, field.GetValue(target)));
+			field.SetValue(target, Value(entry.Value, field.FieldType));
 		}
 	}
 
-	static object Value(object json, Type type, object current)
+	static object Value(object json, Type type)
 	{
 		if (type == typeof(ObscuredString))
 			return (ObscuredString)(string)json;

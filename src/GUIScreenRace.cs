@@ -156,15 +156,9 @@ public class GUIScreenRace : MonoBehaviour
 
 		// The repair reminder shows while the selected car is worn.
 		repairAnimator.DoFadeOut();
-		try
-		{
-			GameManager.Instance.guiElements.garageView.UpdateRepairData();
-			if ((float)GameManager.Instance.guiElements.garageView.totalStatusPercent < 1f)
-				repairAnimator.DoFadeIn();
-		}
-		catch
-		{
-		}
+		GameManager.Instance.guiElements.garageView.UpdateRepairData();
+		if ((float)GameManager.Instance.guiElements.garageView.totalStatusPercent < 1f)
+			repairAnimator.DoFadeIn();
 
 		// Track leaderboards exist for single races only; the lists are filled in as they arrive.
 		allTimeBestLeaderboard = aroundPlayerLeaderboard = weekBestTrackLeaderboard = aroundPlayerWeekLeaderboard = null;
@@ -392,27 +386,6 @@ public class GUIScreenRace : MonoBehaviour
 	{
 		AkSoundEngine.PostEvent("click_play", GameManager.Instance.gameObject);
 		UnityAdsManager.Instance.ShowAd(UnityAdsManager.Prize.EnergyRace);
-	}
-
-	/// <summary>
-	/// Races the same track again.
-	/// </summary>
-	public void PressRestart()
-	{
-		AkSoundEngine.PostEvent("click_play", GameManager.Instance.gameObject);
-		FadeOut();
-		GameManager.Instance.guiElements.topBar.FadeOut();
-		StartCoroutine("DoSelectRestart");
-	}
-
-	IEnumerator DoSelectRestart()
-	{
-		GoogleAdsManager.Instance.Invoke("ShowInterstitial", 0.3f);
-		yield return StartCoroutine(GameManager.Instance.DoLoadLevel(GameManager.Instance.selectedTrack.trackID, false, true, true));
-		GameManager.Instance.CloseLoadingScreen(true);
-		viewMode = ViewMode.Begin;
-		FadeIn();
-		AkSoundEngine.PostEvent("environment_on", GameManager.Instance.gameObject);
 	}
 
 	#endregion

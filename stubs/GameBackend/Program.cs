@@ -1,7 +1,6 @@
 // Stand-in for the game's servers on one local HTTP server: the backend (/1/...), the version check
 // (/product/checkver.php) and the log sink (/app_log.php); the receipt validator is in Billing.cs.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Net;
@@ -35,7 +34,7 @@ static class Program
 				Serve(context);
 			} catch (Exception e) {
 				Console.WriteLine("GameBackend: " + context.Request.Url.AbsolutePath + " failed: " + e);
-				try { Reply(context, 500, "{\"errors\":[{\"code\":500,\"description\":\"server error\"}]}", null); } catch { }
+				try { Reply(context, 500, Json(Fail(500, "server error")), null); } catch { }
 			}
 		}
 	}
@@ -73,6 +72,7 @@ static class Program
 			Console.WriteLine("app_log: " + text);
 			Reply(context, new JsonObject());
 			return;
+		// for a test: the logs received so far
 		case "GET /test/logs":
 			Reply(context, logs);
 			return;
@@ -81,6 +81,7 @@ static class Program
 			string answer = Billing.Validate(text, out hmac);
 			Reply(context, 200, answer, hmac);
 			return;
+		// for a test: its receipt is paid
 		case "POST /test/paid":
 			Billing.MarkPaid(text);
 			Reply(context, new JsonObject { ["status"] = "OK" });
@@ -88,7 +89,7 @@ static class Program
 		}
 
 		if (request.HttpMethod != "POST" || !path.StartsWith("/1/")) {
-			Reply(context, 404, Fail(404, "no such path: " + path).ToJsonString(plain), null);
+			Reply(context, 404, Json(Fail(404, "no such path: " + path)), null);
 			return;
 		}
 		JsonObject data = null;
@@ -113,7 +114,7 @@ static class Program
 
 	static void Reply(HttpListenerContext context, JsonNode answer)
 	{
-		Reply(context, 200, answer.ToJsonString(plain), null);
+		Reply(context, 200, Json(answer), null);
 	}
 
 	static void Reply(HttpListenerContext context, int status, string answer, string hmac)

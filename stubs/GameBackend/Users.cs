@@ -9,8 +9,7 @@ class User
 	public string IdFb = "", AccessToken = "", FirstName = "", LastName = "", Gender = "", Locale = "", Birthday = "", Email = "", Location = "";
 	// progress, as the last login that was allowed to write sent it
 	public int Level = 1, Points, Coins, LastTransaction;
-	public string Custom = "", Timestamp = "0", Device = "", TournamentClass = "", PushToken = "";
-	public List<JsonObject> Transactions = new List<JsonObject>();
+	public string Custom = "", Timestamp = "0", Device = "";
 	// tournament scores: km driven per UTC day; the three track times per tournament id
 	public Dictionary<DateTime, double> DayScores = new Dictionary<DateTime, double>();
 	public Dictionary<int, double[]> WeekScores = new Dictionary<int, double[]>();
@@ -94,22 +93,14 @@ static class Users
 		user.Coins = (int) Program.Num(request["game_coins"], user.Coins);
 		user.Custom = Program.Str(request["game_custom"]) ?? user.Custom;
 		user.Device = Program.Str(request["id_dev"]) ?? user.Device;
-		user.TournamentClass = Program.Str(request["tournament_class"]) ?? user.TournamentClass;
-		user.PushToken = Program.Str(request["dev_push_token"]) ?? user.PushToken;
 		// a new sync mark on every write, never the same twice
 		user.Timestamp = Program.Text(Math.Max(Program.Now, long.Parse(user.Timestamp) + 1));
 
-		// transactions the server has not seen yet (game_coins already holds their amounts)
+		// the last transaction seen (game_coins already holds their amounts)
 		JsonArray transactions = request["game_coin_transactions"] as JsonArray;
 		if (transactions != null) {
-			int seen = user.LastTransaction;
-			foreach (JsonNode t in transactions) {
-				int id = (int) Program.Num(t?["id_transaction"]);
-				if (id > seen) {
-					user.Transactions.Add((JsonObject) t.DeepClone());
-					user.LastTransaction = Math.Max(user.LastTransaction, id);
-				}
-			}
+			foreach (JsonNode t in transactions)
+				user.LastTransaction = Math.Max(user.LastTransaction, (int) Program.Num(t?["id_transaction"]));
 		}
 
 		// tournament scores: the day of its timestamp, the tournament week of its timestamp

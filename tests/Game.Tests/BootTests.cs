@@ -1,29 +1,16 @@
 // The start of the game: boot to the title screen, a returning player, the age question of a first run.
-using System;
 using System.Collections.Generic;
 using Xunit;
 
 public class BootTests
 {
-	// Each text appears in the output after the one before it.
-	static void AssertInOrder(string output, params string[] texts)
-	{
-		int at = 0;
-		foreach (string text in texts)
-		{
-			int found = output.IndexOf(text, at, StringComparison.Ordinal);
-			Assert.True(found >= 0, "Missing, or out of order: " + text);
-			at = found + text.Length;
-		}
-	}
-
 	[Fact]
 	public void BootShowsTheTitleScreen()
 	{
 		using (BackendServer server = new BackendServer())
 		{
 			string output = GameRun.Run(GameRun.NewPlayer(), "wait 5\nshow GUIIntro\npref user_selectedCar", server.Url);
-			AssertInOrder(output,
+			GameRun.AssertInOrder(output,
 				"First run: language and settings set.",
 				"Language: en.",
 				"Graphics quality level 3.",
@@ -44,15 +31,12 @@ public class BootTests
 	public void ReturningPlayerReachesTheMainMenu()
 	{
 		// Today's free spin was taken already, so no shop opens over the menu; the saved purse stays.
-		DateTime now = DateTime.UtcNow;
-		int today = now.Year * 365 + now.DayOfYear;
-		string days = (today - 1) + "," + today + "," + (today + 1);
-		string data = GameRun.ReturningPlayer(new Dictionary<string, int> { { "user_coins", 700 } }, new Dictionary<string, string> { { "slot_playDays", days } });
+		string data = GameRun.ReturningPlayer(new Dictionary<string, int> { { "user_coins", 700 } }, new Dictionary<string, string> { { "slot_playDays", GameRun.SpinTaken() } });
 		using (BackendServer server = new BackendServer())
 		{
 			string output = GameRun.Run(data, "wait 5\ntap GUIIntro PressStart\nwait 3\nshow GUIIntro\nshow GUIScrollerMainMenu\npref user_coins", server.Url);
 			Assert.DoesNotContain("First run", output);
-			AssertInOrder(output,
+			GameRun.AssertInOrder(output,
 				"Title screen.",
 				"Successfully logged in with backend.",
 				"Already received today's Daily Spin.",
@@ -69,7 +53,7 @@ public class BootTests
 		string output = GameRun.Run(GameRun.NewPlayer(),
 			"wait 5\ntap GUIIntro PressStart\nwait 2\npress GUIAgePopup button\nwait 1\nshow GUIAgePopup\npref user_age\n" +
 			"type GUIAgePopup inputField 30\npress GUIAgePopup button\nwait 2\nshow GUIAgePopup\npref user_age\nshow GUIInfo");
-		AssertInOrder(output,
+		GameRun.AssertInOrder(output,
 			"questionText: How old are you?",
 			"user_age = (none)",
 			"GUIAgePopup is hidden",

@@ -1,7 +1,6 @@
 // Challenges run from the start by two players against one server stand-in: a stake taken and joined,
 // rounds raced (the race stops at the track load; its result is sent as the race's end sends it), a
 // win paid once, a rematch declined from its row, a stake above the coins.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -13,8 +12,7 @@ public class ChallengeTests
 	// A returning player with that purse, whose free spin of the day was taken (no shop over the menu).
 	internal static string Player(int coins, Dictionary<string, string> strings = null)
 	{
-		int today = DateTime.UtcNow.Year * 365 + DateTime.UtcNow.DayOfYear;
-		Dictionary<string, string> saved = new Dictionary<string, string> { { "slot_playDays", (today - 1) + "," + today + "," + (today + 1) } };
+		Dictionary<string, string> saved = new Dictionary<string, string> { { "slot_playDays", GameRun.SpinTaken() } };
 		foreach (var pair in strings ?? new Dictionary<string, string>())
 			saved[pair.Key] = pair.Value;
 		return GameRun.ReturningPlayer(new Dictionary<string, int> { { "user_coins", coins } }, saved);
@@ -32,7 +30,8 @@ public class ChallengeTests
 			+ "tap BackendManager NET_UpdateChallenge " + time + " ghost null\nwait 2";
 	}
 
-	// A 1K challenge opened by the first player, joined by the second, won by the first on two rounds.
+	// A 1K challenge opened by the first player, joined by the second, won by the first on two rounds
+	// (each round's result answered by the server).
 	static (string, string) WonByTheFirst(BackendServer server, int secondCoins)
 	{
 		string first = Player(3000), second = Player(secondCoins);
@@ -40,8 +39,8 @@ public class ChallengeTests
 		GameRun.Run(second, ToChallenges + "tap GUIScreenChallenge NewChallenge1K\nwait 7", server.Url);
 		foreach (string[] round in new[] { new[] { "40.5", "45.25" }, new[] { "41", "44" } })
 		{
-			GameRun.Run(first, Round(round[0]), server.Url);
-			GameRun.Run(second, Round(round[1]), server.Url);
+			GameRun.AssertInOrder(GameRun.Run(first, Round(round[0]), server.Url), "Updating challenge 1001...", "Successfully updated the challenge.");
+			GameRun.AssertInOrder(GameRun.Run(second, Round(round[1]), server.Url), "Updating challenge 1001...", "Successfully updated the challenge.");
 		}
 		return (first, second);
 	}

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using Xunit;
 
 public static class GameRun
 {
@@ -58,6 +59,33 @@ public static class GameRun
 			if (!host.WaitForExit(120000))
 				host.Kill();
 			return output + error.Result;
+		}
+	}
+
+	// GUIIntro's number of today (UTC), as slot_playDays holds it.
+	public static int Today()
+	{
+		DateTime now = DateTime.UtcNow;
+		return now.Year * 365 + now.DayOfYear;
+	}
+
+	// slot_playDays of a player who took today's free spin, so no shop opens over the menu: yesterday,
+	// today and tomorrow, which holds for a run across midnight too.
+	public static string SpinTaken()
+	{
+		int today = Today();
+		return (today - 1) + "," + today + "," + (today + 1);
+	}
+
+	// Each text appears in the output after the one before it.
+	public static void AssertInOrder(string output, params string[] texts)
+	{
+		int at = 0;
+		foreach (string text in texts)
+		{
+			int found = output.IndexOf(text, at, StringComparison.Ordinal);
+			Assert.True(found >= 0, "Missing, or out of order: " + text);
+			at = found + text.Length;
 		}
 	}
 

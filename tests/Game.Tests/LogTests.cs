@@ -17,7 +17,7 @@ public class LogTests
 		using (BackendServer server = new BackendServer())
 		{
 			string output = GameRun.Run(ServerTests.Returning(500), "wait 5\n" + ServerTests.ToTrack101 + "tap LogManager SendLog true\nwait 2", server.Url);
-			ServerTests.AssertInOrder(output, "Attempting to send user log...", "Successfully sent user log.");
+			GameRun.AssertInOrder(output, "Attempting to send user log...", "Successfully sent user log.");
 			Assert.Contains("\\\"rp_trkId\\\":\\\"101\\\"", Received(server));
 		}
 	}
@@ -31,7 +31,7 @@ public class LogTests
 		using (BackendServer server = new BackendServer())
 		{
 			output = GameRun.Run(data, "wait 10", server.Url);
-			ServerTests.AssertInOrder(output, "Attempting to send offline log (1 out of 1)...", "Successfully sent user log.");
+			GameRun.AssertInOrder(output, "Attempting to send offline log (1 out of 1)...", "Successfully sent user log.");
 			Assert.Contains("\\\"rp_trkId\\\":\\\"101\\\"", Received(server));
 		}
 	}

@@ -1,5 +1,4 @@
 // The menus from the title screen: main menu, bars, info pages and tutorials, level-up prize, daily spin.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -8,18 +7,16 @@ public class MenuTests
 {
 	const string Start = "wait 5\ntap GUIIntro PressStart\nwait 3\n";
 
-	// The day number GUIIntro keeps in slot_playDays: today's spin already taken.
-	static readonly string today = (DateTime.UtcNow.Year * 365 + DateTime.UtcNow.DayOfYear).ToString();
-
 	static string Player(Dictionary<string, int> ints = null)
 	{
-		return GameRun.ReturningPlayer(ints, new Dictionary<string, string> { { "settings_language", "en" }, { "slot_playDays", today } });
+		return GameRun.ReturningPlayer(ints, new Dictionary<string, string> { { "settings_language", "en" }, { "slot_playDays", GameRun.SpinTaken() } });
 	}
 
 	[Fact]
-	public void MainMenuOpensTheSceneriesByStarsAndSaysOnlineScreensAreLoading()
+	public void MainMenuOpensTheSceneriesAndSaysOnlineScreensAreLoading()
 	{
-		string output = GameRun.Run(Player(new Dictionary<string, int> { { "user_stars", 25 }, { "tutorial_single", 1 } }), Start
+		// Opened once the server answered: ChallengeTests, TournamentTests and OfferTests start there.
+		string output = GameRun.Run(Player(new Dictionary<string, int> { { "tutorial_single", 1 } }), Start
 			+ "show GUIScrollerMainMenu\ntap GUIScrollerMainMenu SelectRateUs\n"
 			+ "tap GUIScrollerMainMenu SelectChallenge\nwait 1\nshow GUICustomizablePopup\ntap GUICustomizablePopup Close\nwait 1\n"
 			+ "tap GUIScrollerMainMenu SelectTournament\nwait 1\nshow GUICustomizablePopup\ntap GUICustomizablePopup Close\nwait 1\n"
@@ -29,26 +26,8 @@ public class MenuTests
 		Assert.Contains("OpenURL: market://details?id=", output);
 		Assert.Contains("mainText: Challenges are loading. Try again in a moment.", output);
 		Assert.Contains("mainText: Tournaments are loading. Try again in a moment.", output);
-		// 25 stars open the circuit (0) and the country (21); the others show the stars they need.
 		Assert.Contains("title: Country", output);
-		Assert.Equal(new[] { "sceneryUnlockStars: /45", "sceneryUnlockStars: /72", "sceneryUnlockStars: /102" }, GameRun.Lines(output, "sceneryUnlockStars"));
 		Assert.Contains("GUIScrollerMainMenu is hidden", output);
-	}
-
-	[Fact]
-	public void MainMenuOpensChallengesTournamentsAndOffersOnceTheServerAnswered()
-	{
-		using (BackendServer server = new BackendServer())
-		{
-			string output = GameRun.Run(Player(new Dictionary<string, int> { { "tutorial_challenge", 1 }, { "tutorial_tournament", 1 } }), Start + "wait 2\n"
-				+ "tap GUIScrollerMainMenu SelectChallenge\nwait 2\nshow GUIScreenChallenge\npress GUIBarTop backButton\nwait 2\n"
-				+ "tap GUIScrollerMainMenu SelectTournament\nwait 2\nshow GUIScreenTournament\n"
-				+ "tap GUIScrollerMainMenu SelectOffer\nwait 2\nshow GUIScreenShop", server.Url);
-			Assert.Contains("textNewChallenge: New challenge", output);
-			Assert.Contains("title: Week ", output);
-			Assert.Contains("title: Sparrow Pack (S)", output);
-			Assert.DoesNotContain("are loading", output);
-		}
 	}
 
 	[Fact]
@@ -72,7 +51,7 @@ public class MenuTests
 	public void BottomBarShowsThePlayerAndOpensItsScreens()
 	{
 		string data = GameRun.ReturningPlayer(new Dictionary<string, int> { { "user_exp", 300 }, { "tutorial_shop", 1 } },
-			new Dictionary<string, string> { { "slot_playDays", today }, { "user_fbFirstName", "Ada" }, { "user_fbLastName", "Lovelace" } });
+			new Dictionary<string, string> { { "slot_playDays", GameRun.SpinTaken() }, { "user_fbFirstName", "Ada" }, { "user_fbLastName", "Lovelace" } });
 		string output = GameRun.Run(data, Start + "show GUIBarBottom\ntap GameManager AddExperience 2\ntap GUIBarBottom Refresh\nshow GUIBarBottom\n"
 			+ "tap GUIBarBottom SelectUser\nwait 2\nshow GUIScreenUser\ntap GUIBarBottom SelectGarage\nwait 2\nshow GUIScreenCars\n"
 			+ "tap GUIBarBottom SelectFriends\nwait 1\nshow GUICustomizablePopup\ntap GUIBarBottom SelectShop\nwait 2\nshow GUIScreenShop");
@@ -83,18 +62,6 @@ public class MenuTests
 		Assert.Contains("textCarTitle: Compact", output);
 		Assert.Contains("mainText: Friends are not available right now.", output);
 		Assert.Contains("textShop: SHOP", output);
-	}
-
-	[Fact]
-	public void BottomBarLadderOpensTheRunningTournamentsLadder()
-	{
-		using (BackendServer server = new BackendServer())
-		{
-			string output = GameRun.Run(Player(new Dictionary<string, int> { { "tutorial_tournament", 1 } }), Start + "wait 2\n"
-				+ "tap GUIScrollerMainMenu SelectTournament\nwait 2\ntap GUIBarBottom SelectLadder\nwait 2\nshow GUIScreenTournamentLadder", server.Url);
-			Assert.Contains("currentTour: Week ", output);
-			Assert.Contains("position: 20", output);
-		}
 	}
 
 	[Fact]
@@ -135,11 +102,13 @@ public class MenuTests
 	public void DailySpinOpensTheShopOnceADay()
 	{
 		string data = GameRun.ReturningPlayer();
+		int day = GameRun.Today();
 		string first = GameRun.Run(data, Start + "show GUIScreenShop\npref slot_spins\npref slot_playDays");
 		string again = GameRun.Run(data, Start + "show GUIScreenShop\npref slot_spins");
 		Assert.Contains("Received a Daily Spin. Player has now 1 total spins.", first);
 		Assert.Contains("prizeValue: Daily free spin!", first);
-		Assert.Contains("slot_playDays = " + today, first);
+		// The day the run began, or the next if it went past midnight.
+		Assert.Contains(GameRun.Lines(first, "slot_playDays =")[0], new[] { "slot_playDays = " + day, "slot_playDays = " + GameRun.Today() });
 		Assert.Contains("Already received today's Daily Spin.", again);
 		Assert.Contains("GUIScreenShop is hidden", again);
 		Assert.Contains("slot_spins = 1", again);

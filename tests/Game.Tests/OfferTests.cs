@@ -2,7 +2,6 @@
 // its bundle pages and menu bubble counting down to midnight, the instant offer, buying refused.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -45,17 +44,19 @@ public class OfferTests
 	public void OffersAreLoadedBackUntilTheirEndThenWaitDays()
 	{
 		string menu = Economy.ToMenu + "show GUIScrollerMainMenu\npref shop_offerNextDate";
-		string running = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "shop_offerEndDate", Now + 3500 } }, new Dictionary<string, string> { { "shop_offersId", "101,201,301" } }), menu);
+		string running = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "shop_offerEndDate", Now + 3540 } }, new Dictionary<string, string> { { "shop_offersId", "101,201,301" } }), menu);
 		Assert.Contains("3 offers have been loaded back.", running);
+		// 59 minutes less the run's seconds: 58 and some.
 		Assert.Matches(@"offerTime: 00:58:\d\d", running);
 
 		string ended = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "shop_offerEndDate", Now - 10 } }, new Dictionary<string, string> { { "shop_offersId", "101" } }), menu);
 		Assert.Contains("Shop offers disabled.", ended);
 		Assert.DoesNotContain("offerTime:", ended);
 		int next = int.Parse(GameRun.Lines(ended, "shop_offerNextDate =")[0].Split(" = ")[1]);
-		Assert.InRange(next - Now, 2 * 86400 - 60, 3 * 86400);
+		// Two or three days from the game's clock, which runs ahead of the real one by the run's waits.
+		Assert.InRange(next - Now, 2 * 86400 - 60, 3 * 86400 + 60);
 
-		string waiting = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "shop_offerNextDate", Now + 7100 } }), menu);
+		string waiting = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "shop_offerNextDate", Now + 7130 } }), menu);
 		Assert.Contains("No offers active in this moment; next offer in 1h 58m.", waiting);
 		Assert.DoesNotContain("offerTime:", waiting);
 	}
@@ -63,12 +64,11 @@ public class OfferTests
 	[Fact]
 	public void TheInstantOfferIsAnOtherPackThenTheRemoveAdsPage()
 	{
+		// Its bundle page buys as the shop's does (refused: TheDaysOfferCountsDownInTheShopAndIsRefusedAsUnpaid).
 		string trigger = "tap PurchaseManager TriggerInstantOffer true\nwait 1\nshow GUIInfo\n";
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "settings_showOffer", 1 } }), Economy.ToMenu + trigger
-			+ "tap GUIBundlePage:bundlePage BuyThis\nwait 1\nshow GUICustomizablePopup\ntap GUIInfo Close\nwait 1\n" + trigger);
-		Assert.Contains("titleText: Special offer!", output);
+			+ "tap GUIInfo Close\nwait 1\n" + trigger);
 		Assert.Matches(@"titleText: Special offer!\ncloseText: Close\ntitle: \w+ Pack \((S|M|L|XL)\)\ndiscount: -\d\d%", output.Replace("\r", ""));
-		Assert.Contains("[Shop] Purchase failed. PaymentDeclined", output);
 		Assert.Contains("titleText: Remove ads", output);
 
 		// Without offers of the day there is no instant offer either.

@@ -24,7 +24,7 @@ public class OptionsTests
 		Assert.Contains("Missing 'de' translation for id 'pr_main_single'. Falling back to 'en'...", first);
 		// The quality changes when the window closes, behind a wait popup.
 		Assert.Contains("qualityText: Super", first);
-		Assert.True(first.IndexOf("mainText: Please wait...") < first.IndexOf("Graphics quality level 4."));
+		GameRun.AssertInOrder(first, "mainText: Please wait...", "Graphics quality level 4.");
 		Assert.Contains("GUIScreenOptions is hidden", first);
 
 		string again = GameRun.Run(data, "wait 5\ntap GUIIntro PressOptions\nwait 1\nshow GUIScreenOptions\n"

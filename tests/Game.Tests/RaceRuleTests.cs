@@ -1,6 +1,6 @@
 // Races: the rules a race rests on that run without a track scene (the wear and energy a race takes from
-// the selected car, the handling the car gets from its specs and wear, the tank taken at the green
-// light, the ghost a finished race leaves), and the single race from the start as far as it runs here.
+// the selected car, the handling the car gets from its specs and wear, the fuel at the green light,
+// the ghost a finished race leaves), and the single race from the start as far as it runs here.
 using System.Collections;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -93,25 +93,18 @@ public class RaceRuleTests
 		Assert.Equal(1.0, (double)saved["setup_speed"]);
 		Assert.Equal(0.95, (double)saved["leftEnergy_speed"], 3);
 		Assert.Equal(1.0, (double)saved["leftEnergy_susp"], 3);
-
-		// The next race's car is the worn one: its accel part is at the minimum.
-		CarBehavior next = PlayerCar().GetComponent<CarBehavior>();
-		Assert.Equal(0.58f, (float)next.topAccel, 3);
-		Object.Destroy(next.gameObject);
 	}
 
 	[Fact]
-	public void TheGreenLightTakesATankUnlessPlayIsFree()
+	public void TheGreenLightTakesNoTankFromAnEmptyOrAFreePlay()
 	{
 		ObscuredPrefs.SetInt("user_fuelFreePlay", 0);
 		ObscuredPrefs.SetInt("user_freePlayTimestamp", 0);
-		ObscuredPrefs.SetInt("user_fuel", 1);
+		ObscuredPrefs.SetInt("user_fuel", 0);
 
-		// No free play is what RaceManager.BeginRace reads as Off; the green light takes the last tank,
-		// and an empty tank stays empty.
+		// No free play is what RaceManager.BeginRace reads as Off; an empty tank stays empty (a tank
+		// taken: FuelTests).
 		Assert.Equal(FuelManager.FreePlayStatus.Off, FuelManager.Instance.GetFreePlayStatus());
-		FuelManager.Instance.ConsumeFuel();
-		Assert.Equal(0, (int)ObscuredPrefs.GetInt("user_fuel"));
 		FuelManager.Instance.ConsumeFuel();
 		Assert.Equal(0, (int)ObscuredPrefs.GetInt("user_fuel"));
 

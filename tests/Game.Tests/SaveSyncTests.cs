@@ -27,7 +27,7 @@ public class SaveSyncTests
 			FirstDevice(server);
 			string output = GameRun.Run(SecondDevice(), "wait 5\nshow GUICustomizablePopup\npress GUICustomizablePopup leftButton\nwait 2\n" +
 				"pref user_coins\npref trk_101_stars\npref user_cars", server.Url);
-			ServerTests.AssertInOrder(output,
+			GameRun.AssertInOrder(output,
 				"External sync has been detected, with last login done by another device.",
 				"mainText: A more recent save was made on another device. Load it on this device?",
 				"Saving progress data from server...",
@@ -44,7 +44,7 @@ public class SaveSyncTests
 		{
 			string first = FirstDevice(server);
 			string output = GameRun.Run(SecondDevice(), "wait 5\npress GUICustomizablePopup rightButton\nwait 2\npref user_coins", server.Url);
-			ServerTests.AssertInOrder(output,
+			GameRun.AssertInOrder(output,
 				"Player wants to use local save data. Will now send local data to server.",
 				"\"reset\":true",
 				"User 1 is already known and matches its User_ID on the backend.",
@@ -52,7 +52,7 @@ public class SaveSyncTests
 
 			// The first device now finds the second's save the more recent, and takes it.
 			output = GameRun.Run(first, "wait 5\npress GUICustomizablePopup leftButton\nwait 2\npref user_coins", server.Url);
-			ServerTests.AssertInOrder(output, "External sync has been detected, with last login done by another device.", "user_coins = 100");
+			GameRun.AssertInOrder(output, "External sync has been detected, with last login done by another device.", "user_coins = 100");
 		}
 	}
 }

@@ -1,5 +1,6 @@
 // Sceneries and tracks, run from the start (the menu's single race): the lists with their stars,
-// unlocking for cash, a track selected as far as its load, and the interstitial that selection asks.
+// unlocking for cash, and the interstitial that a track's selection asks (the selection as far as
+// the track load: SingleRaceStartTests).
 using System.Collections.Generic;
 using Xunit;
 
@@ -14,10 +15,10 @@ public class SceneryTests
 	}
 
 	[Fact]
-	public void TheListsShowStarsAndASelectedTrackGoesAsFarAsItsLoad()
+	public void TheListsShowTheirStarsAndUnlockPrices()
 	{
 		string output = GameRun.Run(Economy.Player(Stars(0)), Economy.ToMenu + ToSceneries
-			+ "show GUIScrollerSelectScenery\ntap ITEMScenery:100 SelectThis\nwait 1\nshow GUIScrollerSelectTrack\ntap ITEMTrack:103 SelectThis\nwait 2");
+			+ "show GUIScrollerSelectScenery\ntap ITEMScenery:100 SelectThis\nwait 1\nshow GUIScrollerSelectTrack");
 		Assert.Contains("title: Circuit", output);
 		Assert.Contains("sceneryStars: 5", output);
 		Assert.Equal(new[] { "sceneryUnlockStars: /45", "sceneryUnlockStars: /72", "sceneryUnlockStars: /102" }, GameRun.Lines(output, "sceneryUnlockStars"));
@@ -25,10 +26,6 @@ public class SceneryTests
 		Assert.Equal(new[] { "priceText: 280", "priceText: 70" }, GameRun.Lines(output, "priceText"));
 		for (int track = 1; track <= 10; track++)
 			Assert.Contains("trackNumber: " + track, output);
-		Assert.Contains("Game Mode Single Race selected", output);
-		Assert.Contains("Loading track 103...", output);
-		Assert.Contains("Error: Scene '103' couldn't be loaded because it has not been added to the build settings", output);
-		Assert.Contains("Track 103 has no race (no StartGrid)", output);
 	}
 
 	[Fact]
@@ -62,7 +59,7 @@ public class SceneryTests
 	}
 
 	[Fact]
-	public void LockedBubblesSelectNothingAndShortCashOpensTheCashShop()
+	public void LockedSceneriesSelectNothingAndUnlockingNeedsCashAndASecondPress()
 	{
 		// The coast needs 45 stars; 50 cash is short of 280; one press only shows the confirm bar.
 		string output = GameRun.Run(Economy.Player(Stars(50)), Economy.ToMenu + ToSceneries
@@ -73,10 +70,9 @@ public class SceneryTests
 		Assert.Contains("scn_all_unlocked = (none)", output);
 
 		output = GameRun.Run(Economy.Player(Stars(500)), Economy.ToMenu + ToSceneries
-			+ "tap ITEMUnlock:unlockBubble PressThis\nwait 2\ntap ITEMScenery:100 SelectThis\nwait 1\ntap ITEMTrack:104 SelectThis\nwait 2\npref user_cash\npref scn_all_unlocked");
+			+ "tap ITEMUnlock:unlockBubble PressThis\nwait 2\npref user_cash\npref scn_all_unlocked");
 		Assert.Contains("user_cash = 500", output);
 		Assert.Contains("scn_all_unlocked = (none)", output);
-		Assert.DoesNotContain("Loading track 104", output);
 	}
 
 	[Fact]

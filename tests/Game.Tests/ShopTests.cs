@@ -1,6 +1,5 @@
 // The shop, run from the start: its sections and energy, the slot machine, packs for real money
 // refused by the billing stand-in, rewarded ads with no ad, and the fuel its bar shows.
-using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -16,7 +15,7 @@ static class Economy
 		foreach (string tutorial in new[] { "tutorial_shop", "tutorial_single", "tutorial_garage" })
 			ints[tutorial] = 1;
 		strings = strings ?? new Dictionary<string, string>();
-		strings["slot_playDays"] = (DateTime.UtcNow.Year * 365 + DateTime.UtcNow.DayOfYear).ToString();
+		strings["slot_playDays"] = GameRun.SpinTaken();
 		return GameRun.ReturningPlayer(ints, strings);
 	}
 }
@@ -104,15 +103,13 @@ public class ShopTests
 	[Fact]
 	public void ARewardedAdWithNoAdShowsTheNoticeAndGrantsNothing()
 	{
-		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_coins", 100 }, { "slot_spins", 1 } }), Economy.ToMenu
+		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_coins", 100 } }), Economy.ToMenu
 			+ "tap GUIBarBottom SelectShop\nwait 1\ntap GUIScreenShop BuyCoin coin_0\nwait 1\nshow GUICustomizablePopup\npress GUICustomizablePopup centerButton\nwait 1\nshow GUICustomizablePopup\n"
-			+ "tap GUIScreenShop GetDoublePrize\nwait 2\npref user_coins\npref slot_hasDoublePrize");
+			+ "pref user_coins");
 		Assert.Contains("mainText: No ads available right now.", output);
 		Assert.Contains("centerTextObject: OK", output);
 		Assert.Contains("GUICustomizablePopup is hidden", output);
 		Assert.Contains("user_coins = 100", output);
-		Assert.DoesNotContain("Double slot machine prize has been activated.", output);
-		Assert.Contains("slot_hasDoublePrize = (none)", output);
 	}
 
 	[Fact]

@@ -9,7 +9,7 @@ public class TrackBubbleTests
 {
 	public TrackBubbleTests(InProcessGame booted)
 	{
-		foreach (string key in new[] { "trk_101_stars", "trk_201_stars", "scn_200_unlocked", "scn_all_unlocked" })
+		foreach (string key in new[] { "trk_101_stars", "trk_201_stars", "scn_all_unlocked" })
 			ObscuredPrefs.SetInt(key, 0);
 	}
 
@@ -40,17 +40,13 @@ public class TrackBubbleTests
 	}
 
 	[Fact]
-	public void BoughtTracksOpenWithoutStars()
+	public void AllSceneriesBoughtOpenTheirTracksWithoutStars()
 	{
 		ITEMTrack track = Track("202");
 		track.PrepareBubble();
 		Assert.True(track.locked);
 
-		// The scenery's tracks bought (ITEMUnlock in Tracks mode), then all of them (Sceneries mode).
-		ObscuredPrefs.SetInt("scn_200_unlocked", 1);
-		track.PrepareBubble();
-		Assert.False(track.locked);
-		ObscuredPrefs.SetInt("scn_200_unlocked", 0);
+		// ITEMUnlock in Sceneries mode (one scenery's tracks bought: SceneryTests).
 		ObscuredPrefs.SetInt("scn_all_unlocked", 1);
 		track.PrepareBubble();
 		Assert.False(track.locked);
