@@ -39,6 +39,8 @@ public static class FirstScene
 		SceneryTrackList trackLists = Make<SceneryTrackList>(roots, "SceneryTrackList");
 		Make<SimulationSystem>(roots, "SimulationSystem");
 		Make<GoogleAnalyticsV4>(roots, "GoogleAnalyticsV4");
+		// The game data tool: it prints the game's configuration at the start and removes itself.
+		Make<GenerateGameDataJSON>(roots, "GenerateGameDataJSON");
 		// Found by name: the cars screen's camera.
 		Make<Camera>(roots, "UIcamera");
 		// The two sort anchors of the UI that the loading panel moves between, outside the panel itself.

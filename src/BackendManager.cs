@@ -2054,17 +2054,16 @@ public class BackendManager : MonoBehaviour
 	public string GetUniqueIdentifier(){
 		string uID = string.Empty;
 
-		try {
+		// Java is there on Android only: elsewhere the engine's device id stands in
+		if (Application.platform != RuntimePlatform.Android)
+			return SystemInfo.deviceUniqueIdentifier;
+
 		// The following code gets the unique device id in Android
         AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 		AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");
 		AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
 		uID = secure.CallStatic<string>("getString", contentResolver, "android_id");
-		} catch (System.Exception) {
-			// Off Android the Java classes throw: the engine's device id stands in.
-			uID = SystemInfo.deviceUniqueIdentifier;
-		}
 
 		return uID;
 	}

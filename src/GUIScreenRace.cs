@@ -182,7 +182,7 @@ public class GUIScreenRace : MonoBehaviour
 	float GetPlayerBestTime()
 	{
 		if (GameManager.Instance.currentGameMode == GameManager.GameMode.Tournament)
-			return tourTimes != null && tourIndex < tourTimes.Length ? tourTimes[tourIndex] : 0f;
+			return GameManager.Instance.GetPlayerTimeForTournamentTrackId(GameManager.Instance.selectedTrack.trackID);
 		return ObscuredPrefs.GetFloat("trk_" + (string)GameManager.Instance.selectedTrack.trackID + "_time");
 	}
 
@@ -304,10 +304,11 @@ public class GUIScreenRace : MonoBehaviour
 		StartCoroutine(FillExperience());
 		OpenLevelUpIfAny();
 
-		// Single races get their time and placement from SetupPlayerPlacement.
+		// Single races get their time and placement from SetupPlayerPlacement; RaceManager leaves a
+		// tournament race's time in its track's slot.
 		if (GameManager.Instance.currentGameMode == GameManager.GameMode.Tournament)
 		{
-			raceTimeText.text = GameManager.Instance.ConvertSecondsToTime(GetPlayerBestTime());
+			raceTimeText.text = GameManager.Instance.ConvertSecondsToTime(tourTimes[tourIndex]);
 			placementText.text = string.Empty;
 		}
 	}
@@ -372,8 +373,12 @@ public class GUIScreenRace : MonoBehaviour
 
 	void OpenLevelUpIfAny()
 	{
+		// The page opens once per level up (it pays its prize).
 		if (didLevelUp)
+		{
+			didLevelUp = false;
 			Invoke("OpenLevelUp", 1.5f);
+		}
 	}
 
 	void OpenLevelUp()

@@ -71,7 +71,7 @@ public class GUIShopEntry : MonoBehaviour {
     if (!string.IsNullOrEmpty (id) && inAppPurchase) {
       // Store product ids are this prefix plus id; the shown price comes from the store, replacing
       // the serialized one.
-      price = PurchaseManager.Instance.GetPriceForProduct ("it.redbitgames.pocketrush." + id);
+      price = PurchaseManager.Instance.GetPriceForProduct ("it.mitenor.pocketrush." + id);
     }
 
     // Set product sprite

@@ -222,6 +222,10 @@ public class GameManager : MonoBehaviour
 		LanguageManager.Instance.SetLanguage();
 		Log("Language: " + ObscuredPrefs.GetString("settings_language") + ".");
 
+		// The saved music and effects settings, as the options switch them
+		AkSoundEngine.PostEvent(ObscuredPrefs.GetInt("settings_music") == (int)SettingsState.On ? "bgm_on" : "bgm_off", gameObject);
+		AkSoundEngine.PostEvent(ObscuredPrefs.GetInt("settings_sound") == (int)SettingsState.On ? "sfx_on" : "sfx_off", gameObject);
+
 		SetupGraphics();
 		GenerateCarList();
 
@@ -581,8 +585,8 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	public void HandleAndroidBackButton(GUIAnimator animator, UnityAction action)
 	{
-		// 27 is KeyCode.Escape, which Android's back button sends
-		if (!Input.GetKeyDown((KeyCode)27) || backPressTime == Time.unscaledTime)
+		// Android's back button sends Escape
+		if (!Input.GetKeyDown(KeyCode.Escape) || backPressTime == Time.unscaledTime)
 			return;
 
 		if (animator == null || animator.animStatus != GUIAnimator.AnimStatus.IdleTarget || guiElements.inputBlocker.activeSelf)

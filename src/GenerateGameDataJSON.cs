@@ -233,6 +233,7 @@ public class GenerateGameDataJSON : MonoBehaviour {
         prizes.Add("daily", daily);
 
         main.Add("prizes", prizes);
+        GameManager.Instance.Log(JSON.JsonEncode(main));
     }
 
     /// <summary>

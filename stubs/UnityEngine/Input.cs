@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public enum TouchPhase { Ended = 3 }
 
-	public enum KeyCode { Space = 32, F4 = 285 }
+	public enum KeyCode { Escape = 27, Space = 32, F4 = 285 }
 
 	public struct Touch
 	{

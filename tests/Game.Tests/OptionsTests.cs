@@ -34,9 +34,10 @@ public class OptionsTests
 		Assert.Contains("languageText: German", again);
 		Assert.Contains("qualityText: Super", again);
 		Assert.Contains("lengthText: Miles", again);
-		// Music and effects were saved off, notifications on: each switch turns them back.
-		Assert.Contains("Wwise event bgm_on on GameManager", again);
-		Assert.Contains("Wwise event sfx_on on GameManager", again);
+		// Music and effects were saved off, and stay off from the boot; notifications on: each switch
+		// turns them back.
+		GameRun.AssertInOrder(again, "Wwise event bgm_off on GameManager", "Wwise event sfx_off on GameManager", "Title screen.",
+			"Wwise event bgm_on on GameManager", "Wwise event sfx_on on GameManager");
 		Assert.Contains("settings_notif = 0", again);
 	}
 }

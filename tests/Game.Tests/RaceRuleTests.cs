@@ -144,6 +144,48 @@ public class RaceRuleTests
 		Object.Destroy(ghost.gameObject);
 		Object.Destroy(spline);
 	}
+
+	[Fact]
+	public void TheFinishShowsTheRaceTheNextStartTheBestAndALevelUpOnce()
+	{
+		// RaceManager.PlayerFinished as the track's StartGrid runs it at the line.
+		GUIScreenRace view = GameManager.Instance.guiElements.singleRaceView;
+		GameManager.Instance.selectedScenery = GameManager.Instance.availableSceneries[0];
+		GameManager.Instance.selectedTrack = GameManager.Instance.availableTracks[0];
+		RaceManager race = new GameObject("StartGrid").AddComponent<RaceManager>();
+
+		// A tournament track raced in 51.25 s this week, then in 60 s: the finish shows the race, the
+		// next start the best.
+		GameManager.Instance.currentGameMode = GameManager.GameMode.Tournament;
+		GameManager.Instance.guiElements.tournamentView.currentTournament = new Tournament { id = 1 };
+		ObscuredPrefs.SetString("tour_weekData", "{\"" + (string)GameManager.Instance.selectedTrack.trackID + "\":{\"number\":1,\"time\":\"51.250\"}}");
+		view.tourTimes = new float[] { 51.25f, 0f, 0f };
+		view.tourIndex = 0;
+		race.PlayerFinished(60f, string.Empty, 1);
+		Player.Step(2);
+		Assert.Equal("01:00.000", view.raceTimeText.text);
+		view.viewMode = GUIScreenRace.ViewMode.Begin;
+		view.FadeIn();
+		Assert.Equal("00:51.250", view.playerBestText.text);
+
+		// A single race that takes the player to level 2 (500 coins): paid once, though the finish
+		// screen shows again (back from the shop).
+		GameManager.Instance.currentGameMode = GameManager.GameMode.SingleRace;
+		ObscuredPrefs.SetInt("user_exp", 99);
+		ObscuredPrefs.SetInt("user_coins", 0);
+		race.PlayerFinished(60f, string.Empty, 4);
+		Player.Step(4);
+		Assert.Equal(500, (int)ObscuredPrefs.GetInt("user_coins"));
+		view.FadeIn();
+		Player.Step(4);
+		Assert.Equal(500, (int)ObscuredPrefs.GetInt("user_coins"));
+		Assert.Equal(1, GameManager.Instance.guiElements.infoView.scroller.childCount);
+
+		GameManager.Instance.guiElements.infoView.scroller.GetChild(0).GetComponent<INFO_LevelUp>().PressButton();
+		Player.Step(1f);
+		Object.Destroy(race.gameObject);
+		GameManager.Instance.currentGameMode = GameManager.GameMode.Main;
+	}
 }
 
 public class SingleRaceStartTests
