@@ -147,6 +147,12 @@ public static class Commands
 		Button button = Held<Button>(held);
 		if (button == null)
 			throw new ArgumentException(typeName + "." + fieldName + " holds no Button");
+		// A player touches only a button that is shown and enabled.
+		if (!button.gameObject.activeInHierarchy || !button.interactable)
+		{
+			Console.WriteLine(typeName + "." + fieldName + " was not pressed: it is hidden or disabled");
+			return;
+		}
 		button.onClick.Invoke();
 	}
 
@@ -155,10 +161,9 @@ public static class Commands
 		InputField field = Held<InputField>(FieldValue(typeName, fieldName));
 		if (field == null)
 			throw new ArgumentException(typeName + "." + fieldName + " holds no InputField");
+		// Typed, then the edit ends (the keyboard closes).
 		field.text = text;
-		Text shown;
-		if (FirstScene.inputTexts.TryGetValue(field, out shown))
-			shown.text = text;
+		field.onEndEdit.Invoke(field.text);
 	}
 
 	// The stand-in for the screen: the text of every active Text under that object, while it is shown.
@@ -182,8 +187,8 @@ public static class Commands
 	{
 		if (!PlayerPrefs.HasKey(key))
 			return "(none)";
-		string text = PlayerPrefs.GetString(key);
-		if (!string.IsNullOrEmpty(text))
+		string text = PlayerPrefs.GetString(key, null);
+		if (text != null)
 			return text;
 		float number = PlayerPrefs.GetFloat(key);
 		return number != 0 ? number.ToString(CultureInfo.InvariantCulture) : PlayerPrefs.GetInt(key).ToString();

@@ -13,8 +13,6 @@ public static class FirstScene
 {
 	static readonly string dataFolder = Path.Combine(AppContext.BaseDirectory, "Data");
 
-	// Where an InputField shows its text: its text component in the scene.
-	public static readonly Dictionary<InputField, Text> inputTexts = new Dictionary<InputField, Text>();
 	// The scene's prefabs, under an inactive folder: only their copies come to life.
 	static Transform prefabs;
 
@@ -61,8 +59,10 @@ public static class FirstScene
 		avatars.fakeRollerAvatars = Blanks("roller_", 15);
 		game.guiElements.loadingPanel.SortTop = sortTop;
 		game.guiElements.loadingPanel.SortBottom = sortBottom;
-		// The age popup's InputField shows its text in ageText.
-		inputTexts[game.guiElements.agePopup.inputField] = game.guiElements.agePopup.ageText;
+		// The age popup's InputField shows its text in ageText and keeps the age in range as the edit ends.
+		GUIAgePopup agePopup = game.guiElements.agePopup;
+		agePopup.inputField.textComponent = agePopup.ageText;
+		agePopup.inputField.onEndEdit.AddListener(delegate { agePopup.EditAge(); });
 		LinkEconomy(game.guiElements, purchases, trackLists);
 		LinkOnline(game.guiElements);
 		LinkMenus(game.guiElements);
@@ -95,6 +95,7 @@ public static class FirstScene
 		cars.textLocked.transform.SetParent(cars.buttonLocked.transform, false);
 		cars.textPriceButton.transform.SetParent(cars.buttonPrice.transform, false);
 		cars.textOrPurchase.transform.SetParent(cars.orPurchaseStatusBar.transform, false);
+		Label(cars.buttonBuy, cars.textBuy);
 
 		// Each repair cost of the garage shows in its group, hidden once the part is full.
 		GUIScreenGarage garage = gui.garageView;
@@ -107,11 +108,36 @@ public static class FirstScene
 		// The slot machine's three pull arrows; a value bar each for cash, fuel and energy (coins are
 		// the default); the offer bundles are pages of the shop's offer section.
 		GUIScreenShop shop = gui.shopView;
+		Label(shop.removeAdsShopButton, shop.textRemoveAds);
+		Label(shop.offerButton, shop.textSpecialOffer);
 		shop.arrows = new Image[] { Part<Image>(shop.transform, "Arrow1"), Part<Image>(shop.transform, "Arrow2"), Part<Image>(shop.transform, "Arrow3") };
 		shop.cashBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Cash;
 		shop.fuelBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Fuel;
 		shop.energyBar.AddComponent<GUIValueContainer>().valueItem = GUIValueContainer.ValueItem.Energy;
 		purchases.bundleScroller.SetParent(shop.shopOffer.transform, false);
+
+		// The packs of the shop's sections, under its AnimationHandle: each section's _0 pack for a
+		// rewarded ad, the store's coin, cash and fuel products, the energy packs for coins. A title is
+		// what the pack grants, where the code says it (UnityAdsManager, PurchaseManager, BuyEnergy).
+		Transform handle = shop.transform.Find("AnimationHandle");
+		foreach (GameObject section in new[] { shop.shopCoin, shop.shopCash, shop.shopFuel, shop.shopEnergy })
+			section.transform.SetParent(handle, false);
+		string[] coins = { "50", "12000", "33000", "72000", "150000", "500000", "1250000" };
+		string[] cash = { "1", "100", "300", "700", "1500", "5000", "12500" };
+		string[] fuel = { "0", "1", "6", "7", "5" };
+		string[] energy = { "2", "5", "15", "30", "50", "80" };
+		string[] energyPrices = { null, "5500", "15000", "25000", "37500", "50000" };
+		for (int i = 0; i < coins.Length; i++)
+			ShopEntry(shop.shopCoin, "coin_" + i, coins[i], null, i > 0, shop.BuyCoin);
+		for (int i = 0; i < cash.Length; i++)
+			ShopEntry(shop.shopCash, "buck_" + i, cash[i], null, i > 0, shop.BuyCash);
+		for (int i = 0; i < fuel.Length; i++)
+			ShopEntry(shop.shopFuel, "fuel_" + fuel[i], i == 0 ? "2" : null, null, i > 0, shop.BuyFuel);
+		for (int i = 0; i < energy.Length; i++)
+			ShopEntry(shop.shopEnergy, i.ToString(), energy[i], energyPrices[i], false, shop.BuyEnergy);
+		shop.fuelAdElement = shop.shopFuel.transform.Find("ShopEntry_fuel_0").gameObject;
+		shop.adElements = new[] { shop.shopCoin.transform.Find("ShopEntry_coin_0").gameObject, shop.shopCash.transform.Find("ShopEntry_buck_0").gameObject,
+			shop.fuelAdElement, shop.shopEnergy.transform.Find("ShopEntry_0").gameObject };
 
 		// Prefabs: the instant offer page (an info page: sized by its LayoutElement), the bubble pages
 		// and the bubbles.
@@ -154,6 +180,16 @@ public static class FirstScene
 	// the tournament ladder's podium (its first three rows).
 	static void LinkOnline(GameManager.GUIElements gui)
 	{
+		// The labels on what they name: the empty list's note, the rematch and Facebook buttons, the
+		// ladder's week, result and next-week groups.
+		Label(gui.challengeView.noChallengesText, gui.challengeView.textNoChallenges);
+		Label(gui.challengeDetailView.buttonRematch, gui.challengeDetailView.textRematch);
+		Label(gui.friendListView.FBInviteButton, gui.friendListView.textInvite);
+		Label(gui.friendListView.FBConnectButton, gui.friendListView.textLogin, gui.friendListView.textLoginPrize);
+		GUIScreenTournamentLadder ladderView = gui.tournamentLadderView;
+		Label(ladderView.tournamentCurrentGroup, ladderView.currentTour, ladderView.currentTime);
+		Label(ladderView.tournamentResultGroup, ladderView.resultTour);
+		Label(ladderView.tournamentNextGroup, ladderView.resultTime);
 		for (int i = 1; i <= 10; i++)
 			Part<ENTRYChallengeBet>(gui.challengeView.ficheList, "Bet" + i);
 		gui.challengeDetailView.pageManager.availablePages = new[] { Part<PAGEChallengeMain>(prefabs, "Page_ChallengeMain").gameObject };
@@ -170,6 +206,12 @@ public static class FirstScene
 	// its LayoutElement, as every page) shows the prize on a page of its own.
 	static void LinkMenus(GameManager.GUIElements gui)
 	{
+		// The labels on the buttons they name: the pause panel's, the age popup's OK, the main menu's
+		// Facebook login bubble.
+		Label(gui.pauseView.restartButton, gui.pauseView.textRestart);
+		Label(gui.pauseView.exitButton, gui.pauseView.textExit);
+		Label(gui.agePopup.buttonObject, gui.agePopup.buttonText);
+		Label(gui.scrollerMainMenu.fbBubbleGroupLogin, gui.scrollerMainMenu.textLogin, gui.scrollerMainMenu.textLoginPrize);
 		GUIInfo info = gui.infoView;
 		info.scroller.SetParent(info.scrollRect.transform, false);
 		info.scrollRect.gameObject.AddComponent<GUISnapScroller>().group = info.scroller;
@@ -177,6 +219,20 @@ public static class FirstScene
 		levelUp.gameObject.AddComponent<LayoutElement>();
 		levelUp.pageManager.availablePages = new[] { Part<PAGESingleLevelPrize>(prefabs, "Page_SingleLevelPrize").gameObject };
 		info.pageLevelUp = levelUp.gameObject;
+	}
+
+	// A pack: a tap on it shows its confirm button, a second one within 2 s buys it. The _0 packs play
+	// a rewarded ad; in-app ones take their price from the store.
+	static void ShopEntry(GameObject section, string id, string title, string price, bool inApp, UnityEngine.Events.UnityAction<string> buy)
+	{
+		GUIShopEntry entry = Part<GUIShopEntry>(section.transform, "ShopEntry_" + id);
+		entry.id = id;
+		entry.title = title;
+		entry.price = price;
+		entry.inAppPurchase = inApp;
+		entry.buyWithAd = !inApp && price == null;
+		entry.buttonAction.AddListener(delegate { buy(id); });
+		entry.gameObject.AddComponent<Button>().onClick.AddListener(entry.PressThis);
 	}
 
 	// The lists ask their children for components they may not have: an unlock bubble holds what it
@@ -189,6 +245,13 @@ public static class FirstScene
 		bubble.gameObject.AddComponent<LayoutElement>();
 		bubble.gameObject.isPlaceholder = false;
 		bubble.transform.SetParent(list.transform, false);
+	}
+
+	// A label sits on the object it names, so it shows and hides with it.
+	static void Label(GameObject owner, params Text[] labels)
+	{
+		foreach (Text label in labels)
+			label.transform.SetParent(owner.transform, false);
 	}
 
 	static T Part<T>(Transform owner, string name) where T : Component

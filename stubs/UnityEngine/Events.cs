@@ -5,11 +5,12 @@ using System.Collections.Generic;
 namespace UnityEngine.Events
 {
 	public delegate void UnityAction();
+	public delegate void UnityAction<T0>(T0 arg0);
 
 	[Serializable]
 	public abstract class UnityEventBase
 	{
-		internal readonly List<UnityAction> listeners = new List<UnityAction>();
+		internal readonly List<Delegate> listeners = new List<Delegate>();
 
 		public void RemoveAllListeners() { listeners.Clear(); }
 	}
@@ -24,6 +25,18 @@ namespace UnityEngine.Events
 		{
 			foreach (UnityAction call in listeners.ToArray())
 				call();
+		}
+	}
+
+	[Serializable]
+	public class UnityEvent<T0> : UnityEventBase
+	{
+		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (UnityAction<T0> call in listeners.ToArray())
+				call(arg0);
 		}
 	}
 }

@@ -45,7 +45,8 @@ namespace UnityEngine
 
 		public static int GetInt(string key) { return Prefs.ints.TryGetValue(key, out int v) ? v : 0; }
 		public static float GetFloat(string key) { return Prefs.floats.TryGetValue(key, out float v) ? v : 0f; }
-		public static string GetString(string key) { return Prefs.strings.TryGetValue(key, out string v) ? v : ""; }
+		public static string GetString(string key) { return GetString(key, ""); }
+		public static string GetString(string key, string defaultValue) { return Prefs.strings.TryGetValue(key, out string v) ? v : defaultValue; }
 
 		public static bool HasKey(string key)
 		{

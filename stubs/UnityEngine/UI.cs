@@ -86,9 +86,26 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable
 	{
-		string value = "";
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string> { }
 
-		public string text { get { return value; } set { this.value = value ?? ""; } }
+		string value = "";
+		// Serialized as in Unity, so a scene (here the host) wires it.
+		[SerializeField] Text m_TextComponent;
+		readonly SubmitEvent endEdit = new SubmitEvent();
+
+		// Shown in its text component as it changes.
+		public string text
+		{
+			get { return value; }
+			set
+			{
+				this.value = value ?? "";
+				if (m_TextComponent != null) m_TextComponent.text = this.value;
+			}
+		}
+		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
+		public SubmitEvent onEndEdit { get { return endEdit; } }
 
 		public void ActivateInputField() { }
 	}

@@ -48,16 +48,17 @@ public class BootTests
 	}
 
 	[Fact]
-	public void FirstRunAsksTheAgeAndRefusesAnEmptyOne()
+	public void FirstRunAsksTheAgeKeepsItInRangeAndRefusesAnEmptyOne()
 	{
 		string output = GameRun.Run(GameRun.NewPlayer(),
 			"wait 5\ntap GUIIntro PressStart\nwait 2\npress GUIAgePopup button\nwait 1\nshow GUIAgePopup\npref user_age\n" +
-			"type GUIAgePopup inputField 30\npress GUIAgePopup button\nwait 2\nshow GUIAgePopup\npref user_age\nshow GUIInfo");
+			"type GUIAgePopup inputField 3\nshow GUIAgePopup\ntype GUIAgePopup inputField 120\nwait 1\npress GUIAgePopup button\nwait 2\nshow GUIAgePopup\npref user_age\nshow GUIInfo");
 		GameRun.AssertInOrder(output,
 			"questionText: How old are you?",
 			"user_age = (none)",
+			"ageText: 5",
 			"GUIAgePopup is hidden",
-			"user_age = 30",
+			"user_age = 99",
 			"upperText: Welcome! Let's learn to race.");
 	}
 }

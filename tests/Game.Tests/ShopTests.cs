@@ -23,19 +23,28 @@ static class Economy
 public class ShopTests
 {
 	[Fact]
-	public void ShopSectionsAndEnergyBoughtWithCoins()
+	public void ShopSectionsListTheirPacksAndAPackIsBoughtWithASecondTap()
 	{
+		// A tap on a pack shows its confirm button, the second buys: energy for coins; a pack for too
+		// few coins opens the coin section; a coin pack goes to the store, which declines it.
+		string energy = "press GUIScreenShop shopEnergy/ShopEntry_";
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_coins", 6000 }, { "user_energy", 2 } }), Economy.ToMenu
 			+ "tap GUIBarBottom SelectShop\nwait 1\ntap GUIScreenShop SelectOfferShop\nwait 1\nshow GUIScreenShop\ntap GUIScreenShop SelectMainShop\nwait 1\n"
-			+ "tap GUIScreenShop SelectEnergyShop\nwait 1\nshow GUIScreenShop\ntap GUIScreenShop BuyEnergy 1\nwait 3\npref user_energy\npref user_coins\nshow GUIScreenShop");
+			+ "tap GUIScreenShop SelectEnergyShop\nwait 1\nshow GUIScreenShop\n" + energy + "1\n" + energy + "1\nwait 3\npref user_energy\npref user_coins\nshow GUIScreenShop\n"
+			+ energy + "2\n" + energy + "2\nwait 2\nshow GUIScreenShop\npress GUIScreenShop shopCoin/ShopEntry_coin_1\npress GUIScreenShop shopCoin/ShopEntry_coin_1\nwait 2\npref user_coins");
 		// The offer section holds the day's bundles (shown once of three times); the energy one not.
 		Assert.Single(GameRun.Lines(output, "title: Sparrow Pack (S)"));
+		Assert.Contains("titleText: 5\npriceText: 5500\n", output.Replace("\r", ""));
+		Assert.Contains("titleText: 80\npriceText: 50000\n", output.Replace("\r", ""));
 		Assert.Contains("Analytics event: Purchase / Energy 1", output);
 		Assert.Contains("user_energy = 7", output);
-		Assert.Contains("user_coins = 500", output);
 		// The bars count to the new values.
 		Assert.Contains("valueText: 500", output);
 		Assert.Contains("valueText: 7", output);
+		// The coin section: no price from the store here, so none is shown.
+		Assert.Contains("titleText: 12000\npriceText: -\n", output.Replace("\r", ""));
+		GameRun.AssertInOrder(output, "[Shop] Attempting to purchase product id 'coin_1'...", "[Shop] Purchase failed. PaymentDeclined");
+		Assert.Equal(new[] { "user_coins = 500", "user_coins = 500" }, GameRun.Lines(output, "user_coins ="));
 	}
 
 	[Fact]
