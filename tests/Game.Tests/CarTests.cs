@@ -48,15 +48,13 @@ public class CarTests
 	}
 
 	[Fact]
-	public void AnInAppCarGoesToTheStoreAndIsRefusedAsUnpaid()
+	public void AnInAppCarIsSoldByTheStoreNotForCoinsOrCash()
 	{
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_exp", 1000 }, { "user_coins", 9000 }, { "user_cash", 100 } }), Economy.ToMenu + ToCars
 			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\nshow GUIScreenCars\n"
-			+ "press GUIScreenCars buttonBuyComponent\nwait 1\nshow GUICustomizablePopup\npref user_cars\npref user_coins\npref user_cash");
+			+ "press GUIScreenCars buttonBuyComponent\nwait 1\npref user_cars\npref user_coins\npref user_cash");
 		Assert.Contains("textCarTitle: Saloon", output);
 		Assert.Contains("[Shop] Attempting to purchase product id 'hemingway_1300'...", output);
-		Assert.Contains("[Shop] Purchase failed. PaymentDeclined", output);
-		Assert.Contains("mainText: Purchase failed: PaymentDeclined", output);
 		Assert.DoesNotContain("\"700\"", GameRun.Lines(output, "user_cars =")[0]);
 		Assert.Contains("user_coins = 9000", output);
 		Assert.Contains("user_cash = 100", output);

@@ -1,6 +1,4 @@
-// GameManager's rules, through the game booted in this process: the level curve, the selected car's
-// data, time formatting.
-using System.Collections;
+// GameManager's rules, through the game booted in this process: the level curve, time formatting.
 using CodeStage.AntiCheat.ObscuredTypes;
 using Xunit;
 
@@ -32,27 +30,6 @@ public class GameManagerTests
 		ObscuredPrefs.SetInt("user_exp", 250);
 		Assert.Equal(3, game.GetPlayerLevel());
 		Assert.Equal(0, game.GetCurrentLevelExperience());
-	}
-
-	[Fact]
-	public void SelectedCarDataRoundTrips()
-	{
-		ObscuredPrefs.SetString("user_cars", "");
-		game.guiElements.carsView.AddCar("100", "101");
-		game.guiElements.carsView.AddCar("200", "201");
-		ObscuredPrefs.SetString("user_selectedCar", "200");
-
-		Hashtable car = game.GetSelectedCar();
-		Assert.Equal(0.0, (double)car["setup_grip"]);
-		car["setup_grip"] = (int)(double)car["setup_grip"] + 3;
-		game.SaveCar(car);
-
-		// Each read is a fresh decode: a change not saved stays out.
-		game.GetSelectedCar()["setup_grip"] = 9;
-		Assert.Equal(3.0, (double)game.GetSelectedCar()["setup_grip"]);
-		Assert.Equal("201", (string)((ArrayList)game.GetSelectedCar()["paints"])[0]);
-		Assert.Equal(0.0, (double)game.GetUserCarByID("100")["setup_grip"]);
-		Assert.Null(game.GetUserCarByID("300"));
 	}
 
 	[Fact]

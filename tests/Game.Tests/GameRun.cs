@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public static class GameRun
@@ -34,8 +35,9 @@ public static class GameRun
 		return data;
 	}
 
-	// The host's standard output for these commands (a quit is added).
-	public static string Run(string data, string commands, string server = null)
+	// The host's standard output for these commands (a quit is added). The run fails on an exception,
+	// from a command or logged by the engine, unless its line holds one of the expected texts.
+	public static string Run(string data, string commands, string server = null, params string[] expectedExceptions)
 	{
 		ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + Path.Combine(folder, "Host.dll") + "\"")
 		{
@@ -58,7 +60,10 @@ public static class GameRun
 			string output = host.StandardOutput.ReadToEnd();
 			if (!host.WaitForExit(120000))
 				host.Kill();
-			return output + error.Result;
+			output += error.Result;
+			foreach (Match thrown in Regex.Matches(output, @"^(Exception|Error): \w+Exception: .*$", RegexOptions.Multiline))
+				Assert.True(expectedExceptions.Any(text => thrown.Value.Contains(text)), "Unexpected " + thrown.Value);
+			return output;
 		}
 	}
 

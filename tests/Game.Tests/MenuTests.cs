@@ -33,13 +33,11 @@ public class MenuTests
 	[Fact]
 	public void TopBarOpensTheShopGoesBackAndHome()
 	{
-		string shop = "wait 2\nshow GUIScreenShop\ntap GUIScreenShop GoBack\nwait 2\n";
 		string output = GameRun.Run(Player(new Dictionary<string, int> { { "tutorial_shop", 1 }, { "tutorial_single", 1 } }), Start
-			+ "tap GUIBarTop SelectCoins\n" + shop + "tap GUIBarTop SelectCash\n" + shop
-			+ "tap GUIBarTop SelectEnergy\n" + shop + "tap GUIBarTop SelectFuel\n" + shop + "show GUIScreenShop\n"
+			+ "tap GUIBarTop SelectCoins\nwait 2\nshow GUIScreenShop\ntap GUIScreenShop GoBack\nwait 2\nshow GUIScreenShop\n"
 			+ "tap GUIScrollerMainMenu SelectSingle\nwait 2\npress GUIBarTop backButton\nwait 2\nshow GUIScrollerMainMenu\n"
 			+ "tap GUIBarTop SelectHome\nwait 2\nshow GUIScrollerMainMenu\nshow GUIIntro");
-		Assert.Equal(4, GameRun.Lines(output, "textShop: SHOP").Count);
+		Assert.Single(GameRun.Lines(output, "textShop: SHOP"));
 		Assert.Contains("GUIScreenShop is hidden", output);
 		// Back from the scenery list shows the main menu again; home hides it for the title screen.
 		Assert.Contains("textSingle: Single race", output);

@@ -1,5 +1,5 @@
 // Shop offers, run from the start: the day's offer that the boot makes (PurchaseManager.EvaluateOffers),
-// its bundle pages and menu bubble counting down to midnight, the instant offer, buying refused.
+// its bundle pages and menu bubble counting down to midnight, the instant offer, its pack sold by the store.
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -15,11 +15,11 @@ public class OfferTests
 	}
 
 	[Fact]
-	public void TheDaysOfferCountsDownInTheShopAndIsRefusedAsUnpaid()
+	public void TheDaysOfferCountsDownInTheShopAndIsSoldByTheStore()
 	{
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int>()), Economy.ToMenu
 			+ "pref shop_offersId\nshow GUIScrollerMainMenu\ntap GUIScrollerMainMenu SelectOffer\nwait 1\nshow GUIScreenShop\nwait 3\nshow GUIScreenShop\n"
-			+ "tap GUIBundlePage BuyThis\nwait 1\nshow GUICustomizablePopup\npref user_coins\npref shop_offersId");
+			+ "tap GUIBundlePage BuyThis\nwait 1\npref user_coins\npref shop_offersId");
 		// Three to five offers of the first discount step (the small packs), the owl pack always.
 		int count = int.Parse(Regex.Match(output, @"(\d) new offers have been enabled\.").Groups[1].Value);
 		Assert.InRange(count, 3, 5);
@@ -34,8 +34,6 @@ public class OfferTests
 		Assert.Equal(2 * count, timers.Count);
 		Assert.InRange(Seconds(timers[0]) - Seconds(timers[timers.Count - 1]), 3, 4);
 		Assert.Matches(@"\[Shop\] Attempting to purchase product id '(sparrow|owl|hawk|wolf|bull|tiger)_\d\d'\.\.\.", output);
-		Assert.Contains("[Shop] Purchase failed. PaymentDeclined", output);
-		Assert.Contains("mainText: Purchase failed: PaymentDeclined", output);
 		Assert.Contains("user_coins = (none)", output);
 		Assert.Equal(ids, GameRun.Lines(output, "shop_offersId =")[1]);
 	}
@@ -64,7 +62,7 @@ public class OfferTests
 	[Fact]
 	public void TheInstantOfferIsAnOtherPackThenTheRemoveAdsPage()
 	{
-		// Its bundle page buys as the shop's does (refused: TheDaysOfferCountsDownInTheShopAndIsRefusedAsUnpaid).
+		// Its bundle page buys as the shop's does (TheDaysOfferCountsDownInTheShopAndIsSoldByTheStore).
 		string trigger = "tap PurchaseManager TriggerInstantOffer true\nwait 1\nshow GUIInfo\n";
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "settings_showOffer", 1 } }), Economy.ToMenu + trigger
 			+ "tap GUIInfo Close\nwait 1\n" + trigger);

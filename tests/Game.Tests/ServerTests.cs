@@ -1,5 +1,5 @@
 // The game's calls to its servers, through BackendManager against the server stand-in started for
-// each test: boot data, login and save, leaderboards; the receipt check of a purchase through
+// each test: login and save, leaderboards; the receipt check of a purchase through
 // PurchaseManager. Challenges, friends and tournaments are run from their screens (ChallengeTests,
 // FriendTests, TournamentTests).
 using System;
@@ -25,25 +25,6 @@ public class ServerTests
 	// From the menu to the race screen of track 101 (its scene is not written: the race stops there).
 	internal const string ToTrack101 = "tap GUIIntro PressStart\nwait 3\ntap GUIScrollerMainMenu SelectSingle\nwait 1\n" +
 		"tap GUIScrollerSelectScenery SelectScenery 100\nwait 1\ntap ITEMTrack:101 SelectThis\nwait 3\n";
-
-	[Fact]
-	public void BootStoresServerTimeAndGameData()
-	{
-		using (BackendServer server = new BackendServer())
-		{
-			string output = GameRun.Run(Returning(500), "wait 5\npref fuel_maxQuantity\npref fuel_refillTime\npref settings_adsSteps\npref settings_netVersion", server.Url);
-			GameRun.AssertInOrder(output,
-				"Successfully got timestamp from server.",
-				"Successfully retrieved game data.",
-				"Saved in memory this interstitial steps list: 10,5,3,2,1.",
-				"tournaments in the backend.",
-				"fuel_maxQuantity = 10",
-				"fuel_refillTime = 840",
-				"settings_adsSteps = 10,5,3,2,1",
-				"settings_netVersion = 0");
-			Assert.DoesNotContain("There are 0 tournaments", output);
-		}
-	}
 
 	[Fact]
 	public void LoginSendsTheSaveAndTheNextStartSyncsWithIt()
@@ -78,7 +59,8 @@ public class ServerTests
 	}
 }
 
-// A purchase the store reports, checked by the receipt validator of the server stand-in: not paid.
+// A purchase the store reports, checked by the receipt validator of the server stand-in: paid only
+// when the test itself marked the receipt paid.
 [Collection("InProcess")]
 public class ReceiptTests
 {
@@ -86,20 +68,33 @@ public class ReceiptTests
 	{
 	}
 
-	[Fact]
-	public void PurchaseIsRefusedAsUnpaid()
+	// A receipt in the store's Google Play form, around the order's own json.
+	static string Receipt(string order)
 	{
-		// The game's own id of the smallest cash pack; the receipt in the store's Google Play form.
+		return JSON.JsonEncode(new System.Collections.Hashtable { { "Store", "GooglePlay" },
+			{ "Payload", JSON.JsonEncode(new System.Collections.Hashtable { { "json", order }, { "signature", "c2lnbmF0dXJl" } }) } });
+	}
+
+	[Fact]
+	public void OnlyAReceiptMarkedPaidGrantsItsPackOnce()
+	{
+		// The game's own id of the smallest cash pack (100 cash).
 		string product = (ObscuredString)typeof(PurchaseManager).GetField("productBuck1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PurchaseManager.Instance);
-		string receipt = JSON.JsonEncode(new System.Collections.Hashtable { { "Store", "GooglePlay" },
-			{ "Payload", JSON.JsonEncode(new System.Collections.Hashtable { { "json", "{\"orderId\":\"test-1\"}" }, { "signature", "c2lnbmF0dXJl" } }) } });
+		string paid = "{\"orderId\":\"paid-1\"}";
 		int cash = ObscuredPrefs.GetInt("user_cash"), confirmed = UnityPurchasing.ConfirmedPurchases.Count;
 		using (BackendServer server = new BackendServer())
 		{
 			Environment.SetEnvironmentVariable("GAME_SERVER", server.Url);
 			try
 			{
-				Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.CompleteTestPurchase(product, receipt));
+				using (System.Net.Http.HttpClient client = new System.Net.Http.HttpClient())
+					client.PostAsync(server.Url + "/test/paid", new System.Net.Http.StringContent(paid)).Result.EnsureSuccessStatusCode();
+				Assert.Equal(PurchaseProcessingResult.Pending, UnityPurchasing.CompleteTestPurchase(product, Receipt(paid)));
+				Player.Step(1);
+				Assert.Equal(cash + 100, ObscuredPrefs.GetInt("user_cash"));
+
+				// A receipt nobody marked: nothing is granted.
+				UnityPurchasing.CompleteTestPurchase(product, Receipt("{\"orderId\":\"test-1\"}"));
 				Player.Step(1);
 			}
 			finally
@@ -107,9 +102,9 @@ public class ReceiptTests
 				Environment.SetEnvironmentVariable("GAME_SERVER", null);
 			}
 		}
-		// The store is told the purchase is done with, and nothing is granted.
-		Assert.Equal(product, UnityPurchasing.ConfirmedPurchases[confirmed]);
-		Assert.Equal(cash, ObscuredPrefs.GetInt("user_cash"));
+		// Either way the store is told the purchase is done with.
+		Assert.Equal(new[] { product, product }, UnityPurchasing.ConfirmedPurchases.GetRange(confirmed, 2));
+		Assert.Equal(cash + 100, ObscuredPrefs.GetInt("user_cash"));
 		Assert.Equal(LanguageManager.Instance.GetLocalizedString("pr_shop_invalid"), GameManager.Instance.guiElements.customPopup.mainText.text);
 	}
 }

@@ -1,5 +1,5 @@
-// The shop, run from the start: its sections and energy, the slot machine, packs for real money
-// refused by the billing stand-in, rewarded ads with no ad, and the fuel its bar shows.
+// The shop, run from the start: its sections and packs, the slot machine, a pack for real money
+// declined by the store stand-in, rewarded ads with no ad, and the fuel its bar shows.
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -26,12 +26,12 @@ public class ShopTests
 	public void ShopSectionsListTheirPacksAndAPackIsBoughtWithASecondTap()
 	{
 		// A tap on a pack shows its confirm button, the second buys: energy for coins; a pack for too
-		// few coins opens the coin section; a coin pack goes to the store, which declines it.
+		// few coins opens the coin section.
 		string energy = "press GUIScreenShop shopEnergy/ShopEntry_";
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_coins", 6000 }, { "user_energy", 2 } }), Economy.ToMenu
 			+ "tap GUIBarBottom SelectShop\nwait 1\ntap GUIScreenShop SelectOfferShop\nwait 1\nshow GUIScreenShop\ntap GUIScreenShop SelectMainShop\nwait 1\n"
 			+ "tap GUIScreenShop SelectEnergyShop\nwait 1\nshow GUIScreenShop\n" + energy + "1\n" + energy + "1\nwait 3\npref user_energy\npref user_coins\nshow GUIScreenShop\n"
-			+ energy + "2\n" + energy + "2\nwait 2\nshow GUIScreenShop\npress GUIScreenShop shopCoin/ShopEntry_coin_1\npress GUIScreenShop shopCoin/ShopEntry_coin_1\nwait 2\npref user_coins");
+			+ energy + "2\n" + energy + "2\nwait 2\nshow GUIScreenShop\npref user_coins");
 		// The offer section holds the day's bundles (shown once of three times); the energy one not.
 		Assert.Single(GameRun.Lines(output, "title: Sparrow Pack (S)"));
 		Assert.Contains("titleText: 5\npriceText: 5500\n", output.Replace("\r", ""));
@@ -43,7 +43,6 @@ public class ShopTests
 		Assert.Contains("valueText: 7", output);
 		// The coin section: no price from the store here, so none is shown.
 		Assert.Contains("titleText: 12000\npriceText: -\n", output.Replace("\r", ""));
-		GameRun.AssertInOrder(output, "[Shop] Attempting to purchase product id 'coin_1'...", "[Shop] Purchase failed. PaymentDeclined");
 		Assert.Equal(new[] { "user_coins = 500", "user_coins = 500" }, GameRun.Lines(output, "user_coins ="));
 	}
 
@@ -94,19 +93,14 @@ public class ShopTests
 	}
 
 	[Fact]
-	public void PacksForRealMoneyAreRefusedAsUnpaid()
+	public void TheStoreDeclinesAPackForRealMoneyAndNoReceiptIsChecked()
 	{
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_coins", 100 } }), Economy.ToMenu
-			+ "tap GUIBarBottom SelectShop\nwait 1\ntap GUIScreenShop BuyCoin coin_1\nwait 1\nshow GUICustomizablePopup\ntap GUIScreenShop BuyCash buck_2\nwait 1\n"
-			+ "tap GUIScreenShop BuyFuel fuel_6\nwait 1\ntap GUIScreenShop BuyRemoveAds\nwait 1\npref user_coins\npref user_cash\npref user_fuelPacks\npref user_removeAds");
-		foreach (string id in new[] { "coin_1", "buck_2", "fuel_6", "remove_ads" })
-			Assert.Contains("[Shop] Attempting to purchase product id '" + id + "'...", output);
-		Assert.Equal(4, GameRun.Lines(output, "[Shop] Purchase failed. PaymentDeclined").Count);
-		Assert.Contains("mainText: Purchase failed: PaymentDeclined", output);
+			+ "tap GUIBarBottom SelectShop\nwait 1\ntap GUIScreenShop SelectCoinsShop\nwait 1\npress GUIScreenShop shopCoin/ShopEntry_coin_1\npress GUIScreenShop shopCoin/ShopEntry_coin_1\n"
+			+ "wait 1\nshow GUICustomizablePopup\npref user_coins");
+		GameRun.AssertInOrder(output, "[Shop] Attempting to purchase product id 'coin_1'...", "[Shop] Purchase failed. PaymentDeclined", "mainText: Purchase failed: PaymentDeclined");
+		Assert.DoesNotContain("Now checking if receipt is valid", output);
 		Assert.Contains("user_coins = 100", output);
-		Assert.Contains("user_cash = (none)", output);
-		Assert.Contains("user_fuelPacks = (none)", output);
-		Assert.Contains("user_removeAds = (none)", output);
 	}
 
 	[Fact]

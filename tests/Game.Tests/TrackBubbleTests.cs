@@ -1,5 +1,5 @@
 // The track bubble's lock, on the tracks the booted game built (SceneryTrackList): a track opens once
-// the track before it has stars, or when its tracks were bought open.
+// the track before it has stars (all sceneries bought open: SceneryTests).
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
@@ -37,18 +37,5 @@ public class TrackBubbleTests
 		second.PrepareBubble();
 		Assert.False(second.locked);
 		Assert.Equal(Color.white, second.bubbleBG.color);
-	}
-
-	[Fact]
-	public void AllSceneriesBoughtOpenTheirTracksWithoutStars()
-	{
-		ITEMTrack track = Track("202");
-		track.PrepareBubble();
-		Assert.True(track.locked);
-
-		// ITEMUnlock in Sceneries mode (one scenery's tracks bought: SceneryTests).
-		ObscuredPrefs.SetInt("scn_all_unlocked", 1);
-		track.PrepareBubble();
-		Assert.False(track.locked);
 	}
 }
