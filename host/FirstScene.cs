@@ -7,6 +7,7 @@ using System.IO;
 using System.Reflection;
 using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static class FirstScene
@@ -90,20 +91,20 @@ public static class FirstScene
 
 		// The cars screen's labels are on the buttons and bar they name.
 		GUIScreenCars cars = gui.carsView;
-		cars.textUse.transform.SetParent(cars.buttonUse.transform, false);
-		cars.textSelected.transform.SetParent(cars.buttonSelected.transform, false);
-		cars.textLocked.transform.SetParent(cars.buttonLocked.transform, false);
-		cars.textPriceButton.transform.SetParent(cars.buttonPrice.transform, false);
-		cars.textOrPurchase.transform.SetParent(cars.orPurchaseStatusBar.transform, false);
+		Label(cars.buttonUse, cars.textUse);
+		Label(cars.buttonSelected, cars.textSelected);
+		Label(cars.buttonLocked, cars.textLocked);
+		Label(cars.buttonPrice, cars.textPriceButton);
+		Label(cars.orPurchaseStatusBar, cars.textOrPurchase);
 		Label(cars.buttonBuy, cars.textBuy);
 
 		// Each repair cost of the garage shows in its group, hidden once the part is full.
 		GUIScreenGarage garage = gui.garageView;
-		garage.gripCostText.transform.SetParent(garage.gripCostGroup.transform, false);
-		garage.suspCostText.transform.SetParent(garage.suspCostGroup.transform, false);
-		garage.brakeCostText.transform.SetParent(garage.brakeCostGroup.transform, false);
-		garage.accelCostText.transform.SetParent(garage.accelCostGroup.transform, false);
-		garage.speedCostText.transform.SetParent(garage.speedCostGroup.transform, false);
+		Label(garage.gripCostGroup, garage.gripCostText);
+		Label(garage.suspCostGroup, garage.suspCostText);
+		Label(garage.brakeCostGroup, garage.brakeCostText);
+		Label(garage.accelCostGroup, garage.accelCostText);
+		Label(garage.speedCostGroup, garage.speedCostText);
 
 		// The slot machine's three pull arrows; a value bar each for cash, fuel and energy (coins are
 		// the default); the offer bundles are pages of the shop's offer section.
@@ -223,7 +224,7 @@ public static class FirstScene
 
 	// A pack: a tap on it shows its confirm button, a second one within 2 s buys it. The _0 packs play
 	// a rewarded ad; in-app ones take their price from the store.
-	static void ShopEntry(GameObject section, string id, string title, string price, bool inApp, UnityEngine.Events.UnityAction<string> buy)
+	static void ShopEntry(GameObject section, string id, string title, string price, bool inApp, UnityAction<string> buy)
 	{
 		GUIShopEntry entry = Part<GUIShopEntry>(section.transform, "ShopEntry_" + id);
 		entry.id = id;
