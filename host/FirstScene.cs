@@ -97,6 +97,8 @@ public static class FirstScene
 		Label(cars.buttonPrice, cars.textPriceButton);
 		Label(cars.orPurchaseStatusBar, cars.textOrPurchase);
 		Label(cars.buttonBuy, cars.textBuy);
+		// The buy button that a tap on the price shows holds the Button its purchase listens on.
+		cars.buttonBuyComponent.transform.SetParent(cars.buttonBuy.transform, false);
 
 		// Each repair cost of the garage shows in its group, hidden once the part is full.
 		GUIScreenGarage garage = gui.garageView;

@@ -82,12 +82,14 @@ public class GUIAgePopup : MonoBehaviour {
 			return;
 		}
 
-		// Keeps the typed age within 5..99: 3 becomes 5, 120 becomes 99.
-		if (int.Parse(inputField.text) < 5) {
+		// Keeps the typed age within 5..99: 3 becomes 5, 120 becomes 99, a lone sign 5.
+		int age;
+		int.TryParse(inputField.text, out age);
+		if (age < 5) {
 			inputField.text = "5";
 		}
 
-		if (int.Parse(inputField.text) > 99) {
+		if (age > 99) {
 			inputField.text = "99";
 		}
 	}

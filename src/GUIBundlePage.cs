@@ -47,9 +47,7 @@ public class GUIBundlePage : MonoBehaviour {
 
     public void Init(){
 
-        // An instant offer gets past this check even with a null offer, and the offer fields read
-        // below then throw.
-        if (offer == null && !isInstantOffer){
+        if (offer == null){
             GameManager.Instance.Log("No offer set in a  page.");
             return;
         }

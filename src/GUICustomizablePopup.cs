@@ -158,7 +158,7 @@ public class GUICustomizablePopup : MonoBehaviour
     {
         if (!animationHandle.activeSelf) return;
 
-        waitingForUserResponse = true;
+        waitingForUserResponse = false;
 
         leftButton.onClick.RemoveAllListeners();
         centerButton.onClick.RemoveAllListeners();
@@ -181,7 +181,7 @@ public class GUICustomizablePopup : MonoBehaviour
 
     public void FadeOut()
     {
-        waitingForUserResponse = true;
+        waitingForUserResponse = false;
 
         leftButton.onClick.RemoveAllListeners();
         centerButton.onClick.RemoveAllListeners();

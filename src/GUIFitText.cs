@@ -36,14 +36,14 @@ public class GUIFitText : MonoBehaviour {
 		// Grows by 3 only while both sides are under 80% of the parent.
 		if(myRect.rect.width < parentRect.rect.width*0.8f) {
 			if(myRect.rect.height < parentRect.rect.height*0.8f) {
-				myText.fontSize = Mathf.Clamp(myText.fontSize+3, minSize, maxSize+1);
+				myText.fontSize = Mathf.Clamp(myText.fontSize+3, minSize, maxSize);
 			}
 		}
 
 		// Shrinks by 3 when either side exceeds the parent; the 80–100% band holds the size
 		// steady.
 		if(myRect.rect.width > parentRect.rect.width || myRect.rect.height > parentRect.rect.height) {
-			myText.fontSize = Mathf.Clamp(myText.fontSize-3, minSize, maxSize+1);
+			myText.fontSize = Mathf.Clamp(myText.fontSize-3, minSize, maxSize);
 		}
 	}
 }

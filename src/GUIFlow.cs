@@ -22,9 +22,8 @@ public class GUIFlow : MonoBehaviour{
     /// </summary>
     public void Flow(GUIValueContainer.ValueItem item, RectTransform fromTransform, RectTransform toTransform, float scale, int quantity, FlowType type, float time, GUIAnimator animator){
 
-        // StopCoroutine by name only stops coroutines started by name. These are started from an
-        // IEnumerator, so earlier flows are not stopped.
-        StopCoroutine("DoFlow");
+        // An earlier flow stops: DoFlow is this component's only coroutine.
+        StopAllCoroutines();
         StartCoroutine(DoFlow(item,
                               Vector2.zero,
                               new Vector2(fromTransform.position.x, fromTransform.position.y),
@@ -40,7 +39,7 @@ public class GUIFlow : MonoBehaviour{
 
     public void Emit(GUIValueContainer.ValueItem item, RectTransform point, float scale, int quantity, EmitType type, float time, GUIAnimator animator){
 
-        StopCoroutine("DoFlow");
+        StopAllCoroutines();
         StartCoroutine(DoFlow(item,
                               point.position,
                               Vector2.zero,

@@ -28,6 +28,7 @@ public class GUIItemPageManager : MonoBehaviour {
 	
 	public GameObject LoadFirstPage(string pageName){
 		
+		CancelInvoke("UpdateScrolling");
 		// Destroy is deferred, so the old children stay in the hierarchy until the frame ends.
 		if (this.transform.childCount > 0){
 			

@@ -28,6 +28,7 @@ public class GUILoadingStripe : MonoBehaviour {
 
 	public void FadeOutLeft()
     {
+        StopAllCoroutines();
         // Holds the stripe still during the random 0 to 0.2 s realtime delay. The slide starts
         // from where it is now.
         move = false;
@@ -48,6 +49,7 @@ public class GUILoadingStripe : MonoBehaviour {
 
 	public void FadeOutRight()
     {
+        StopAllCoroutines();
         move = false;
         prevPositionX = rTransform.anchoredPosition.x;
         StartCoroutine(DoFadeOutRight(Random.Range(0f, maxDelay)));
@@ -66,6 +68,7 @@ public class GUILoadingStripe : MonoBehaviour {
 
 	public void FadeInFromLeft()
     {
+        StopAllCoroutines();
         move = false;
         // Jumps off-screen to a random x between -5000 and -3500, then slides to 0.
         posX = Random.Range(-maxRange, -minRange);
@@ -88,6 +91,7 @@ public class GUILoadingStripe : MonoBehaviour {
 
 	public void FadeInFromRight()
     {
+        StopAllCoroutines();
         move = false;
         // Mirror of the left entry: a random x between 3500 and 5000.
         posX = Random.Range(minRange, maxRange);
@@ -126,6 +130,7 @@ public class GUILoadingStripe : MonoBehaviour {
 	/// </summary>
 	public void ForceOpen()
     {
+        StopAllCoroutines();
         move = false;
         time = 0;
         posX = 0;

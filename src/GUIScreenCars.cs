@@ -738,15 +738,14 @@ public class GUIScreenCars : MonoBehaviour
                 Renderer carRenderer = go.GetComponent<Renderer>();
 
                 // Assigning through carRenderer.material creates a per-renderer instance. The
-                // texture set below therefore does not change the shared carUI asset.
-                carRenderer.material = carUI;
+                // texture set below therefore does not change the shared carUI or carUILocked asset.
+                carRenderer.material = locked ? carUILocked : carUI;
 
                 foreach (Car.Paint paint in car.availablePaints)
                 {
                     if (paint.ID == paintId)
                     {
-                        // The paint's texture is shown with the UI material. When locked is true,
-                        // the carUILocked material is not applied here.
+                        // The paint's texture is shown with the UI material, or the locked one.
                         carRenderer.material.mainTexture = paint.paintMaterial.mainTexture;
                     }
                 }
@@ -1027,8 +1026,8 @@ public class GUIScreenCars : MonoBehaviour
 
     public void EnableBuyButton()
     {
-        // This simulates a click on whatever purchase listener is currently attached.
-        buttonBuyComponent.onClick.Invoke();
+        buttonBuy.SetActive(true);
+        fadeInBuyButton = true;
     }
 
     private void RevertToPriceButton()

@@ -182,7 +182,7 @@ public class GUIScrollerMainMenu : MonoBehaviour
 		}
 		
 		// Se le ha prese tutte, scorri a quella dove c'è un record non superato
-		if(stopLoop == false)
+		if(stopLoop == false && goToThis >= GameManager.Instance.availableSceneries.Count - 1)
 		{
 			for(int s = 0; s < GameManager.Instance.availableSceneries.Count; s++)
 			{
@@ -415,7 +415,7 @@ public class GUIScrollerMainMenu : MonoBehaviour
 	public void SetScrollerPosition(int target)
 	{
 		StopCoroutine("DoSetScrollerPosition");
-		StartCoroutine(DoSetScrollerPosition(target));
+		StartCoroutine("DoSetScrollerPosition", target);
 	}
 	
 	IEnumerator DoSetScrollerPosition(int target)

@@ -137,7 +137,7 @@ public class GUIScrollerSelectScenery : MonoBehaviour
 	public void SetScrollerPosition(int target)
 	{
 		StopCoroutine("DoSetScrollerPosition");
-		StartCoroutine(DoSetScrollerPosition(target));
+		StartCoroutine("DoSetScrollerPosition", target);
 	}
 	
 	IEnumerator DoSetScrollerPosition(int target)

@@ -39,7 +39,7 @@ public class GUISnapScroller : MonoBehaviour {
 		//has the content scrolled so that we need to ajust it's position? 
 		positionPercent = snappedPosition - Mathf.FloorToInt(snappedPosition);			
 		//round normalized position and find next normalized value that the content should be rounded to
-		snappedPosition = Mathf.RoundToInt(snappedPosition) * 1f / (extraItens - 1);	
+		snappedPosition = Mathf.RoundToInt(snappedPosition) * 1f / Mathf.Max(extraItens - 1, 1);	
 		//what is current group item rounded to
 		currentIndex = Mathf.Clamp(Mathf.FloorToInt( extraItens * snappedPosition ), 0, group.childCount - 1);
 		//is there user interaction, is moving fast or is content to be scrolled to another position
@@ -92,7 +92,7 @@ public class GUISnapScroller : MonoBehaviour {
 		// SmoothStep with a fixed 0.25 eases a quarter of the way each fixed step; the goal is the
 		// target's normalized position.
 		scroller.horizontalNormalizedPosition = Mathf.SmoothStep(scroller.horizontalNormalizedPosition, (1f / (extraItens - 1) * target), 0.25f);
-			if (scroller.horizontalNormalizedPosition > target - 0.001f && scroller.horizontalNormalizedPosition < target + 0.001f) {
+			if (scroller.horizontalNormalizedPosition > 1f / (extraItens - 1) * target - 0.001f && scroller.horizontalNormalizedPosition < 1f / (extraItens - 1) * target + 0.001f) {
 				scrollToTarget = false; }			//set sroll to target to false after it's scrolled to target
 		} else { //else snap item automatically to current item
 			// The force grows by 0.05 per fixed step up to 0.3, so the snap starts gently after
@@ -112,7 +112,7 @@ public class GUISnapScroller : MonoBehaviour {
 		//has the content scrolled so that we need to ajust it's position? 
 		positionPercent = snappedPosition - Mathf.FloorToInt(snappedPosition);			
 		//round normalized position and find next normalized value that the content should be rounded to
-		snappedPosition = Mathf.RoundToInt(snappedPosition) * 1f / (extraItens - 1);	
+		snappedPosition = Mathf.RoundToInt(snappedPosition) * 1f / Mathf.Max(extraItens - 1, 1);	
 		//what is current group item rounded to
 		currentIndex = Mathf.Clamp(Mathf.FloorToInt( extraItens * snappedPosition ), 0, group.childCount - 1);
 		//is there user interaction, is moving fast or is content to be scrolled to another position
@@ -146,7 +146,7 @@ public class GUISnapScroller : MonoBehaviour {
 			// Vertical mode has no medium-flick rule, so target only changes when set from
 			// outside.
 			scroller.verticalNormalizedPosition = Mathf.SmoothStep(scroller.verticalNormalizedPosition, (1f / (extraItens - 1) * target), 0.25f);
-			if (scroller.verticalNormalizedPosition > target - 0.001f && scroller.verticalNormalizedPosition < target + 0.001f) {
+			if (scroller.verticalNormalizedPosition > 1f / (extraItens - 1) * target - 0.001f && scroller.verticalNormalizedPosition < 1f / (extraItens - 1) * target + 0.001f) {
 				scrollToTarget = false; } //set sroll to target to false after it's scrolled to target
 		} else { //else snap item automatically to current item
 			snapForce += 0.05f;	//velocity has to be reset to 0, but still scrolling is accelarating

@@ -345,7 +345,7 @@ public class PAGESingleLevelPrize : MonoBehaviour {
 				BackendManager.Instance.GenerateLocalTransaction(17);
 			GameManager.Instance.Log ("Cash prize has been assigned instead of fast refill prize.");
 		} else {
-			SetRibbonText("24h " + LanguageManager.Instance.GetLocalizedString("pr_race_prize_24hfast"));
+			SetRibbonText(hours + "h " + LanguageManager.Instance.GetLocalizedString("pr_race_prize_24hfast"));
 			prize.sprite = fuelHalfTime;	
 			FuelManager.Instance.ActivateHalfTime(3600*hours);
 		}

@@ -132,6 +132,15 @@ namespace UnityEngine
 			return Coroutine.Start(this, (IEnumerator)Call(m), methodName);
 		}
 
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			foreach (MethodInfo m in Messages.Named(GetType(), methodName))
+				if (m.GetParameters().Length == 1 && typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+					return Coroutine.Start(this, (IEnumerator)Call(m, value), methodName);
+			Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+			return null;
+		}
+
 		// By name: only the coroutines started by name, as in Unity.
 		public void StopCoroutine(string methodName) { Coroutine.Stop(this, c => c.method == methodName); }
 		public void StopAllCoroutines() { Coroutine.StopAll(this); }

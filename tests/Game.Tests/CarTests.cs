@@ -13,8 +13,8 @@ public class CarTests
 	{
 		// The second paint of the car the player has (Blue, 500), then the next car (5000).
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_exp", 100 }, { "user_coins", 6000 } }), Economy.ToMenu + ToCars
-			+ "show GUIScreenCars\npress GUIScreenCars paintThumbnailsContainer/1/ButtonArea\nshow GUIScreenCars\npress GUIScreenCars buttonBuyComponent\nwait 2\n"
-			+ "pref user_coins\npref user_selectedPaint\ntap GUIScreenCars SelectOtherCar true\nshow GUIScreenCars\npress GUIScreenCars buttonBuyComponent\nwait 2\nshow GUIScreenCars\n"
+			+ "show GUIScreenCars\npress GUIScreenCars paintThumbnailsContainer/1/ButtonArea\nshow GUIScreenCars\ntap GUIScreenCars EnableBuyButton\npref user_coins\npress GUIScreenCars buttonBuyComponent\nwait 2\n"
+			+ "pref user_coins\npref user_selectedPaint\ntap GUIScreenCars SelectOtherCar true\nshow GUIScreenCars\ntap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 2\nshow GUIScreenCars\n"
 			+ "pref user_coins\npref user_selectedCar\npref user_selectedPaint\npref user_cars");
 		Assert.Contains("textCarTitle: Compact", output);
 		Assert.Contains("textPaintTitle: Blue", output);
@@ -23,7 +23,8 @@ public class CarTests
 		Assert.Contains("textCarTitle: Hatchback", output);
 		Assert.Contains("textPriceButton: 5,000", output);
 		Assert.Contains("Analytics event: Purchase / Car: Hatchback (200)", output);
-		Assert.Equal(new[] { "user_coins = 5500", "user_coins = 500" }, GameRun.Lines(output, "user_coins ="));
+		// A tap on the price only shows the buy button; the buy button buys.
+		Assert.Equal(new[] { "user_coins = 6000", "user_coins = 5500", "user_coins = 500" }, GameRun.Lines(output, "user_coins ="));
 		Assert.Equal(new[] { "user_selectedPaint = 102", "user_selectedPaint = 201" }, GameRun.Lines(output, "user_selectedPaint ="));
 		Assert.Contains("user_selectedCar = 200", output);
 		Assert.Matches("\"100\":{[^}]*\"paints\":\\[\"101\",\"102\"\\]", output);
@@ -36,8 +37,8 @@ public class CarTests
 	public void ACarAndAPaintBoughtWithCashAreLocalTransactions()
 	{
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_exp", 450 }, { "user_cash", 80 } }), Economy.ToMenu + ToCars
-			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\npress GUIScreenCars buttonBuyComponent\nwait 2\n"
-			+ "press GUIScreenCars paintThumbnailsContainer/1/ButtonArea\npress GUIScreenCars buttonBuyComponent\nwait 2\npref user_cash\npref user_selectedCar\npref user_selectedPaint");
+			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 2\n"
+			+ "press GUIScreenCars paintThumbnailsContainer/1/ButtonArea\ntap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 2\npref user_cash\npref user_selectedCar\npref user_selectedPaint");
 		Assert.Contains("Local transaction 0 of -50 cash saved.", output);
 		Assert.Contains("Analytics event: Purchase / Car: Coupe (300)", output);
 		Assert.Contains("Local transaction 1 of -20 cash saved.", output);
@@ -52,7 +53,7 @@ public class CarTests
 	{
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_exp", 1000 }, { "user_coins", 9000 }, { "user_cash", 100 } }), Economy.ToMenu + ToCars
 			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\nshow GUIScreenCars\n"
-			+ "press GUIScreenCars buttonBuyComponent\nwait 1\npref user_cars\npref user_coins\npref user_cash");
+			+ "tap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 1\npref user_cars\npref user_coins\npref user_cash");
 		Assert.Contains("textCarTitle: Saloon", output);
 		Assert.Contains("[Shop] Attempting to purchase product id 'hemingway_1300'...", output);
 		Assert.DoesNotContain("\"700\"", GameRun.Lines(output, "user_cars =")[0]);
@@ -65,8 +66,8 @@ public class CarTests
 	{
 		// 1000 coins for the 5000-coin car, then 10 cash for the 50-cash one.
 		string output = GameRun.Run(Economy.Player(new Dictionary<string, int> { { "user_exp", 450 }, { "user_coins", 1000 }, { "user_cash", 10 } }), Economy.ToMenu + ToCars
-			+ "tap GUIScreenCars SelectOtherCar true\npress GUIScreenCars buttonBuyComponent\nwait 1\nshow GUIScreenCars\nshow GUIScreenShop\ntap GUIScreenShop GoBack\nwait 1\n"
-			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\npress GUIScreenCars buttonBuyComponent\nwait 1\nshow GUIScreenShop\npref user_coins\npref user_cash\npref user_cars\npref user_selectedCar");
+			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 1\nshow GUIScreenCars\nshow GUIScreenShop\ntap GUIScreenShop GoBack\nwait 1\n"
+			+ "tap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars SelectOtherCar true\ntap GUIScreenCars EnableBuyButton\npress GUIScreenCars buttonBuyComponent\nwait 1\nshow GUIScreenShop\npref user_coins\npref user_cash\npref user_cars\npref user_selectedCar");
 		Assert.Contains("GUIScreenCars is hidden", output);
 		Assert.Equal(2, GameRun.Lines(output, "textShop: SHOP").Count);
 		Assert.Contains("user_coins = 1000", output);

@@ -140,7 +140,7 @@ public class MenuPictureTests
 	}
 
 	[Fact]
-	public void ForceSlideScrollsTheInfoPanelToItsNextPage()
+	public void TheInfoPanelSlidesAndSnapsPageByPage()
 	{
 		GUIInfo info = GameManager.Instance.guiElements.infoView;
 		info.AddPageTextImage("one", string.Empty, null, string.Empty);
@@ -154,5 +154,46 @@ public class MenuPictureTests
 		info.scroller.GetChild(1).GetComponent<INFO_TextImage>().PressButton();
 		Player.Step(1f);
 		Assert.Equal(0, info.scroller.childCount);
+
+		// A medium flick from the second of three pages settles on the third; a release between
+		// pages then snaps to the nearest one.
+		foreach (string page in new[] { "one", "two", "three" })
+			info.AddPageTextImage(page, string.Empty, null, string.Empty);
+		info.Init(GUIInfo.Character.Girl, null);
+		Player.Step(0.5f);
+		info.scrollRect.horizontalNormalizedPosition = 0.6f;
+		info.scrollRect.velocity = new Vector2(-450f, 0f);
+		Player.Step(0.02f);
+		info.scrollRect.velocity = Vector2.zero;
+		Player.Step(1f);
+		Assert.Equal(1f, info.scrollRect.horizontalNormalizedPosition, 2);
+		info.scrollRect.horizontalNormalizedPosition = 0.45f;
+		Player.Step(1f);
+		Assert.Equal(0.5f, info.scrollRect.horizontalNormalizedPosition, 2);
+		info.Close();
+		Player.Step(1f);
+
+		// A lone page stays in place.
+		info.AddPageTextImage("one", string.Empty, null, "ok");
+		info.Init(GUIInfo.Character.Girl, null);
+		Player.Step(0.5f);
+		Assert.Equal(0f, info.scrollRect.horizontalNormalizedPosition, 2);
+		info.Close();
+		Player.Step(1f);
+	}
+
+	[Fact]
+	public void AClosedPopupWaitsForNoAnswer()
+	{
+		// Closed by its button, then shown again and closed by force.
+		GUICustomizablePopup popup = GameManager.Instance.guiElements.customPopup;
+		popup.Init(() => popup.FadeOut(), "ok", "a question", false);
+		Assert.True(popup.waitingForUserResponse);
+		popup.centerButton.onClick.Invoke();
+		Assert.False(popup.waitingForUserResponse);
+		popup.Init(() => popup.FadeOut(), "ok", "a question", false);
+		Player.Step(0.5f);
+		popup.ForceClosePopup();
+		Assert.False(popup.waitingForUserResponse);
 	}
 }
