@@ -145,7 +145,9 @@ public class AvatarManager: MonoBehaviour {
 			}
 			else {
 				GameManager.Instance.Log("Providing standard avatar: error when downloading avatar for user ID " + FbId + ". Error:\n" + request.error + string.Empty);
-				requestingEntity.SendMessage("ReceiveAvatar", this.GetGuestAvatarByUsername(username), SendMessageOptions.DontRequireReceiver);
+				if(requestingEntity != null) {
+					requestingEntity.SendMessage("ReceiveAvatar", this.GetGuestAvatarByUsername(username), SendMessageOptions.DontRequireReceiver);
+				}
 			}
 		}
 	}
@@ -168,13 +170,17 @@ public class AvatarManager: MonoBehaviour {
 		
 		if(string.IsNullOrEmpty(request.error) && request.texture != null) {
 			Texture2D picture = request.texture;
-			requestingEntity.SendMessage("ReceiveAvatar", picture, SendMessageOptions.DontRequireReceiver);
+			if(requestingEntity != null) {
+				requestingEntity.SendMessage("ReceiveAvatar", picture, SendMessageOptions.DontRequireReceiver);
+			}
 			GameManager.Instance.Log("Successfully downloaded avatar from url.");
 		}
 		else {
 			GameManager.Instance.Log("Providing standard avatar: error when downloading avatar from url: " + url + " --- Error:\n" + request.error + string.Empty);
 			// URL failures always fall back to defaultAvatars[1], not the per-user default.
-			requestingEntity.SendMessage("ReceiveAvatar", this.defaultAvatars[1], SendMessageOptions.DontRequireReceiver);
+			if(requestingEntity != null) {
+				requestingEntity.SendMessage("ReceiveAvatar", this.defaultAvatars[1], SendMessageOptions.DontRequireReceiver);
+			}
 		}
 	}
 	

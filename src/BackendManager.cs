@@ -378,7 +378,7 @@ public class BackendManager : MonoBehaviour
 		data.Add("dev_timezone", System.TimeZone.CurrentTimeZone.StandardName);
 		data.Add("dev_language", Application.systemLanguage.ToString());
 		data.Add("dev_model", SystemInfo.deviceModel);
-		data.Add("dev_country", Application.systemLanguage.ToString());
+		data.Add("dev_country", GetCountryAlphaTwo());
 		
 		data.Add("dev_push_token", PlayerPrefs.GetString("pushToken"));
 		
@@ -1325,6 +1325,7 @@ public class BackendManager : MonoBehaviour
 		}catch{
 			
 		}
+		pendingRequests.Remove(request);
 	}
 	/// <summary>
 	/// Call every other methods that usually appear in the main menu login
@@ -1950,7 +1951,7 @@ public class BackendManager : MonoBehaviour
             {
                 using (AndroidJavaObject def_locale = java_locale.CallStatic<AndroidJavaObject>("getDefault"))
                 {
-                    countryCode = def_locale.Call<string>("getLanguage").ToString();
+                    countryCode = def_locale.Call<string>("getCountry").ToString();
                 }
             }
             
@@ -2064,6 +2065,10 @@ public class BackendManager : MonoBehaviour
 		AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");
 		AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
 		uID = secure.CallStatic<string>("getString", contentResolver, "android_id");
+		secure.Dispose();
+		contentResolver.Dispose();
+		currentActivity.Dispose();
+		unityPlayer.Dispose();
 
 		return uID;
 	}
@@ -3221,7 +3226,7 @@ public class BackendManager : MonoBehaviour
 					if((float) (double) customData["trk_" + (trackNumberIndex + scnProgressIndex) + "_time"] > 1f){
                         GameManager.Instance.Log("--------Is saving" + save);
                         MonoBehaviour.print(GameManager.Instance.ConvertSecondsToTime((float)(double)customData["trk_" + (trackNumberIndex + scnProgressIndex) + "_time"]));
-                        HandleInt(customData, "trk_" + (trackNumberIndex + scnProgressIndex) + "_time", save);
+                        HandleFloat(customData, "trk_" + (trackNumberIndex + scnProgressIndex) + "_time", save);
 					}
 				}catch{
 					// to keep backwards compatibility
@@ -3266,7 +3271,7 @@ public class BackendManager : MonoBehaviour
 				if(ObscuredPrefs.GetFloat("trk_" + (trackNumberIndex + scnProgressIndex) + "_time") > 1f){
                     GameManager.Instance.Log("--------Is saving" + save);
                     MonoBehaviour.print(ObscuredPrefs.GetFloat("trk_" + (trackNumberIndex + scnProgressIndex) + "_time"));
-                    HandleInt(customData, "trk_" + (trackNumberIndex + scnProgressIndex) + "_time", save);
+                    HandleFloat(customData, "trk_" + (trackNumberIndex + scnProgressIndex) + "_time", save);
 				}
 				
 				trackNumberIndex ++;

@@ -252,16 +252,23 @@ public class FacebookManager : MonoBehaviour
         FB.LogAppEvent("fb_mobile_content_view", 1.0f, null);
     }
 
-    /// <summary>
-    /// Unlike the other log methods, this does not check FB.IsInitialized first.
-    /// </summary>
     public void LogChallengeRace()
     {
+        if (!FB.IsInitialized)
+        {
+            return;
+        }
+
         FB.LogAppEvent("Challenge", 1.0f, null);
     }
 
     public void LogTournamentRace()
     {
+        if (!FB.IsInitialized)
+        {
+            return;
+        }
+
         FB.LogAppEvent("Tournament", 1.0f, null);
     }
 
@@ -574,7 +581,7 @@ public class FacebookManager : MonoBehaviour
     /// </summary>
     public void PressLike()
     {        
-        if(IsAndroidFBAppPresent())
+        if(Application.platform == RuntimePlatform.Android && IsAndroidFBAppPresent())
         {
             try
             {
@@ -610,6 +617,7 @@ public class FacebookManager : MonoBehaviour
             AndroidJavaObject appInfo = appList.Call<AndroidJavaObject>("get", i);
 
             string packageNew = appInfo.Get<string>("packageName");
+            appInfo.Dispose();
 
             if(packageNew.CompareTo("com.facebook.katana")==0)
             {

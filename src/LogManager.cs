@@ -325,6 +325,10 @@ public class LogManager : MonoBehaviour {
 
 		main.Add("data",data);
 		string json = JSON.JsonEncode(main);
+        // The purchase list is cleared once it is in a new log, sent or queued: a queued copy still
+        // holds the list in its saved JSON, and a retried old log leaves the current list alone.
+        ObscuredPrefs.DeleteKey("log_iAPList");
+        ObscuredPrefs.Save();
 
         StartCoroutine(DoSendLog(json));
     }
@@ -366,16 +370,11 @@ public class LogManager : MonoBehaviour {
 			GameManager.Instance.Log ("Could not send user log. Error:\n" + request.error);
             AddLogToSendQueue(json);
         }
-
-        // The purchase list is cleared after every attempt, sent or queued. A queued copy still
-        // holds the list in its saved JSON.
-        ObscuredPrefs.DeleteKey("log_iAPList");
-        ObscuredPrefs.Save();
 	}
 
     /// <summary>
-    /// The queue is one compressed string with entries joined by '|'. A log survives the round trip
-    /// as one entry only if its JSON has no '|'.
+    /// The queue is one compressed string with entries joined by '|'. A '|' inside a log's JSON is
+    /// written as its \u007c escape, so each log survives the round trip as one entry.
     /// </summary>
     private void AddLogToSendQueue (string json) {
         string encryptedLogList = ObscuredPrefs.GetString("log_queue");
@@ -388,7 +387,7 @@ public class LogManager : MonoBehaviour {
         foreach (string temp in compressedLogList) {
             fixedList.Add(temp);
         }
-        fixedList.Add(json);
+        fixedList.Add(json.Replace("|", "\\u007c"));
 
         string newEncryptedLogList = string.Empty;
         for (int i=0; i<fixedList.Count; i++) {

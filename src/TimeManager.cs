@@ -45,6 +45,11 @@ public class TimeManager : MonoBehaviour
 
     public int GetTimestamp()
     {
+        // Debug offset is forced off in production builds. For example, debugAddMinutes = 10 adds
+        // 600 s.
+        if (GameManager.Instance.productionBuild)
+            debugAddMinutes = 0;
+
 		if(!safeToAskTimestamp)
 		{
 			GameManager.Instance.Log("Timestamp not yet initialized.");
@@ -53,11 +58,6 @@ public class TimeManager : MonoBehaviour
 			// The elapsed time here is about 0.
 			return currentTimestamp + Mathf.RoundToInt(Time.unscaledTime - firstGenMoment) + (debugAddMinutes * 60);
 		}
-
-        // Debug offset is forced off in production builds. For example, debugAddMinutes = 10 adds
-        // 600 s.
-        if (GameManager.Instance.productionBuild)
-            debugAddMinutes = 0;
 
 		// For example, an anchor of 1,000,000 plus 125.6 s elapsed rounds to 1,000,126.
 		int roundtStamp = currentTimestamp + Mathf.RoundToInt(Time.unscaledTime - firstGenMoment) + (debugAddMinutes * 60);

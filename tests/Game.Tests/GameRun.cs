@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -33,6 +34,15 @@ public static class GameRun
 		var prefs = new { ints = savedInts, floats = new Dictionary<string, float>(), strings = savedStrings };
 		File.WriteAllText(Path.Combine(data, "playerprefs.json"), JsonSerializer.Serialize(prefs));
 		return data;
+	}
+
+	// Sets one saved value of a data folder between two runs; kind is "ints", "floats" or "strings".
+	public static void SavePref(string data, string kind, string key, object value)
+	{
+		string file = Path.Combine(data, "playerprefs.json");
+		JsonNode prefs = JsonNode.Parse(File.ReadAllText(file));
+		prefs[kind][key] = JsonSerializer.SerializeToNode(value);
+		File.WriteAllText(file, prefs.ToJsonString());
 	}
 
 	// The host's standard output for these commands (a quit is added). The run fails on an exception,

@@ -28,10 +28,12 @@ public class LogTests
 		string data = ServerTests.Returning(500);
 		string output = GameRun.Run(data, "wait 5\n" + ServerTests.ToTrack101 + "tap LogManager SendLog true\nwait 2");
 		Assert.Contains("There are now 1 offline logs.", output);
+		// A purchase made since is kept for the next new log, not dropped by the old log's retry.
+		GameRun.SavePref(data, "strings", "log_iAPList", "coin1");
 		using (BackendServer server = new BackendServer())
 		{
-			output = GameRun.Run(data, "wait 10", server.Url);
-			GameRun.AssertInOrder(output, "Attempting to send offline log (1 out of 1)...", "Successfully sent user log.");
+			output = GameRun.Run(data, "wait 10\npref log_iAPList", server.Url);
+			GameRun.AssertInOrder(output, "Attempting to send offline log (1 out of 1)...", "Successfully sent user log.", "log_iAPList = coin1");
 			Assert.Contains("\\\"rp_trkId\\\":\\\"101\\\"", Received(server));
 		}
 	}

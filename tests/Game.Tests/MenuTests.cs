@@ -17,13 +17,15 @@ public class MenuTests
 	{
 		// Opened once the server answered: ChallengeTests, TournamentTests and OfferTests start there.
 		string output = GameRun.Run(Player(new Dictionary<string, int> { { "tutorial_single", 1 } }), Start
-			+ "show GUIScrollerMainMenu\ntap GUIScrollerMainMenu SelectRateUs\n"
+			+ "show GUIScrollerMainMenu\ntap GUIScrollerMainMenu SelectRateUs\ntap FacebookManager PressLike\n"
 			+ "tap GUIScrollerMainMenu SelectChallenge\nwait 1\nshow GUICustomizablePopup\ntap GUICustomizablePopup Close\nwait 1\n"
 			+ "tap GUIScrollerMainMenu SelectTournament\nwait 1\nshow GUICustomizablePopup\ntap GUICustomizablePopup Close\nwait 1\n"
 			+ "tap GUIScrollerMainMenu SelectSingle\nwait 2\nshow GUIScrollerSelectScenery\nshow GUIScrollerMainMenu");
 		Assert.Contains("textSingle: Single race", output);
 		Assert.Contains("textTournament: Tournament", output);
 		Assert.Contains("OpenURL: market://details?id=", output);
+		// Off Android the like button opens the web page.
+		Assert.Contains("OpenURL: https://www.fb.me/", output);
 		Assert.Contains("mainText: Challenges are loading. Try again in a moment.", output);
 		Assert.Contains("mainText: Tournaments are loading. Try again in a moment.", output);
 		Assert.Contains("title: Country", output);

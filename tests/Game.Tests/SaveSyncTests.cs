@@ -5,11 +5,12 @@ using Xunit;
 
 public class SaveSyncTests
 {
-	// The first device's save on the server: its coins, a second car and the stars of a track.
+	// The first device's save on the server: its coins, a second car, the stars and best time of a track.
 	static string FirstDevice(BackendServer server)
 	{
 		string data = ServerTests.Returning(5000, new Dictionary<string, int> { { "trk_101_stars", 3 } },
 			new Dictionary<string, string> { { "user_cars", "{\"100\":{\"paints\":[\"101\"]},\"200\":{\"paints\":[\"201\"]}}" } });
+		GameRun.SavePref(data, "floats", "trk_101_time", 48.25f);
 		GameRun.Run(data, "wait 5", server.Url);
 		return data;
 	}
@@ -26,13 +27,14 @@ public class SaveSyncTests
 		{
 			FirstDevice(server);
 			string output = GameRun.Run(SecondDevice(), "wait 5\nshow GUICustomizablePopup\npress GUICustomizablePopup leftButton\nwait 2\n" +
-				"pref user_coins\npref trk_101_stars\npref user_cars", server.Url);
+				"pref user_coins\npref trk_101_stars\npref trk_101_time\npref user_cars", server.Url);
 			GameRun.AssertInOrder(output,
 				"External sync has been detected, with last login done by another device.",
 				"mainText: A more recent save was made on another device. Load it on this device?",
 				"Saving progress data from server...",
 				"user_coins = 5000",
 				"trk_101_stars = 3",
+				"trk_101_time = 48.25",
 				"\"200\":");
 		}
 	}
