@@ -26,11 +26,11 @@ public class AxisMove : MonoBehaviour {
 			break;
 			
 		case Axis.left:
-			transform.position += transform.forward * offset * Mathf.Sign(speed);
+			transform.position += -transform.right * offset * Mathf.Sign(speed);
 			break;
 			
 		case Axis.up:
-			transform.position += transform.forward * offset * Mathf.Sign(speed);
+			transform.position += transform.up * offset * Mathf.Sign(speed);
 			break;
 		}
 
@@ -46,11 +46,11 @@ public class AxisMove : MonoBehaviour {
 			break;
 			
 		case Axis.left:
-			transform.position += transform.forward * (speed / 2);
+			transform.position += -transform.right * (speed / 2);
 			break;
 			
 		case Axis.up:
-			transform.position += transform.forward * (speed / 2);
+			transform.position += transform.up * (speed / 2);
 			break;
 		}
 

@@ -20,7 +20,7 @@ public class BetterTerrain : MonoBehaviour {
 			
 			if (k >= 3){
 				if(variant == 1F){
-					variant = 0F; 
+					variant = Random.Range(0.9F, 1.1F);
 				}
 				else{
 					variant = 1F;

@@ -26,7 +26,9 @@ public class CombineChildren : MonoBehaviour
         if (hasLocators == true) {
             var meshList = new ArrayList();
             foreach (Transform child in transform) {
-                meshList.Add(child.GetComponentInChildren<MeshFilter>());
+                if (child.GetComponentInChildren<MeshFilter>()) {
+                    meshList.Add(child.GetComponentInChildren<MeshFilter>());
+                }
             }
             filters = (MeshFilter[])meshList.ToArray(typeof(MeshFilter));
         } else {
@@ -51,10 +53,10 @@ public class CombineChildren : MonoBehaviour
 
             // Vertex count runs per batch. When the next mesh would pass 24000, the batch closes,
             // the count resets, and i-- retries the same mesh in a new batch. Meshes of 10000,
-            // 10000 and 10000 give one batch of two, then one of one. Any single mesh must have at
-            // most 24000 vertices, or the retry never stops.
+            // 10000 and 10000 give one batch of two, then one of one. A single mesh of more than
+            // 24000 vertices takes a batch of its own.
             vertexCount += filters[i].mesh.vertexCount;
-            if (vertexCount <= 24000) {
+            if (vertexCount <= 24000 || singleMeshList.Count == 0) {
                 limitExceeded = false;
                 singleMeshList.Add(filters[i]);
             } else {

@@ -290,8 +290,9 @@ public class LightingManager : MonoBehaviour
 
 		foreach(Material mat in headlightsMaterials){
 
-			// Classic mode gets the demo headlight shader, every other mode the regular one.
-			if(GameManager.Instance.currentGameMode == GameManager.GameMode.Classic){
+			// Classic mode gets the demo headlight shader, every other mode (or no game manager, in
+			// the editor) the regular one.
+			if(GameManager.Instance && GameManager.Instance.currentGameMode == GameManager.GameMode.Classic){
 				mat.shader = Shader.Find("FX/Headlights Demo");
 
 			}else{

@@ -109,19 +109,23 @@ public class PlaceElementsLocators : MonoBehaviour
 							{
 								element.GetComponent<Renderer>().sharedMaterial = GameManager.Instance.adsMaterial;
 
-								for (int j = 0; j < element.GetComponent<Renderer>().sharedMaterials.Length; j++)
+								Material[] materials = element.GetComponent<Renderer>().sharedMaterials;
+								for (int j = 0; j < materials.Length; j++)
 								{
-									element.GetComponent<Renderer>().sharedMaterials[j] = GameManager.Instance.adsMaterial;
+									materials[j] = GameManager.Instance.adsMaterial;
 								}
+								element.GetComponent<Renderer>().sharedMaterials = materials;
 							}
 							else
 							{
 								element.GetComponent<Renderer>().sharedMaterial = material;
 
-								for (int j = 0; j < element.GetComponent<Renderer>().sharedMaterials.Length; j++)
+								Material[] materials = element.GetComponent<Renderer>().sharedMaterials;
+								for (int j = 0; j < materials.Length; j++)
 								{
-									element.GetComponent<Renderer>().sharedMaterials[j] = material;
+									materials[j] = material;
 								}
+								element.GetComponent<Renderer>().sharedMaterials = materials;
 							}
 
 							foreach (Transform grandchild in element.transform)

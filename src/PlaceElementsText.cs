@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using System.Collections;
+using System.Globalization;
 
 [ExecuteInEditMode]
 public class PlaceElementsText : MonoBehaviour
@@ -185,7 +186,7 @@ public class PlaceElementsText : MonoBehaviour
 					{
 						// X is negated to flip the source coordinate handedness; the double parse
 						// below overwrites this when it succeeds.
-						v = new Vector3(-float.Parse(coords[0]), float.Parse(coords[1]), float.Parse(coords[2]));
+						v = new Vector3(-float.Parse(coords[0], CultureInfo.InvariantCulture), float.Parse(coords[1], CultureInfo.InvariantCulture), float.Parse(coords[2], CultureInfo.InvariantCulture));
 					}
 					catch
 					{
@@ -194,7 +195,7 @@ public class PlaceElementsText : MonoBehaviour
 					
 					try
 					{
-						v = new Vector3(-(float)double.Parse(coords[0]), (float)double.Parse(coords[1]), (float)double.Parse(coords[2]));
+						v = new Vector3(-(float)double.Parse(coords[0], CultureInfo.InvariantCulture), (float)double.Parse(coords[1], CultureInfo.InvariantCulture), (float)double.Parse(coords[2], CultureInfo.InvariantCulture));
 					}
 					catch
 					{

@@ -16,7 +16,9 @@ public class SplineShifter: MonoBehaviour {
 	
 	void Awake() {
 		// In play mode the component removes itself, so shifting only happens in the editor.
-		Destroy(this);
+		if (Application.isPlaying) {
+			Destroy(this);
+		}
 	}
 	
 	void Update() {

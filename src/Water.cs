@@ -95,6 +95,11 @@ public class Water : MonoBehaviour
     void OnDestroy()
     {
         ResetMateraial();
+        // The mesh copy made in Awake belongs to this object.
+        if (mesh)
+        {
+            Destroy(mesh);
+        }
     }
 #endregion
 

@@ -5,8 +5,12 @@ public class WwiseAudioHandler : MonoBehaviour {
 
     private void Awake()
     {
-        // Destroy is deferred to the end of the frame, so Execute below still runs.
-        Destroy(this);
+        // In play mode the component removes itself; Destroy is deferred to the end of the frame,
+        // so Execute below still runs.
+        if (Application.isPlaying)
+        {
+            Destroy(this);
+        }
         Execute();
     }
 

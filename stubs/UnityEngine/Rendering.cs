@@ -167,7 +167,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material mat;
+		Material[] mats = new Material[1];
 
 		public bool enabled { get; set; } = true;
 		public bool receiveShadows { get; set; } = true;
@@ -179,18 +179,27 @@ namespace UnityEngine
 		// Nothing is measured: the bounds sit at the transform, of no size.
 		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
-		// One material; a renderer without one gets a blank material.
+		// The first material slot; a renderer without one gets a blank material.
 		public Material sharedMaterial
 		{
 			get
 			{
-				if (mat == null) mat = new Material();
-				return mat;
+				if (mats[0] == null) mats[0] = new Material();
+				return mats[0];
 			}
-			set { mat = value; }
+			set { mats[0] = value; }
 		}
 		public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-		public Material[] sharedMaterials { get { return new Material[] { sharedMaterial }; } }
+		// A copy of the slots, as in Unity: a change reaches the renderer when the array is assigned.
+		public Material[] sharedMaterials
+		{
+			get
+			{
+				if (mats[0] == null) mats[0] = new Material();
+				return (Material[])mats.Clone();
+			}
+			set { mats = value != null && value.Length > 0 ? (Material[])value.Clone() : new Material[1]; }
+		}
 	}
 
 	public class MeshRenderer : Renderer { }
