@@ -304,6 +304,7 @@ public class ENTRYFriend : MonoBehaviour
         // Clearing the reference ends this entry's role as the challenge in progress.
         GameManager.Instance.guiElements.friendListView.entryInChallenge = null;
         requestsForThisFriend++;
+        canSendRequest = requestsForThisFriend < 3;
         UpdateRequestsText();
         // Coins are deducted only after the server confirms the challenge. The same amount is
         // added to the running bet log.

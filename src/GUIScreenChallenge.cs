@@ -131,7 +131,7 @@ public class GUIScreenChallenge : MonoBehaviour {
 		// Waits two frames so the layout has sized the new content before the saved scroll
 		// position is restored; set earlier, the position would apply to stale bounds.
 		yield return new WaitForEndOfFrame();
-		scroller.horizontalNormalizedPosition = GameManager.Instance.guiElements.challengeDetailView.prevScrollerPosition;
+		scroller.verticalNormalizedPosition = GameManager.Instance.guiElements.challengeDetailView.prevScrollerPosition;
 		// Clearing velocity stops inertia from carrying the list away from the restored position.
 		scroller.velocity = Vector2.zero;
 	}
@@ -149,11 +149,11 @@ public class GUIScreenChallenge : MonoBehaviour {
 
 		entryList.Sort((a, b) => a.priority.CompareTo(b.priority));
 		// Sort is ascending by priority; reversing makes it descending, and moving each entry to
-		// the front in turn leaves the highest priority at the top.
+		// the end in turn leaves the highest priority at the top.
 		entryList.Reverse();
 
 		foreach(ENTRYChallenge entry in entryList){
-			entry.transform.SetAsFirstSibling();
+			entry.transform.SetAsLastSibling();
 		}
 	}
 

@@ -152,12 +152,12 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 
 	void SetupChallengeAndInterface () {
 
-		// The round index is 1-based. An out-of-range index or an empty round list is swallowed
-		// here, which leaves thisRound at its previous value or null. SetupTimes reads it without
-		// a null check.
+		// The round index is 1-based. An out-of-range index or an empty round list leaves
+		// thisRound null, so no earlier challenge's round is shown or set for the race.
 		try {
 			thisRound = (ChallengeRound)challenge.rounds [challenge.currentRound - 1];
 		} catch {
+			thisRound = null;
 		}
 
 		challengeStatusText.text = string.Empty;
@@ -213,7 +213,9 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 
 		if (ObscuredPrefs.GetString ("user_loginType") == "30") { // logged in with Facebook
 			if (!string.IsNullOrEmpty (challenge.opponent.idFB)) {
-				// Has Facebook ID
+				// Has Facebook ID: the link shows unless the opponent is found on the friend list
+				if (BackendManager.Instance.friendList.Length < 50)
+					buttonLink.SetActive (true);
 				foreach (Friend friend in BackendManager.Instance.friendList) {
 					try {
 						if (friend._userId == challenge.opponent.id.ToString ()) {
@@ -368,7 +370,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 			P1_fiche.SetActive (true);
 			P2_fiche.SetActive (true);
 			challengeStatusText.text = string.Format(LanguageManager.Instance.GetLocalizedString("pr_chal_racexofy_2p"), challenge.currentRound, challenge.rounds.Count) + " - " + LanguageManager.Instance.GetLocalizedString("pr_chal_yourturn");
-			ribbonText.text = LanguageManager.Instance.GetLocalizedString ("go").ToString ();
+			ribbonText.text = LanguageManager.Instance.GetLocalizedString ("go").ToUpper ();
 			if (viewMode == ViewMode.Standard) {
 				P1_timeLeftObject.SetActive (true);
 				InvokeRepeating ("UpdateTime", 0, 1);
@@ -653,10 +655,11 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 			}
 
 			// The modulo runs over Count - 1, so the last allowed car is never picked; with a
-			// single allowed car the range is 0 and Mathf.Repeat yields 0. Using the challenge id
-			// as the seed keeps the fake opponent's car the same every time this challenge is
-			// reopened. Example: id 17 with 4 allowed cars gives Repeat(17, 3) = 2.
-			GameObject fakeSelectedCar = (GameObject)allowedFakeCars [(int)Mathf.Repeat (int.Parse (challenge.id), allowedFakeCars.Count - 1)];
+			// single allowed car the range would be 0 (Repeat gives NaN), so it runs over 1 and
+			// picks that car. Using the challenge id as the seed keeps the fake opponent's car the
+			// same every time this challenge is reopened. Example: id 17 with 4 allowed cars gives
+			// Repeat(17, 3) = 2.
+			GameObject fakeSelectedCar = (GameObject)allowedFakeCars [(int)Mathf.Repeat (int.Parse (challenge.id), Mathf.Max (1, allowedFakeCars.Count - 1))];
 			Car fakeSelectedCarComponent = fakeSelectedCar.GetComponent<Car> ();
 			thisCarID = fakeSelectedCarComponent.ID;
 
@@ -755,6 +758,8 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 	}
 
 	void SetupTimes () {
+		if (thisRound == null)
+			return;
 		if (challenge.userIsPlayerOne) {
 			if (thisRound.timePlayer1 > 0) {
 				P1_totalTime.text = GameManager.Instance.ConvertSecondsToTime (thisRound.timePlayer1);

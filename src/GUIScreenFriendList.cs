@@ -122,9 +122,9 @@ public class GUIScreenFriendList : MonoBehaviour
                 GameObject temp = Instantiate(friendEntry);
                 temp.name = "EntryFriend";
 
-                friendList.Add(temp);
                 ENTRYFriend friend = temp.GetComponent<ENTRYFriend>();
                 friend.friend = entryFriend;
+                friendList.Add(temp);
             }
             catch
             {

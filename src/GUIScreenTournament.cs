@@ -195,7 +195,7 @@ public class GUIScreenTournament : MonoBehaviour {
 	private int InitActiveTournament()
 	{
 		// Reset so a stale tournament is never reused. If no tournament in the list covers the
-		// current time, currentTournament stays null and the endDate read below throws.
+		// current time, currentTournament stays null and -2 is returned.
 		currentTournament = null;
 
 		DateTime dateTime = TimeManager.Instance.GetDateTime();
@@ -208,10 +208,15 @@ public class GUIScreenTournament : MonoBehaviour {
 				break;
 			}
 		}
+		if (currentTournament == null)
+		{
+			return -2;
+		}
 
         // Inside the last 30 minutes of the week the screen is not set up; the positive seconds
         // left (plus one) tell FadeIn to open the ladder view instead. Any non-negative return
-        // means "show ladder", and -1 means the screen was set up normally.
+        // means "show ladder", -1 means the screen was set up normally, and -2 that no
+        // tournament is running.
         span = currentTournament.endDate - TimeManager.Instance.GetDateTime();
         if (span.TotalMinutes < 30.0)
 		{
@@ -267,12 +272,13 @@ public class GUIScreenTournament : MonoBehaviour {
 			BackendManager.Instance.StartCoroutine(BackendManager.Instance.NET_GetTournamentResults(false));
 
 			// Old track rows are destroyed so the block below rebuilds them for the new week.
-			// Destroy is deferred to the end of the frame, so childCount may still be non-zero in
-			// this call.
+			// Destroy is deferred to the end of the frame, so the rows are detached now to bring
+			// childCount to zero in this call.
 			foreach (Transform item in trackEntryParent)
 			{
 				Destroy(item.gameObject);
 			}
+			trackEntryParent.DetachChildren();
 			GameManager.Instance.Log("Weekly tournament id " + currentTournament.id + " has started.");
 		}
 		else
@@ -581,7 +587,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		// below get the same scale, so all three markers share units.
 		float num = (ObscuredPrefs.GetFloat("tour_dayScore") * (float)GameManager.Instance.metersMultiplier);
 		// num2 starts at -1 as "no minimum yet". With an empty daily leaderboard it stays -1, and
-		// the clamp below shows 0 for the last marker.
+		// the clamp below puts the last marker at 0.
 		float num2 = -1f;
 		float num3 = 0f;
 		ArrayList arrayList = (ArrayList)data["day_leaderboard"];
@@ -675,7 +681,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		markerYou_pos_target = num / num3;
 		markerYou_cash_target = num5;
 		markerLast_km_target = Mathf.Clamp(num2, 0f, float.PositiveInfinity);
-		markerLast_pos_target = num2 / num3;
+		markerLast_pos_target = markerLast_km_target / num3;
 		markerBest_km_target = num3;
 	}
 
@@ -899,6 +905,14 @@ public class GUIScreenTournament : MonoBehaviour {
 		// InitActiveTournament must run before the per-track SetUserTime calls and the timers,
 		// since it may rebuild the rows.
 		int num = InitActiveTournament();
+		if (num == -2)
+		{
+			// No tournament is running (the week ended and the list holds no next one): back to
+			// the main menu with the message the menu gives for it.
+			GameManager.Instance.guiElements.customPopup.Init(LanguageManager.Instance.GetLocalizedString("pr_tour_disabled"), true);
+			GoBack();
+			return;
+		}
 		if (num >= 0)
 		{
 			GameManager.Instance.guiElements.tournamentLadderView.FadeIn();

@@ -151,8 +151,9 @@ public class GUIScreenTournamentLadder : MonoBehaviour
                     AvatarManager.Instance.GetPlayerAvatar(entry);
 
                     playerInLeaderboard = true;
-                    // Rank i + 1 maps to offset i - 2, so rank 11 gives 8.
-                    playerIndex = (i-2);
+                    // Rank i + 1 maps to offset i - 2, so rank 11 gives 8; the podium ranks give
+                    // 0, the top of the list.
+                    playerIndex = Mathf.Max(i-2, 0);
                     GameManager.Instance.Log("------ Player is in 20th ranking");
 
                     // Hides the extra rows when the player already appears in the top 20.
@@ -268,7 +269,8 @@ public class GUIScreenTournamentLadder : MonoBehaviour
                 Invoke("GoBack", 1);
             }
         }
-        secondsLeft -= 1;
+        // Ticks every 30 s (InvokeRepeating in FadeIn), so 30 s are taken per tick.
+        secondsLeft -= 30;
         // Keeps secondsLeft from going below zero, so the <= 0 check can trigger.
         secondsLeft = (int)Mathf.Clamp(secondsLeft, 0, Mathf.Infinity);
     }

@@ -81,6 +81,8 @@ namespace UnityEngine
 		// Over a copy of the children, so the loop may reparent or destroy them.
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
+		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
+
 		public void SetAsFirstSibling() { Move(0); }
 		public void SetAsLastSibling() { Move(-1); }
 

@@ -1,8 +1,11 @@
 // Challenges run from the start by two players against one server stand-in: a stake taken and joined,
 // rounds raced (the race stops at the track load; its result is sent as the race's end sends it), a
-// win paid once, a rematch declined from its row, a stake above the coins.
+// win paid once, a rematch declined from its row, a stake above the coins, the list's order.
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 public class ChallengeTests
@@ -74,6 +77,21 @@ public class ChallengeTests
 	}
 
 	[Fact]
+	public void TheListShowsTheChallengesWaitingForThePlayerFirst()
+	{
+		using (BackendServer server = new BackendServer())
+		{
+			// A raced challenge waits for an opponent; the newer one waits for the player's race.
+			string player = Player(3000);
+			GameRun.Run(player, ToChallenges + "tap GUIScreenChallenge NewChallenge1K\nwait 7", server.Url);
+			GameRun.Run(player, Round("40.5"), server.Url);
+			string output = GameRun.Run(player, ToChallenges + "tap GUIScreenChallenge NewChallenge50\nwait 7\n"
+				+ "tap GUIScreenChallengeDetail GoBack\nwait 2\nshow GUIScreenChallenge", server.Url);
+			GameRun.AssertInOrder(output, "Refresh complete. There are 1 new challenges", "statusText: Your turn", "statusText: Looking for an opponent...");
+		}
+	}
+
+	[Fact]
 	public void AStakeAboveTheCoinsOpensTheCoinShopAndSendsNothing()
 	{
 		using (BackendServer server = new BackendServer())
@@ -130,5 +148,45 @@ public class ChallengeTests
 			Assert.Single(GameRun.Lines(refunded, "Challenge 1002 refused: 1000 coins refunded."));
 			Assert.Equal(4000, Pref(refunded, "user_coins"));
 		}
+	}
+}
+
+// The challenge detail screen in the booted game, on challenges made here as the server's list would
+// have made them.
+[Collection("InProcess")]
+public class ChallengeDetailTests
+{
+	public ChallengeDetailTests(InProcessGame booted)
+	{
+	}
+
+	// A challenge of the player (player one) at that round, its first round raced by the opponent.
+	static Challenge Challenge(string id, int round)
+	{
+		ChallengeRound first = new ChallengeRound { track = "101", timePlayer1 = 0f, timePlayer2 = 45.25f, ghostPlayer1 = "", ghostPlayer2 = "" };
+		return new Challenge { id = id, type = 3, currentRound = round, totalRounds = 3, rounds = new ArrayList { first }, userIsPlayerOne = true,
+			expireDate = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3600,
+			opponent = new ChallengeOpponent { id = "7", idFB = "", username = "Rival", level = 1, location = "unknown" } };
+	}
+
+	static void Open(Challenge challenge)
+	{
+		GUIScreenChallengeDetail view = GameManager.Instance.guiElements.challengeDetailView;
+		view.viewMode = GUIScreenChallengeDetail.ViewMode.Standard;
+		view.challengeStatus = ENTRYChallenge.ChallengeStatus.TurnPlayer;
+		view.challenge = challenge;
+		view.FadeIn();
+		Player.Step(1);
+		view.FadeOut();
+	}
+
+	[Fact]
+	public void AChallengeWhoseRoundIsNotInItsListShowsNoTimesOfTheOneOpenedBefore()
+	{
+		GUIScreenChallengeDetail view = GameManager.Instance.guiElements.challengeDetailView;
+		Open(Challenge("5001", 1));
+		Assert.Equal("00:45.250", view.P2_totalTime.text);
+		Open(Challenge("5002", 0));
+		Assert.Equal("-'--\"---", view.P2_totalTime.text);
 	}
 }

@@ -1,9 +1,12 @@
 // The weekly and daily tournament run from the start against one server stand-in: the running week with
 // its tracks, the day and week results the logins sent, the ladder, and the prizes of a won day and week.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
+using CodeStage.AntiCheat.ObscuredTypes;
+using UnityEngine;
 using Xunit;
 
 public class TournamentTests
@@ -96,5 +99,105 @@ public class TournamentTests
 			Assert.Contains("Possible win of previous daily tournament has already been checked.", output);
 			Assert.Equal(new[] { "user_cash = 0", "user_cash = 165", "user_cash = 165" }, GameRun.Lines(output, "user_cash = ").ToArray());
 		}
+	}
+}
+
+// The tournament screen in the booted game, on a week list and results set here as the server would
+// have sent them: a week that ends while the game runs, and the day's km bar.
+[Collection("InProcess")]
+public class TournamentScreenTests
+{
+	readonly GUIScreenTournament screen = GameManager.Instance.guiElements.tournamentView;
+
+	public TournamentScreenTests(InProcessGame booted)
+	{
+		// A player who has seen the tutorials of the menu and of the tournament.
+		ObscuredPrefs.SetInt("tutorial_firstTime", 1);
+		ObscuredPrefs.SetInt("tutorial_tournament", 1);
+		GameManager.Instance.dailyPrizesList = new ArrayList { 15.0, 2.0 };
+		screen.currentTournamentResults = Results();
+		screen.previousTournamentResults = new Hashtable { { "week_result", new ArrayList() }, { "day_result", new ArrayList() } };
+	}
+
+	static Hashtable Results(params string[] dayScores)
+	{
+		ArrayList day = new ArrayList();
+		foreach (string km in dayScores)
+			day.Add(new Hashtable { { "day_score", km } });
+		return new Hashtable { { "day_leaderboard", day }, { "week_leaderboard", new ArrayList() } };
+	}
+
+	// The week list holds one tournament, running now, with that id and tracks; no earlier week or day
+	// is left to check for a prize.
+	static void Running(int id, params string[] tracks)
+	{
+		ObscuredPrefs.SetInt("tour_lastWeekCheckPrize", 0);
+		ObscuredPrefs.SetInt("tour_lastDayID", DateTime.UtcNow.DayOfYear);
+		ObscuredPrefs.SetInt("tour_lastDayCheckPrize", DateTime.UtcNow.DayOfYear);
+		GameManager.Instance.tournamentList.Clear();
+		GameManager.Instance.tournamentList.Add(new Tournament { id = id, title = "Week", colorValue = 1, tracks = tracks, palettes = new[] { 1, 1, 1 },
+			startDate = DateTime.UtcNow.AddDays(-1), endDate = DateTime.UtcNow.AddDays(2) });
+	}
+
+	[Fact]
+	public void AWeekEndedWithNoNextOneGoesBackToTheMenu()
+	{
+		GameManager.Instance.tournamentList.Clear();
+		screen.FadeIn();
+		Player.Step(1);
+		Assert.Equal("No tournament is running right now.", GameManager.Instance.guiElements.customPopup.mainText.text);
+		Assert.True(GameManager.Instance.guiElements.scrollerMainMenu.gameObject.activeInHierarchy);
+		GameManager.Instance.guiElements.customPopup.FadeOut();
+	}
+
+	[Fact]
+	public void ANewWeekRebuildsTheTrackRowsOfAScreenOpenedBefore()
+	{
+		Running(101, "107", "207", "308");
+		screen.FadeIn();
+		Player.Step(1);
+		screen.GoBack();
+		// Opened again within a frame (as after a race), where a Destroy waits for the frame's end.
+		Running(102, "106", "204", "309");
+		screen.Invoke("FadeIn", 0f);
+		Player.Step(1);
+		Assert.Equal(3, screen.trackEntryParent.childCount);
+		Assert.Equal(new[] { "106", "204", "309" }, GameManager.Instance.guiElements.singleRaceView.tourTracks);
+		screen.GoBack();
+	}
+
+	[Fact]
+	public void TheLadderCountsDownTheWeekAsTimePasses()
+	{
+		// 40 minutes of the week left: 10 until the results, then 30 s later 9:30.
+		GUIScreenTournamentLadder ladder = GameManager.Instance.guiElements.tournamentLadderView;
+		Running(104, "107", "207", "308");
+		screen.FadeIn();
+		Player.Step(1);
+		screen.span = TimeSpan.FromMinutes(40);
+		ladder.FadeIn();
+		Player.Step(0.5f);
+		Assert.Equal("10:00", ladder.currentTime.text);
+		Player.Step(30);
+		Assert.Equal("09:30", ladder.currentTime.text);
+		ladder.GoBack();
+		screen.GoBack();
+	}
+
+	[Fact]
+	public void TheLastMarkerFollowsTheDayAfterAnEmptyStart()
+	{
+		// The day starts with no scores; later the player has 2 km, behind the last of the board (5 km).
+		Running(103, "107", "207", "308");
+		screen.FadeIn();
+		Player.Step(1);
+		ObscuredPrefs.SetFloat("tour_dayScore", 0f);
+		screen.FillTournamentData(Results());
+		Player.Step(1);
+		ObscuredPrefs.SetFloat("tour_dayScore", 2f);
+		screen.FillTournamentData(Results("10", "5"));
+		Player.Step(3);
+		Assert.False(screen.markerYouCashObject.activeSelf);
+		screen.GoBack();
 	}
 }
