@@ -421,14 +421,14 @@ public class CarBehavior : MonoBehaviour {
     }
 
     /// <summary>
-    /// Narrow search for the car's track position. It only looks ahead of the last value, from half
-    /// the search radius to the full radius past it, so the progress value cannot jump to a
+    /// Narrow search for the car's track position. It only looks ahead of the last value, from the
+    /// last value itself to the search radius past it, so the progress value cannot jump to a
     /// parallel stretch of track. Example: with percent 0.5 and radius 0.01, it searches the range
-    /// 0.505 to 0.51.
+    /// 0.5 to 0.51.
     /// </summary>
     private void GetSplinePercent() {
         oldPercent = percent;
-        minPercent = Mathf.Clamp01((float)percent + percentCalcRadius / 2);
+        minPercent = Mathf.Clamp01((float)percent);
         maxPercent = Mathf.Clamp01((float)percent + percentCalcRadius);
         // Near the end of the spline the forward window would be clamped to nothing, so the search
         // restarts just past zero so it can cross the start line.
@@ -458,9 +458,9 @@ public class CarBehavior : MonoBehaviour {
         // that must match.
         if (canRecordGhost && !AI) {
             if (ghostData == string.Empty) {
-                ghostData += ((float)percent + (int)splineLoops).ToString("F3");
+                ghostData += ((float)percent + (int)splineLoops).ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
             } else {
-                ghostData += "," + ((float)percent + (int)splineLoops).ToString("F3");
+                ghostData += "," + ((float)percent + (int)splineLoops).ToString("F3", System.Globalization.CultureInfo.InvariantCulture);
             }
         }
         // Before the first lap is counted, progress and loops stay at zero. Outside Simulation,
@@ -942,8 +942,8 @@ public class CarBehavior : MonoBehaviour {
         }
 
         vehicleFall = Mathf.SmoothStep((float)vehicleFall, 0f, 0.7f);
-        vehicleRoll = Mathf.SmoothStep((float)vehicleFall, 0f, 0.3f);
-        vehiclePitch = Mathf.SmoothStep((float)vehicleFall, 0f, 0.3f);
+        vehicleRoll = Mathf.SmoothStep((float)vehicleRoll, 0f, 0.3f);
+        vehiclePitch = Mathf.SmoothStep((float)vehiclePitch, 0f, 0.3f);
 
         carModel.transform.localEulerAngles = new Vector3((float)vehiclePitch + (float)vehicleFall, 0f, (float)vehicleRoll);
 
@@ -1442,7 +1442,7 @@ public class CarBehavior : MonoBehaviour {
     /// Looping sounds are stopped.
     /// </summary>
     private void OnDestroy() {
-        Destroy(carPivot.gameObject);
+        Destroy(carPivot.carPivot);
         Destroy(AIpivotPosition.gameObject);
         Destroy(skidmarkGroup);
         AkSoundEngine.PostEvent("engine_panda_stop", this.gameObject);

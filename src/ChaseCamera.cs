@@ -161,7 +161,7 @@ public class ChaseCamera : MonoBehaviour
         // Work with max 200 elements
         int maxCount = 200;
         if (GameManager.Instance.sceneryElements.Count < maxCount)
-            maxCount = GameManager.Instance.sceneryElements.Count - 1;            
+            maxCount = Mathf.Max(1, GameManager.Instance.sceneryElements.Count - 1);            
 
 
         for (int i = 0; i < GameManager.Instance.sceneryElements.Count; i++)
@@ -189,7 +189,7 @@ public class ChaseCamera : MonoBehaviour
             if (i >= GameManager.Instance.sceneryElements.Count - 1)
             {
                 CalculateElementsViewArea();                
-                i = 0;
+                i = -1;
             }            
         }
     }

@@ -88,11 +88,11 @@ public class DemoCamera : MonoBehaviour
     }
 
     IEnumerator UpdateElements() {
-        // Elements checked between pauses. With fewer than 100 elements, it drops to Count - 1, so
-        // 40 elements give batches of 39.
+        // Elements checked between pauses. With fewer than 100 elements, it drops to Count - 1 (at
+        // least 1), so 40 elements give batches of 39.
         var maxCount = 100;
         if (GameManager.Instance.sceneryElements.Count < maxCount) {
-            maxCount = GameManager.Instance.sceneryElements.Count - 1;
+            maxCount = Mathf.Max(1, GameManager.Instance.sceneryElements.Count - 1);
         }
 
         var maxDistance = 500;
@@ -149,7 +149,7 @@ public class DemoCamera : MonoBehaviour
 
             // Wrapping the index keeps the scan running until StopUpdateElements is called.
             if (i >= GameManager.Instance.sceneryElements.Count - 1) {
-                i = 0;
+                i = -1;
             }
         }
     }

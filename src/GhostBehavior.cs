@@ -120,7 +120,7 @@ public class GhostBehavior : MonoBehaviour {
 			string[] points = ghostData.Split (new char[]{ ',' });
 			posList = new float[points.Length];
 			for (int i = 0; i < points.Length; i++) {
-				posList [i] = float.Parse (points [i]);
+				posList [i] = float.Parse (points [i], System.Globalization.CultureInfo.InvariantCulture);
 			}
 		}
 

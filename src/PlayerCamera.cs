@@ -186,6 +186,12 @@ public class PlayerCamera : MonoBehaviour
 		if (sunLight != null) {
 			sunLight.shadowStrength = 0.3f;
 		}
+
+		if(playerMark != null) {
+			playerMark.GetChaseCam ();
+		}
+		carLightMaterial.SetTexture ("_MainTex", carLights);
+		RenderSettings.fogDensity = oldFogDensity;
 	}
 
 	/// <summary>
@@ -278,6 +284,7 @@ public class PlayerCamera : MonoBehaviour
 
 	void LateUpdate() {
 		if (playerCameraMode != PlayerCameraMode.Deactive &&
+			playerCameraMode != PlayerCameraMode.Finished &&
 			snowEmitterObject) {
 			PlaceSnowOnTarget ();
 		}

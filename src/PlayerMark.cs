@@ -80,7 +80,7 @@ public class PlayerMark : MonoBehaviour {
 		fadeTime += 0.06f;
 		fadeTime = Mathf.Clamp01 (fadeTime);
         
-		if (fadeTime <= 0) {
+		if (fadeValue <= 0) {
 			label.SetActive(false);
 		} else {
 			label.SetActive(true);

@@ -257,7 +257,9 @@ public class RaceManager : MonoBehaviour
 
                 CarBehavior carAI = myVehicule.GetComponent<CarBehavior>();
                 carAI.carId = modeloAux.GetComponent<Car>().ID;
-                carAI.paintId = string.Empty;
+                carAI.paintId = GameManager.Instance.previousOpponents.Count > 0
+                    ? (string) GameManager.Instance.previousOpponentsPaints[aiCounter]
+                    : (string) paintsIDUsedInRace[paintsIDUsedInRace.Count - 1];
                 carAI.AI = true;
                 carAI.hasMalus = false;
                 // AI cars start their calculations in staggered steps of 0.06 s, offset by grid
@@ -395,8 +397,8 @@ public class RaceManager : MonoBehaviour
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
             GameObject modeloAux =
-                (GameObject) Instantiate(GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
-                    ObscuredPrefs.GetString("user_selectedPaint")));
+                GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
+                    ObscuredPrefs.GetString("user_selectedPaint"));
             modeloAux.transform.parent = carCollider.transform;
             modeloAux.transform.localPosition = Vector3.zero;
             modeloAux.transform.localScale = Vector3.one;
@@ -490,8 +492,8 @@ public class RaceManager : MonoBehaviour
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
             GameObject modeloAux =
-                (GameObject)Instantiate(GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
-                    ObscuredPrefs.GetString("user_selectedPaint")));
+                GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
+                    ObscuredPrefs.GetString("user_selectedPaint"));
             modeloAux.transform.parent = carCollider.transform;
             modeloAux.transform.localPosition = Vector3.zero;
             modeloAux.transform.localScale = Vector3.one;
@@ -605,8 +607,8 @@ public class RaceManager : MonoBehaviour
                 carCollider.gameObject.layer = 21;
 
                 GameObject modeloAux =
-                    (GameObject)Instantiate(GetCarModelById(SimulationSystem.Instance.carIdProgressive.ToString(),
-                        availablePaints[UnityEngine.Random.Range(0, availablePaints.Count)].ToString()));
+                    GetCarModelById(SimulationSystem.Instance.carIdProgressive.ToString(),
+                        availablePaints[UnityEngine.Random.Range(0, availablePaints.Count)].ToString());
                 modeloAux.transform.parent = carCollider.transform;
                 modeloAux.transform.localPosition = Vector3.zero;
                 modeloAux.transform.localScale = Vector3.one;
@@ -796,15 +798,10 @@ public class RaceManager : MonoBehaviour
                     // Both branches pick the same car and paint, so previous opponents have no
                     // effect in this mode.
                     if (GameManager.Instance.previousOpponents.Count > 0)
-                        modeloAux =
-                            (GameObject)
-                                Instantiate(
-                                    GetCarModelById("1900", "1902"));
+                        modeloAux = GetCarModelById("1900", "1902");
                     else
                     {
-                        modeloAux = (GameObject)
-                            Instantiate(
-                                GetCarModelById("1900", "1902"));
+                        modeloAux = GetCarModelById("1900", "1902");
                     }
                 }
 
@@ -946,7 +943,7 @@ public class RaceManager : MonoBehaviour
 
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
-            GameObject modeloAux = (GameObject) Instantiate(GetCarModelById("700", "703"));
+            GameObject modeloAux = GetCarModelById("700", "703");
             modeloAux.transform.parent = carCollider.transform;
             modeloAux.transform.localPosition = Vector3.zero;
             modeloAux.transform.localScale = Vector3.one;
@@ -1021,7 +1018,8 @@ public class RaceManager : MonoBehaviour
 
         if (paintsIDUsedInRace.Contains(paint))
         {
-            // The rejected instance stays in the scene; only the retry's result is returned.
+            // The rejected instance is destroyed; only the retry's result is returned.
+            Destroy(tempAi);
             GameObject temp = GetRandomCarModel();
             return temp;
         }

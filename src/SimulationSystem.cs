@@ -75,8 +75,8 @@ public class SimulationSystem : MonoBehaviour
         QualitySettings.SetQualityLevel(0);
 
         GameManager.Instance.currentGameMode = GameManager.GameMode.Simulation;
-        selectedTrackID = 505;
-        carIdProgressive = 300;
+        selectedTrackID = firstTrack;
+        carIdProgressive = 200;
         performanceAttempt = 0;
         totalText = "";
 

@@ -1,6 +1,7 @@
 // Races: the rules a race rests on that run without a track scene (the wear and energy a race takes from
 // the selected car, the handling the car gets from its specs and wear, the fuel at the green light,
-// the ghost a finished race leaves), and the single race from the start as far as it runs here.
+// the ghost a finished race leaves, the grid and the track position on a bare track), and the single
+// race from the start as far as it runs here.
 using System.Collections;
 using System.Linq;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -137,12 +138,128 @@ public class RaceRuleTests
 		ghost.InitGhost(GhostBehavior.GhostMode.Rival, null, saved.Replace('+', ' '));
 		Assert.Equal(1500, ghost.posList.Length);
 		Assert.Equal(2.998f, ghost.posList[1499], 3);
+		// On a phone whose numbers take a decimal comma, the same ghost reads the same.
+		System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+		System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("") { NumberFormat = { NumberDecimalSeparator = ",", NumberGroupSeparator = "." } };
+		ghost.InitGhost(GhostBehavior.GhostMode.LocalBest, null, saved);
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		Assert.Equal(2.998f, ghost.posList[1499], 3);
 		// No ghost yet on this track: nothing to replay.
 		ghost.InitGhost(GhostBehavior.GhostMode.LocalBest, null, string.Empty);
 		Assert.Empty(ghost.posList);
 
 		Object.Destroy(ghost.gameObject);
 		Object.Destroy(spline);
+	}
+
+	// A bare track for RaceManager.InitGrid: the objects it finds by name, a loop of spline with the
+	// start at a tenth of it, and car models that hold the lights and parts a model prefab holds.
+	static RaceManager BareTrack(GameManager.GameMode mode, out GameObject[] before)
+	{
+		before = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects();
+		foreach (GameObject car in GameManager.Instance.availableCars)
+			car.isPlaceholder = true;
+		new GameObject("LightingManager").AddComponent<LightingManager>();
+		new GameObject("ChaseCamera").AddComponent<ChaseCamera>();
+		GameObject track = new GameObject("TrackSpline");
+		foreach (Vector3 corner in new[] { new Vector3(0, 0, 0), new Vector3(400, 0, 0), new Vector3(400, 0, 400), new Vector3(0, 0, 400) })
+		{
+			GameObject node = new GameObject("Node");
+			node.transform.SetParent(track.transform);
+			node.transform.position = corner;
+			node.AddComponent<SplineNode>();
+		}
+		Spline spline = track.AddComponent<Spline>();
+		GameManager.Instance.selectedTrack = GameManager.Instance.availableTracks[0];
+		GameManager.Instance.currentGameMode = mode;
+		ObscuredPrefs.SetString("user_selectedPaint", "101");
+		RaceManager race = new GameObject("StartGrid").AddComponent<RaceManager>();
+		race.startPositions = Enumerable.Range(0, 5).Select(i => new GameObject("Position_" + i)).ToArray();
+		race.startPositions[0].transform.position = spline.GetPositionOnSpline(0.1f);
+		return race;
+	}
+
+	// Takes away everything the track and its races made, before a frame runs on it.
+	static void ClearTrack(GameObject[] before)
+	{
+		foreach (GameObject root in UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Except(before))
+			Object.Destroy(root);
+		foreach (GameObject car in GameManager.Instance.availableCars)
+			car.isPlaceholder = false;
+		GameManager.Instance.previousOpponents.Clear();
+		GameManager.Instance.previousOpponentsPaints.Clear();
+		GameManager.Instance.previousProbability = -1;
+		GameManager.Instance.pauseManager.canPause = false;
+		GameManager.Instance.currentGameMode = GameManager.GameMode.Main;
+	}
+
+	// The car models in the scene that are not on a car.
+	static int StrayCarModels()
+	{
+		return Object.FindObjectsOfType(typeof(Car)).Cast<Car>().Count(c => c.transform.parent == null || c.transform.parent.name != "Car_Collider");
+	}
+
+	[Fact]
+	public void AGridPutsEachCarModelOnItsCarAndLeavesNoneBehind()
+	{
+		// The tutorial's lone car.
+		RaceManager race = BareTrack(GameManager.GameMode.Tutorial, out GameObject[] before);
+		try
+		{
+			race.InitGrid();
+			Assert.Equal(0, StrayCarModels());
+
+			// A single race field, twice: opponents drawn from two cars of two paints each, the player's
+			// paint taken, so draws are turned down.
+			GameManager.Instance.currentGameMode = GameManager.GameMode.SingleRace;
+			race.InitGrid();
+			race.InitGrid();
+			Assert.Equal(0, StrayCarModels());
+		}
+		finally
+		{
+			ClearTrack(before);
+		}
+	}
+
+	[Fact]
+	public void ARepeatedSingleRaceBringsBackTheSameField()
+	{
+		RaceManager race = BareTrack(GameManager.GameMode.SingleRace, out GameObject[] before);
+		try
+		{
+			race.InitGrid();
+			// The green light stores the opponents; the retry lays the grid again.
+			race.BeginSimulation();
+			string[] field = race.carScripts.Where(c => c.AI).Select(c => (string)c.carId + "/" + (string)c.paintId).ToArray();
+			Assert.All(field, car => Assert.Matches("^\\d+/\\d+$", car));
+			foreach (CarBehavior car in race.carScripts)
+				Object.Destroy(car.gameObject);
+			race.InitGrid();
+			Assert.Equal(field, race.carScripts.Where(c => c.AI).Select(c => (string)c.carId + "/" + (string)c.paintId));
+		}
+		finally
+		{
+			ClearTrack(before);
+		}
+	}
+
+	[Fact]
+	public void ACarStandingStillKeepsItsTrackPosition()
+	{
+		// The simulation's rivals, at the start, given no time to drive off.
+		RaceManager race = BareTrack(GameManager.GameMode.Simulation, out GameObject[] before);
+		try
+		{
+			race.InitGrid();
+			race.BeginSimulation();
+			Player.Step(1);
+			Assert.All(race.carScripts, car => Assert.Equal(0.1f, (float)car.percent, 2));
+		}
+		finally
+		{
+			ClearTrack(before);
+		}
 	}
 
 	[Fact]
