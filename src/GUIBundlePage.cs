@@ -56,7 +56,7 @@ public class GUIBundlePage : MonoBehaviour {
         // FixedUpdate then spins them in opposite directions.
         rays.localEulerAngles = rays.localEulerAngles + new Vector3(0.0f, 0.0f, Random.Range(0.0f, 360.0f));
         rays2.localEulerAngles = rays2.localEulerAngles + new Vector3(0.0f, 0.0f, Random.Range(0.0f, 360.0f));
-        title.text = (string)offer.offerTitle;
+        title.text = offer.offerTitle;
         discount.text = "-" + offer.discountPercent + "%";
         // These are placeholders until PrepareProducts finds a non-empty offerPrice.
         newPrice.text = "  -  ";

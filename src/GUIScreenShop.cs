@@ -57,7 +57,7 @@ public class GUIScreenShop : MonoBehaviour
 	public GameObject doubleIcon;
 	public Vector2 leverBallExtents = new Vector2(-240f, 393f);
 	public float activationThreshold = -180f;	
-	private Vector2 tempLeverBallExtents = Vector3.zero;
+	private Vector2 currentLeverBallExtents = Vector3.zero;
 	private ObscuredBool doublePrize = false;
 	private ObscuredBool leverActive = false;
 	private ObscuredBool automaticLeverDown = false;
@@ -128,7 +128,7 @@ public class GUIScreenShop : MonoBehaviour
 		
 		// The working extents start as the configured ones and are narrowed by UpdateSpinLabel
 		// when no spins remain.
-		this.tempLeverBallExtents = this.leverBallExtents;
+		this.currentLeverBallExtents = this.leverBallExtents;
 		
 		this.ActivateBar(this.coinBar);
 		
@@ -281,7 +281,7 @@ public class GUIScreenShop : MonoBehaviour
 		ActivateBar(this.coinBar);
 			
 		// With too few coins the coin shop opens instead, and nothing is charged.
-		if((int)ObscuredPrefs.GetInt("user_coins") < this.spinCost)
+		if(ObscuredPrefs.GetInt("user_coins") < this.spinCost)
 		{
 			this.SelectCoinsShop();
 			return;
@@ -293,7 +293,7 @@ public class GUIScreenShop : MonoBehaviour
 		//Subtract coins
 		ObscuredPrefs.SetInt("user_coins", ObscuredPrefs.GetInt("user_coins") - (int)this.spinCost);
 		// This tracks coins spent on spins, not a count of spins.
-		ObscuredPrefs.SetInt("log_slotPaidSpins", (int)ObscuredPrefs.GetInt("log_slotPaidSpins") + (int)this.spinCost);
+		ObscuredPrefs.SetInt("log_slotPaidSpins", ObscuredPrefs.GetInt("log_slotPaidSpins") + (int)this.spinCost);
 		this.doneShopping = true;
 		
 		//Analytics
@@ -396,10 +396,10 @@ public class GUIScreenShop : MonoBehaviour
 		{
 			this.leverBall.transform.localPosition = new Vector3(
 					this.leverBall.transform.localPosition.x,
-					Mathf.SmoothStep(this.leverBall.transform.localPosition.y, this.tempLeverBallExtents.x, 0.25f),
+					Mathf.SmoothStep(this.leverBall.transform.localPosition.y, this.currentLeverBallExtents.x, 0.25f),
 					this.leverBall.transform.localPosition.z
 				);
-			if(this.leverBall.transform.localPosition.y < tempLeverBallExtents.x + 10f)
+			if(this.leverBall.transform.localPosition.y < currentLeverBallExtents.x + 10f)
 			{	
 				AkSoundEngine.SetRTPCValue("handle_dynamic", Mathf.Abs(this.leverSoundPitch));
 				AkSoundEngine.PostEvent("slot_handle_impact_1", GameManager.Instance.gameObject);
@@ -413,7 +413,7 @@ public class GUIScreenShop : MonoBehaviour
 			// With no touch the ball eases back to the top at 0.2 per step.
 			this.leverBall.transform.localPosition = new Vector3(
 					this.leverBall.transform.localPosition.x,
-					Mathf.SmoothStep(this.leverBall.transform.localPosition.y, this.tempLeverBallExtents.y, 0.2f),
+					Mathf.SmoothStep(this.leverBall.transform.localPosition.y, this.currentLeverBallExtents.y, 0.2f),
 					this.leverBall.transform.localPosition.z
 				);
 		}
@@ -422,21 +422,21 @@ public class GUIScreenShop : MonoBehaviour
 		// height.
 		this.leverBall.transform.localPosition = new Vector3(
 				this.leverBall.transform.localPosition.x,
-				Mathf.Clamp(this.leverBall.transform.localPosition.y, this.tempLeverBallExtents.x, this.tempLeverBallExtents.y),
+				Mathf.Clamp(this.leverBall.transform.localPosition.y, this.currentLeverBallExtents.x, this.currentLeverBallExtents.y),
 				this.leverBall.transform.localPosition.z
 			);
 		
 		// Scale shrinks as the ball moves from centre. At y = 0 it is 1.26, and at the full 393 it
 		// is 1.26 − 0.625^π ≈ 1.03.
-		float delta = Mathf.Clamp01((Mathf.Abs(this.leverBall.transform.localPosition.y) / this.tempLeverBallExtents.y));
+		float delta = Mathf.Clamp01((Mathf.Abs(this.leverBall.transform.localPosition.y) / this.currentLeverBallExtents.y));
 		this.leverBall.transform.localScale = Vector3.one * (0.26f - (-1 + Mathf.Pow((delta / 1.6f), Mathf.PI)));
 		
 		float angle = Mathf.Atan2(this.leverReflection.transform.position.y - this.slotMachine.transform.position.y, 
 			this.leverReflection.transform.position.x - this.slotMachine.transform.position.x) * Mathf.Rad2Deg;
         // Adding 90° turns the reflection to face the slot machine's centre; Repeat keeps the
         // angle in 0–360.
-        float angle2 = Mathf.Repeat(angle + 90f, 360f);
-		this.leverReflection.transform.localEulerAngles = new Vector3(0f, 0f, angle2);
+        float reflectionAngle = Mathf.Repeat(angle + 90f, 360f);
+		this.leverReflection.transform.localEulerAngles = new Vector3(0f, 0f, reflectionAngle);
 		
 		// Above the pivot the pole is drawn normally. Below it, it is mirrored vertically and
 		// slightly darkened so it looks bent toward the viewer.
@@ -458,7 +458,7 @@ public class GUIScreenShop : MonoBehaviour
 		}
 		
 		// Fill runs from 0.3 at the pivot to 1.0 at either extent.
-		this.leverPole.fillAmount = 0.3f + ((0.7f / this.tempLeverBallExtents.y) * Mathf.Abs(this.leverBall.transform.localPosition.y));
+		this.leverPole.fillAmount = 0.3f + ((0.7f / this.currentLeverBallExtents.y) * Mathf.Abs(this.leverBall.transform.localPosition.y));
 		
 		this.spinLabel.transform.localEulerAngles = new Vector3 (0f, 0f, Mathf.SmoothStep(this.spinLabel.transform.localEulerAngles.z, this.spinLabelTargetAngle, 0.25f));	
 		
@@ -470,8 +470,8 @@ public class GUIScreenShop : MonoBehaviour
 		
 		// The shutter eases over one second of fixed time from where it was when its target was
 		// last set. ForceOpenShop sets time to 1 so it lands at once.
-		float shutterPos = (float)Mathf.SmoothStep((float)this.shutterStart, (float)this.shutterTarget, Mathf.Clamp01((float)this.shutterTime));
-		this.shutterTime = (float)this.shutterTime + Time.fixedDeltaTime;
+		float shutterPos = Mathf.SmoothStep(this.shutterStart, this.shutterTarget, Mathf.Clamp01(this.shutterTime));
+		this.shutterTime = this.shutterTime + Time.fixedDeltaTime;
 		this.shutter.anchoredPosition = new Vector2(this.shutter.anchoredPosition.x, shutterPos);
 
 		//Switch shop positions
@@ -484,9 +484,9 @@ public class GUIScreenShop : MonoBehaviour
 		float shopXPos = 0f;
 
 		if(this.showMain)
-			shopXPos = (float)Mathf.SmoothStep((float)this.shopStart, 0f, Mathf.Clamp01((float)this.shopTime));
+			shopXPos = Mathf.SmoothStep(this.shopStart, 0f, Mathf.Clamp01(this.shopTime));
 		else
-			shopXPos = (float)Mathf.SmoothStep((float)this.shopStart, (float)-this.shopSize, Mathf.Clamp01((float)this.shopTime));
+			shopXPos = Mathf.SmoothStep(this.shopStart, -this.shopSize, Mathf.Clamp01(this.shopTime));
 
 		this.shopMain.anchoredPosition = new Vector2(shopXPos, this.shopMain.anchoredPosition.y);
 		// The sections page sits one shop width to the right of the main page, so both move
@@ -502,16 +502,16 @@ public class GUIScreenShop : MonoBehaviour
 		}
 		
 		for(int i = 0; i < this.dotContainer.childCount; i++) {
-			Image container = this.dotContainer.GetChild(i).GetComponent<Image>();
+			Image dot = this.dotContainer.GetChild(i).GetComponent<Image>();
 			if(i == bundleSnap.currentIndex) {
-				container.color = GameManager.Instance.RGB(255, 170, 0);
+				dot.color = GameManager.Instance.RGB(255, 170, 0);
 			}
 			else {
-				container.color = GameManager.Instance.RGB(107, 144, 159);
+				dot.color = GameManager.Instance.RGB(107, 144, 159);
 			}
 		}
 		
-		this.leverCurrentY = Mathf.Clamp(this.leverBall.transform.localPosition.y, this.tempLeverBallExtents.x, this.tempLeverBallExtents.y);		
+		this.leverCurrentY = Mathf.Clamp(this.leverBall.transform.localPosition.y, this.currentLeverBallExtents.x, this.currentLeverBallExtents.y);		
 		
 		// Pitch is the lever's movement per step scaled by 1/50 and clamped to ±1, then smoothed
 		// so sudden jumps don't click.
@@ -521,26 +521,26 @@ public class GUIScreenShop : MonoBehaviour
 		// Impact sounds use hysteresis: each fires once on reaching an end (within 1 unit) and
 		// re-arms only after moving 30 units away, so jitter near the stop doesn't repeat the
 		// sound.
-		if(this.leverBall.transform.localPosition.y <= this.tempLeverBallExtents.x + 1f && !this.reachedBottom)
+		if(this.leverBall.transform.localPosition.y <= this.currentLeverBallExtents.x + 1f && !this.reachedBottom)
 		{
 			this.reachedBottom = true;
 			AkSoundEngine.SetRTPCValue("handle_dynamic", Mathf.Abs(this.leverSoundPitch));
 			AkSoundEngine.PostEvent("slot_handle_impact_1", GameManager.Instance.gameObject);
 		}
 		
-		if(this.leverBall.transform.localPosition.y > this.tempLeverBallExtents.x + 30f && this.reachedBottom)
+		if(this.leverBall.transform.localPosition.y > this.currentLeverBallExtents.x + 30f && this.reachedBottom)
 		{
 			this.reachedBottom = false;
 		}
 		
-		if(this.leverBall.transform.localPosition.y >= this.tempLeverBallExtents.y - 1f && !this.reachedTop)
+		if(this.leverBall.transform.localPosition.y >= this.currentLeverBallExtents.y - 1f && !this.reachedTop)
 		{
 			this.reachedTop = true;
 			AkSoundEngine.SetRTPCValue("handle_dynamic", Mathf.Abs(this.leverSoundPitch));
 			AkSoundEngine.PostEvent("slot_handle_impact_2", GameManager.Instance.gameObject);
 		}
 		
-		if(this.leverBall.transform.localPosition.y < this.tempLeverBallExtents.y - 30f && this.reachedTop)
+		if(this.leverBall.transform.localPosition.y < this.currentLeverBallExtents.y - 30f && this.reachedTop)
 		{
 			this.reachedTop = false;
 		}
@@ -591,7 +591,7 @@ public class GUIScreenShop : MonoBehaviour
 		
 		// Reached with no spins left, for instance after a quick tap disabled the canvas for the
 		// automatic pull; interaction is restored so the screen doesn't stay locked.
-		if((int)ObscuredPrefs.GetInt("slot_spins") == 0)
+		if(ObscuredPrefs.GetInt("slot_spins") == 0)
 		{
 			this.canvas.interactable = true;
 			return;
@@ -632,7 +632,7 @@ public class GUIScreenShop : MonoBehaviour
 	private KeyValuePair<string, int> GetPrize()
 	{
 		// The first slot play ever always pays a fixed 20 cash and skips the random draw.
-		if((int)ObscuredPrefs.GetInt("tutorial_firstTime") == 0)
+		if(ObscuredPrefs.GetInt("tutorial_firstTime") == 0)
 		{
 			return new KeyValuePair<string, int>("cash", 20);
 		}
@@ -803,7 +803,7 @@ public class GUIScreenShop : MonoBehaviour
 				
 		yield return new WaitForSecondsRealtime (1f);
 		
-		if((int)ObscuredPrefs.GetInt("tutorial_firstTime") == 0)
+		if(ObscuredPrefs.GetInt("tutorial_firstTime") == 0)
 		{
 			//For the tutorial, set today's date
 			var today = TimeManager.Instance.GetDateTime();
@@ -868,7 +868,7 @@ public class GUIScreenShop : MonoBehaviour
 	/// </summary>
 	public IEnumerator UpdateSpinLabel(bool showGhost)
 	{		
-		ObscuredInt spins = (ObscuredInt)ObscuredPrefs.GetInt("slot_spins");
+		ObscuredInt spins = ObscuredPrefs.GetInt("slot_spins");
 		this.spinCount.text = spins.ToString();
 		if(showGhost)
 		{
@@ -890,12 +890,12 @@ public class GUIScreenShop : MonoBehaviour
 		if((int)spins > 0)
 		{
 			this.spinLabelTargetAngle = 0f;
-			this.tempLeverBallExtents = this.leverBallExtents;
+			this.currentLeverBallExtents = this.leverBallExtents;
 		}
 		else
 		{
 			this.spinLabelTargetAngle = 95f;
-			this.tempLeverBallExtents = new Vector2(this.leverBallExtents.y / 2f, this.leverBallExtents.y);
+			this.currentLeverBallExtents = new Vector2(this.leverBallExtents.y / 2f, this.leverBallExtents.y);
 		}
 		
 		// Yielding true only ends the coroutine one frame later; nothing reads the value.
@@ -1063,7 +1063,7 @@ public class GUIScreenShop : MonoBehaviour
 	/// </summary>
 	private void EnableDoublePrize()
 	{
-		if((int)ObscuredPrefs.GetInt("slot_spins") > 0 && !this.doublePrize)
+		if(ObscuredPrefs.GetInt("slot_spins") > 0 && !this.doublePrize)
 		{
 			this.doubleButton.SetActive(true);
 		}
@@ -1095,7 +1095,7 @@ public class GUIScreenShop : MonoBehaviour
 		this.doublePrize = false;
 		this.doubleIcon.SetActive(false);
 	
-		if((int)ObscuredPrefs.GetInt("slot_spins") > 0)
+		if(ObscuredPrefs.GetInt("slot_spins") > 0)
 		{
 			this.doubleButton.SetActive(true);
 		}
@@ -1192,7 +1192,7 @@ public class GUIScreenShop : MonoBehaviour
 		
 		// The fuel ad is hidden when the tanks are within two of the maximum. This runs after the
 		// general ad toggle so it can override it.
-		if((int)ObscuredPrefs.GetInt("user_fuel") > (int)FuelManager.Instance.maxFuelTanks - 2) {
+		if(ObscuredPrefs.GetInt("user_fuel") > (int)FuelManager.Instance.maxFuelTanks - 2) {
 			this.fuelAdElement.SetActive(false);
 		}
 	}
@@ -1234,9 +1234,9 @@ public class GUIScreenShop : MonoBehaviour
 	public void BuyEnergy(string id)
 	{
 		this.doneShopping = true;
-		// For energy, cashNeeded is the amount of energy granted; only coins are charged. An id
+		// energyBought is the amount of energy granted; only coins are charged. An id
 		// outside 1–5 leaves both at 0.
-		ObscuredInt cashNeeded = 0;
+		ObscuredInt energyBought = 0;
 		ObscuredInt coinsNeeded = 0;
 		
 		if(id == "0")
@@ -1246,32 +1246,32 @@ public class GUIScreenShop : MonoBehaviour
 			switch(id)
 			{
 				case "1":
-					cashNeeded = 5;
+					energyBought = 5;
 					coinsNeeded = 5500;
 				break;
 				
 				case "2":
-					cashNeeded = 15;
+					energyBought = 15;
 					coinsNeeded = 15000;
 				break;
 				
 				case "3":
-					cashNeeded = 30;
+					energyBought = 30;
 					coinsNeeded = 25000;
 				break;
 				
 				case "4":
-					cashNeeded = 50;
+					energyBought = 50;
 					coinsNeeded = 37500;
 				break;
 				
 				case "5":
-					cashNeeded = 80;
+					energyBought = 80;
 					coinsNeeded = 50000;
 				break;
 			}
 			
-			if((int)ObscuredPrefs.GetInt("user_coins") < (int)coinsNeeded)
+			if(ObscuredPrefs.GetInt("user_coins") < (int)coinsNeeded)
 			{
 				// Short of coins: go back to the main page, then open the coin shop after 0.3 s,
 				// once the slide back has started and showMain is true again.
@@ -1280,8 +1280,8 @@ public class GUIScreenShop : MonoBehaviour
 			}
 			else
 			{
-				ObscuredPrefs.SetInt("user_energy", ObscuredPrefs.GetInt("user_energy") + (int)cashNeeded);
-				ObscuredPrefs.SetInt("log_energyAbsolute", ObscuredPrefs.GetInt("log_energyAbsolute") + (int)cashNeeded);
+				ObscuredPrefs.SetInt("user_energy", ObscuredPrefs.GetInt("user_energy") + (int)energyBought);
+				ObscuredPrefs.SetInt("log_energyAbsolute", ObscuredPrefs.GetInt("log_energyAbsolute") + (int)energyBought);
 				
 				ObscuredPrefs.SetInt("user_coins", ObscuredPrefs.GetInt("user_coins") - (int)coinsNeeded);
 				
@@ -1327,7 +1327,7 @@ public class GUIScreenShop : MonoBehaviour
 		this.prizeValue.text = string.Empty;
 		
 		// After the shop tutorial has run once, the shutter opens instantly instead of sliding.
-		if((int)ObscuredPrefs.GetInt("tutorial_shop") == 1)
+		if(ObscuredPrefs.GetInt("tutorial_shop") == 1)
 			this.ForceOpenShop();			
 		
 		this.ContinueFadeIn();
@@ -1344,13 +1344,13 @@ public class GUIScreenShop : MonoBehaviour
 		{
 			this.prizeValue.text = string.Empty;
 			
-			if((int)ObscuredPrefs.GetInt("tutorial_shop") == 1)
+			if(ObscuredPrefs.GetInt("tutorial_shop") == 1)
 				this.ForceOpenShop();
 
 		}
 		
 		//Enable and activate FX
-		if((int)GameManager.Instance.currentGameMode != (int)GameManager.GameMode.Tutorial)
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 		{
 			GameManager.Instance.guiElements.effectsCheckboard.FadeIn();
 			GameManager.Instance.guiElements.effectsVignette.FadeIn();
@@ -1381,7 +1381,7 @@ public class GUIScreenShop : MonoBehaviour
 		AkSoundEngine.PostEvent("menu_slot", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("slot_handle_start", GameManager.Instance.gameObject);
 		
-		if((int)GameManager.Instance.currentGameMode != (int)GameManager.GameMode.Tutorial)
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 			AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
 
 		this.InvokeRepeating("CycleArrows", 0f, 0.2f);
@@ -1431,7 +1431,7 @@ public class GUIScreenShop : MonoBehaviour
 		this.SelectMainShop();
 		
 		//Check for active x2 prize
-		if((int)ObscuredPrefs.GetInt("slot_hasDoublePrize") == 1)
+		if(ObscuredPrefs.GetInt("slot_hasDoublePrize") == 1)
 		{
 			this.UseDoublePrize();
 		}
@@ -1441,7 +1441,7 @@ public class GUIScreenShop : MonoBehaviour
 		}
 		
 		//GUI
-		if((int)ObscuredPrefs.GetInt("user_removeAds") == 1)
+		if(ObscuredPrefs.GetInt("user_removeAds") == 1)
 		{
 			this.removeAdsShopButton.SetActive(false);
 		}
@@ -1455,13 +1455,13 @@ public class GUIScreenShop : MonoBehaviour
 		AkSoundEngine.PostEvent("menu_slot", GameManager.Instance.gameObject);
 		AkSoundEngine.PostEvent("slot_handle_start", GameManager.Instance.gameObject);
 		
-		if((int)GameManager.Instance.currentGameMode != (int)GameManager.GameMode.Tutorial)
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 			AkSoundEngine.PostEvent("menu_start", GameManager.Instance.gameObject);
 
 		this.InvokeRepeating("CycleArrows", 0f, 0.2f);
 		
 		//Check if this is the tutorial
-		if((int)ObscuredPrefs.GetInt("tutorial_shop") == 0)
+		if(ObscuredPrefs.GetInt("tutorial_shop") == 0)
 		{
 			GameManager.Instance.guiElements.inputBlocker.SetActive(true);
 			this.Invoke("SetShopOpen", 0.5f);
@@ -1491,7 +1491,7 @@ public class GUIScreenShop : MonoBehaviour
 		this.CancelInvoke("CycleArrows");
 		//Return to last open
 		AkSoundEngine.PostEvent("menu_main", GameManager.Instance.gameObject);
-		if((int)GameManager.Instance.currentGameMode != (int)GameManager.GameMode.Tutorial)
+		if(GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 			AkSoundEngine.PostEvent("menu_end", GameManager.Instance.gameObject);
 
 		// Returning to an explicit previous page skips restoring shadows and effects; that page's
@@ -1507,7 +1507,7 @@ public class GUIScreenShop : MonoBehaviour
 			
 			GameManager.Instance.EnableShadows();
 			
-			if((int)GameManager.Instance.currentGameMode != (int)GameManager.GameMode.Tutorial)
+			if(GameManager.Instance.currentGameMode != GameManager.GameMode.Tutorial)
 			{
 				GameManager.Instance.guiElements.effectsCheckboard.FadeOut();
 				GameManager.Instance.guiElements.effectsVignette.FadeOut();

@@ -14,12 +14,12 @@ public class INFO_InstantOffer : MonoBehaviour {
 	public void Init() {
 		Localize();
 
-		var temp = new ArrayList();
+		var choosableOffers = new ArrayList();
 
-		foreach (Offer _o in PurchaseManager.Instance.offers) {
+		foreach (Offer offer in PurchaseManager.Instance.offers) {
 			bool isCurrent = false;
-			foreach (Offer _c in PurchaseManager.Instance.currentOffers) {
-				if (_o.offerId == _c.offerId) {
+			foreach (Offer currentOffer in PurchaseManager.Instance.currentOffers) {
+				if (offer.offerId == currentOffer.offerId) {
 					isCurrent = true;	// current offers are not choosable
 					break;
 				}
@@ -30,14 +30,14 @@ public class INFO_InstantOffer : MonoBehaviour {
 			}
 
 			// Only offers at price tier 3 or below qualify.
-			if ((int)_o.priceTier <= 3) {
-				temp.Add(_o);
+			if ((int)offer.priceTier <= 3) {
+				choosableOffers.Add(offer);
 			}
 		}
 
 		GUIBundlePage offerPage = bundlePage;
 		// Random.Range with ints excludes the upper bound; an empty list leaves no valid index.
-		offerPage.offer = (Offer)temp[Random.Range(0, temp.Count)];
+		offerPage.offer = (Offer)choosableOffers[Random.Range(0, choosableOffers.Count)];
 		offerPage.Init();
 	}
 

@@ -13,10 +13,10 @@ public class INFO_LevelUp : MonoBehaviour {
 	public void Init() {
 		levelText.text = ""+GameManager.Instance.GetPlayerLevel();
 
-		foreach (Transform _g in pageManager.transform) {
+		foreach (Transform page in pageManager.transform) {
 			// Destroy is deferred to frame end, so old pages still exist while the first page
 			// loads.
-			Destroy(_g.gameObject);
+			Destroy(page.gameObject);
 		}
 
 		var prizePage = pageManager.LoadFirstPage ("Page_SingleLevelPrize").GetComponent<PAGESingleLevelPrize>();

@@ -276,22 +276,22 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
         int max = UnityEngine.Random.Range(3, 6);
 
         // Create temporary lists of offers
-        ArrayList tmp = new ArrayList();
+        ArrayList newOffers = new ArrayList();
 
         // Filter by discount
         foreach (Offer o in offers)
         {
             if ((int)o.discountValue == discountValue)
-                tmp.Add(o);
+                newOffers.Add(o);
         }
 
         // Adjust specific offers
-        while (tmp.Count > max)
+        while (newOffers.Count > max)
         {
-            int index = UnityEngine.Random.Range(0, tmp.Count - 1);
-            Offer o = (Offer)tmp[index];
+            int index = UnityEngine.Random.Range(0, newOffers.Count - 1);
+            Offer o = (Offer)newOffers[index];
             if ((int)o.priceTier != 1)
-                tmp.RemoveAt(index);
+                newOffers.RemoveAt(index);
         }
 
         // Sets bundles own limit date
@@ -303,7 +303,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
         ObscuredPrefs.SetInt("shop_offerEndDate", nowTimestamp + (int)(nowMidnight - now).TotalSeconds);
 
         // Add to scroller and store IDs
-        foreach (Offer o in tmp)
+        foreach (Offer o in newOffers)
         {
             AddBundlePage(o);
 
@@ -320,7 +320,7 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
         // Advance discount progress array
         ObscuredPrefs.SetInt("shop_offerDiscountProgress", (int)Mathf.Repeat(ObscuredPrefs.GetInt("shop_offerDiscountProgress") + 1, discountTable.Count - 1));
 
-        GameManager.Instance.Log(tmp.Count + " new offers have been enabled.");
+        GameManager.Instance.Log(newOffers.Count + " new offers have been enabled.");
     }
 
     public void DisableOffer(int minDays, int maxDays)
@@ -1121,10 +1121,10 @@ public class PurchaseManager : MonoBehaviour, IStoreListener
                         string localCurrency = Regex.Replace(p.metadata.localizedPriceString, @"[0-9]", "").Replace(" ", "").Replace(",", "").Replace(".", "");
 
                         // Price before discount
-                        float discountedOrigPrice = (float)p.metadata.localizedPrice + ((float)p.metadata.localizedPrice * ((int)o.discountPercent / 100f));
+                        float priceBeforeDiscount = (float)p.metadata.localizedPrice + ((float)p.metadata.localizedPrice * ((int)o.discountPercent / 100f));
 
                         o.offerPrice = p.metadata.localizedPrice + " " + localCurrency;
-                        o.offerPreviousPrice = discountedOrigPrice.ToString("N2") + " " + localCurrency;
+                        o.offerPreviousPrice = priceBeforeDiscount.ToString("N2") + " " + localCurrency;
 
                         GameManager.Instance.LogShop("Offer product " + o.offerProductId + " has price " + p.metadata.localizedPriceString);
                         counter++;
