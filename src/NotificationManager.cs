@@ -119,21 +119,21 @@ public class NotificationManager : MonoBehaviour
 			
 			if (FuelManager.Instance.refillTimestamps.Count > 0 && ts > ObscuredPrefs.GetInt("user_freePlayTimestamp") && ObscuredPrefs.GetInt("user_fuelFreePlay") != 1)
 			{
-				int pos = 0;
+				int furthestRefill = 0;
 				
 				for (int i = 0; i < FuelManager.Instance.refillTimestamps.Count; i++)
 				{
-					int curr = int.Parse(FuelManager.Instance.refillTimestamps[i].ToString());
+					int refill = int.Parse(FuelManager.Instance.refillTimestamps[i].ToString());
 					
-					if (curr > pos)
+					if (refill > furthestRefill)
 					{
-						pos = curr;
+						furthestRefill = refill;
 					}
 				}
 				
 				// This is the wait until the furthest refill. For example, a latest refill at 1000
 				// with the current time at 400 gives 600 seconds.
-				int seconds = pos - ts;
+				int seconds = furthestRefill - ts;
 
 				GameManager.Instance.Log("Furthest notification date: " + dt.AddSeconds(seconds));
 
@@ -150,8 +150,8 @@ public class NotificationManager : MonoBehaviour
 				
 				// Fires one hour before expiry, but never sooner than 120 seconds. For example,
 				// 7200 gives 3600, and 1800 gives 120.
-				float date = Mathf.Clamp(challengeRemainingTime - 3600, 120, float.PositiveInfinity);
-				ScheduleNotification("Pocket Rush", LanguageManager.Instance.GetLocalizedString("pr_notif_challenge"), dt.AddSeconds(date));
+				float delay = Mathf.Clamp(challengeRemainingTime - 3600, 120, float.PositiveInfinity);
+				ScheduleNotification("Pocket Rush", LanguageManager.Instance.GetLocalizedString("pr_notif_challenge"), dt.AddSeconds(delay));
 			}
 
             foreach (Tournament t in GameManager.Instance.tournamentList)
@@ -165,7 +165,7 @@ public class NotificationManager : MonoBehaviour
                 
                     if (seconds >= 3600 + 1800)
                     {
-                        ScheduleNotification("Pocket Rush", LanguageManager.Instance.GetLocalizedString("pr_notif_tour"), dt.AddSeconds((float)seconds));
+                        ScheduleNotification("Pocket Rush", LanguageManager.Instance.GetLocalizedString("pr_notif_tour"), dt.AddSeconds(seconds));
                     }
 				
 				    // Only the first running tournament gets a reminder.
@@ -200,7 +200,7 @@ public class NotificationManager : MonoBehaviour
 		ELANManager.CancelAllNotifications();
 		ELANManager.CancelRepeatingNotification();
 		
-		string[] ids = ((string)ObscuredPrefs.GetString("settings_notif_ids")).Split(',');
+		string[] ids = ObscuredPrefs.GetString("settings_notif_ids").Split(',');
 		
 		foreach (string id in ids)
 		{
@@ -220,7 +220,7 @@ public class NotificationManager : MonoBehaviour
 
     private void SaveID(int id)
     {
-        string notifIds = (string)ObscuredPrefs.GetString("settings_notif_ids");
+        string notifIds = ObscuredPrefs.GetString("settings_notif_ids");
                     
         if (notifIds.Length > 0)
         {
@@ -234,7 +234,7 @@ public class NotificationManager : MonoBehaviour
 
     private void DeleteID(string idToDelete)
     {
-        string[] ids = ((string)ObscuredPrefs.GetString("settings_notif_ids")).Split(',');
+        string[] ids = ObscuredPrefs.GetString("settings_notif_ids").Split(',');
         string newIds = string.Empty;
         
         foreach (string id in ids)

@@ -24,7 +24,7 @@ public class Scenario
 	/// passed.
 	/// </summary>
 	public Scenario (string id, string name, float time, int cashPrice,
-		string realPrice, int prizeBronze, int prizeSilver, int PrizeGold,
+		string realPrice, int prizeBronze, int prizeSilver, int prizeGold,
 		bool isLocked, ObscuredInt starsToUnlock, params Track[] tracks) {
 		this.ID = id;
 		this.name = name;
@@ -33,7 +33,7 @@ public class Scenario
 		this.realPrice = realPrice;
 		this.prizeBronze = prizeBronze;
 		this.prizeSilver = prizeSilver;
-		this.prizeGold = PrizeGold;
+		this.prizeGold = prizeGold;
 		this.isLocked = isLocked;
 		this.starsToUnlock = starsToUnlock;
 
