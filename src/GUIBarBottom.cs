@@ -73,15 +73,14 @@ public class GUIBarBottom : MonoBehaviour {
 			return;
 		}
 
-		// Holds seconds until expiry, despite its name; it turns negative once the challenge has
-		// expired.
-		float _elapsedTime = (float)(ObscuredPrefs.GetInt("user_lastChallangeExpire") - TimeManager.Instance.GetTimestamp());
+		// Holds seconds until expiry; it turns negative once the challenge has expired.
+		float remainingTime = (float)(ObscuredPrefs.GetInt("user_lastChallangeExpire") - TimeManager.Instance.GetTimestamp());
 		// Remaining over duration: expiry 1000, now 400, duration 1200 gives 600/1200 = 0.5.
-		float _timerNormalized = Mathf.Clamp01(1f / (float)ObscuredPrefs.GetInt("user_lastChallangeDuration") * _elapsedTime);
+		float timerNormalized = Mathf.Clamp01(1f / (float)ObscuredPrefs.GetInt("user_lastChallangeDuration") * remainingTime);
 		
-		playerTimer.fillAmount = _timerNormalized;
+		playerTimer.fillAmount = timerNormalized;
 
-		NotificationManager.Instance.challengeRemainingTime = _elapsedTime;
+		NotificationManager.Instance.challengeRemainingTime = remainingTime;
 	}
 
 	public void FadeIn() {

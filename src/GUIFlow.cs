@@ -85,7 +85,7 @@ public class GUIFlow : MonoBehaviour{
         // With time at zero or less, nothing is spawned.
         while(elapsedTime < time){
 
-            GameObject newItem = (GameObject)Instantiate(flowItem, Vector3.zero, Quaternion.identity, flowParent);
+            GameObject newItem = Instantiate(flowItem, Vector3.zero, Quaternion.identity, flowParent);
             newItem.transform.SetAsLastSibling();
             // The factor of 100 is assumed to fit the scale of flowParent's canvas.
             newItem.transform.localScale = Vector3.one * 100.0f;

@@ -157,7 +157,7 @@ public class GUIFlowItem : MonoBehaviour {
 			if (emitParticle){
 				// As last sibling, the spark draws above the other flow items.
 				GameObject instance = Instantiate (GameManager.Instance.guiElements.flow.valueParticle, 
-				                                   this.transform.position, this.transform.rotation, GameManager.Instance.guiElements.flow.flowParent) as GameObject;
+				                                   this.transform.position, this.transform.rotation, GameManager.Instance.guiElements.flow.flowParent);
                 instance.transform.SetAsLastSibling();
                 instance.GetComponent <GUIFlowValueParticle>().itemType = itemType;
 			}

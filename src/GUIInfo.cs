@@ -66,20 +66,20 @@ public class GUIInfo : MonoBehaviour
     /// </summary>
     public void AddPageTextImage(string upperText, string lowerText, Sprite image, string button)
     {
-        GameObject page = Instantiate(pageTextImage) as GameObject;
+        GameObject page = Instantiate(pageTextImage);
         page.transform.SetParent(scroller);
         page.transform.SetAsLastSibling();
         page.transform.localScale = Vector3.one;
         page.GetComponent<INFO_TextImage>().Init(upperText, lowerText, image, button);
 
-        GameObject dot = Instantiate(dotObject) as GameObject;
+        GameObject dot = Instantiate(dotObject);
         dot.transform.SetParent(dotGroup);
         dot.transform.localScale = Vector3.one;
     }
 
     public void AddPageLevelUp()
     {
-        GameObject page = Instantiate(pageLevelUp) as GameObject;
+        GameObject page = Instantiate(pageLevelUp);
         page.transform.SetParent(scroller);
         page.transform.SetAsLastSibling();
         page.transform.localScale = Vector3.one;
@@ -88,7 +88,7 @@ public class GUIInfo : MonoBehaviour
 
     public void AddPageInstantOffer()
     {
-        GameObject page = Instantiate(pageInstantOffer) as GameObject;
+        GameObject page = Instantiate(pageInstantOffer);
         page.transform.SetParent(scroller);
         page.transform.SetAsLastSibling();
         page.transform.localScale = Vector3.one;
@@ -97,7 +97,7 @@ public class GUIInfo : MonoBehaviour
 
     public void AddPageRemoveAds()
     {
-        GameObject page = Instantiate(pageRemoveAds) as GameObject;
+        GameObject page = Instantiate(pageRemoveAds);
         page.transform.SetParent(scroller);
         page.transform.SetAsLastSibling();
         page.transform.localScale = Vector3.one;
@@ -115,16 +115,16 @@ public class GUIInfo : MonoBehaviour
             return;
         }
 
-        int childCountTmp = 0;
+        int childIndex = 0;
         foreach(Transform child in scroller) 
         { 
             // Hides the button on every text/image page except the last child, so only the final
             // page offers its button.
-            if(childCountTmp < scroller.childCount-1 && child.GetComponent<INFO_TextImage>())
+            if(childIndex < scroller.childCount-1 && child.GetComponent<INFO_TextImage>())
             {
                 child.GetComponent<INFO_TextImage>().buttonObject.SetActive(false);
             }
-            childCountTmp++;
+            childIndex++;
         }
 
         actionToDo  = action;
@@ -199,10 +199,10 @@ public class GUIInfo : MonoBehaviour
             // Maps the scroll position to a page. Example: 4 pages at x = 0.6 gives floor(2.4) =
             // 2, the third dot. At x = 1.0 it gives 4, clamped to 3.
             int position = Mathf.Clamp(Mathf.FloorToInt(scroller.childCount * scrollRect.normalizedPosition.x), 0, scroller.childCount - 1);
-            int childCountTmp = 0;
+            int childIndex = 0;
             foreach(Transform child in dotGroup) 
             {
-                if (childCountTmp == position)
+                if (childIndex == position)
                 {
                     child.GetComponent<Image>().sprite = dotOn;
                 }
@@ -210,7 +210,7 @@ public class GUIInfo : MonoBehaviour
                 {
                     child.GetComponent<Image>().sprite = dotOff;
                 }
-                childCountTmp++;
+                childIndex++;
             }
         }
     }

@@ -108,8 +108,7 @@ public class GUIItemPageManager : MonoBehaviour {
 				transitionTime = 0;
 				InvokeRepeating("UpdateScrolling", 0, 0.0166666f);
 				
-				GameObject obj = GameManager.Instance.gameObject;
-				AkSoundEngine.PostEvent("bubble_gui_play", obj);
+				AkSoundEngine.PostEvent("bubble_gui_play", GameManager.Instance.gameObject);
 				return go;
 			}
 		}
@@ -137,21 +136,21 @@ public class GUIItemPageManager : MonoBehaviour {
 		transitionTime += Time.fixedDeltaTime;
 		transitionTime = Mathf.Clamp01(transitionTime);
 		
-		float l = currentPage.GetComponent <RectTransform>().anchoredPosition.x;
-		float r = currentPage.GetComponent <RectTransform>().anchoredPosition.y;
-		float s = nextPage.GetComponent <RectTransform>().anchoredPosition.x;
-		float t = nextPage.GetComponent <RectTransform>().anchoredPosition.y;
+		float currentX = currentPage.GetComponent <RectTransform>().anchoredPosition.x;
+		float currentY = currentPage.GetComponent <RectTransform>().anchoredPosition.y;
+		float nextX = nextPage.GetComponent <RectTransform>().anchoredPosition.x;
+		float nextY = nextPage.GetComponent <RectTransform>().anchoredPosition.y;
 		
 		// SmoothStep starts from the current position on each call, not the start, so pages ease
 		// in faster than a plain curve. At 1 they land exactly on target.
-		l = Mathf.SmoothStep (l, finalPosition.x, transitionTime);
-		r = Mathf.SmoothStep (r, finalPosition.y, transitionTime);
-		s = Mathf.SmoothStep (s, 0, transitionTime);
-		t = Mathf.SmoothStep (t, 0, transitionTime);
+		currentX = Mathf.SmoothStep (currentX, finalPosition.x, transitionTime);
+		currentY = Mathf.SmoothStep (currentY, finalPosition.y, transitionTime);
+		nextX = Mathf.SmoothStep (nextX, 0, transitionTime);
+		nextY = Mathf.SmoothStep (nextY, 0, transitionTime);
 		
-		currentPage.GetComponent <RectTransform>().anchoredPosition = new Vector2 (l,r);
+		currentPage.GetComponent <RectTransform>().anchoredPosition = new Vector2 (currentX,currentY);
 		
-		nextPage.GetComponent <RectTransform>().anchoredPosition = new Vector2 (s,t);
+		nextPage.GetComponent <RectTransform>().anchoredPosition = new Vector2 (nextX,nextY);
 		
 		if (transitionTime >= 1){
 			CancelInvoke ("UpdateScrolling");
