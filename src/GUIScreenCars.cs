@@ -249,8 +249,7 @@ public class GUIScreenCars : MonoBehaviour
 
         for (int i = 0; i < GameManager.Instance.availableCars.Count; i++)
         {
-            GameObject obj = GameManager.Instance.availableCars[i];
-            Car car = obj.GetComponent<Car>();
+            Car car = GameManager.Instance.availableCars[i].GetComponent<Car>();
 
             if (car.ID == selectedCarID)
             {
@@ -666,7 +665,7 @@ public class GUIScreenCars : MonoBehaviour
             if (paint.hidden && !ownedPaint)
                 continue;
 
-            GameObject go = Instantiate(paintThumbnail, paintThumbnailsContainer) as GameObject;
+            GameObject go = Instantiate(paintThumbnail, paintThumbnailsContainer);
             go.transform.localScale = Vector3.one;
 
             go.transform.Find("PaintColor_1").GetComponent<Image>().color = new Color(paint.mainColor.r, paint.mainColor.g, paint.mainColor.b, 1f);
@@ -711,7 +710,7 @@ public class GUIScreenCars : MonoBehaviour
             {
                 // The car prefab is cloned to display it. Its children are destroyed and its Car
                 // component is removed, so only the renderer remains.
-                GameObject go = Instantiate(c, carPivot) as GameObject;
+                GameObject go = Instantiate(c, carPivot);
 
                 // Layer 18 is applied to the car and its shadow. This only sets the root objects,
                 // not any children.

@@ -168,8 +168,7 @@ public class GUIScreenGarage : MonoBehaviour
         textRepair.text = LanguageManager.Instance.GetLocalizedString("pr_garage_repair").ToUpper();
         for (int i = 0; i < textsFull.Length; i++)
         {
-            Text tempText = textsFull[i];
-            tempText.text = LanguageManager.Instance.GetLocalizedString("full").ToUpper();
+            textsFull[i].text = LanguageManager.Instance.GetLocalizedString("full").ToUpper();
         }
     }
 
@@ -501,13 +500,13 @@ public class GUIScreenGarage : MonoBehaviour
         // The multiplier stays at 1 when the car list is null or no car matches the selected ID.
         float repairMultiplier = 1;
 
-        ObscuredString selectedCarName = ObscuredPrefs.GetString("user_selectedCar");
+        ObscuredString selectedCarID = ObscuredPrefs.GetString("user_selectedCar");
         if (GameManager.Instance.availableCars != null)
         {
             foreach (GameObject carObj in GameManager.Instance.availableCars)
             {
                 Car carData = carObj.GetComponent<Car>();
-                if (carData.ID == selectedCarName)
+                if (carData.ID == selectedCarID)
                 {
                     repairMultiplier = carData.repairMultiplier;
                     break;
@@ -533,12 +532,12 @@ public class GUIScreenGarage : MonoBehaviour
 
     private void UpdatePerformanceInterface()
     {
-        string selectedCarName = ObscuredPrefs.GetString("user_selectedCar");
+        string selectedCarID = ObscuredPrefs.GetString("user_selectedCar");
         // availableCars is walked here without a null check, unlike in UpdateRepairData.
         foreach (GameObject carObj in GameManager.Instance.availableCars)
         {
             Car carData = carObj.GetComponent<Car>();
-            if (carData.ID == selectedCarName)
+            if (carData.ID == selectedCarID)
             {
                 int index = 0;
 

@@ -74,9 +74,9 @@ public class PAGESingleLevelPrize : MonoBehaviour {
 		} catch {}
 		
 		int level = GameManager.Instance.GetPlayerLevel();
-		int reward = Mathf.Clamp(level-2, 0, GameManager.Instance.prizeTypePerLevel.Count - 1);
+		int prizeIndex = Mathf.Clamp(level-2, 0, GameManager.Instance.prizeTypePerLevel.Count - 1);
 
-		prizeType = GameManager.Instance.prizeTypePerLevel[reward];
+		prizeType = GameManager.Instance.prizeTypePerLevel[prizeIndex];
 		prizeQuantity = GameManager.Instance.prizeQuantityPerLevel[Mathf.Clamp(level-2, 0, GameManager.Instance.prizeQuantityPerLevel.Count - 1)];
 		// This has to be decided before the grant methods run, because SetRibbonText holds the
 		// real name back while specialPrize is true.
