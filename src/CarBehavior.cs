@@ -235,18 +235,18 @@ public class CarBehavior : MonoBehaviour {
             cameraComponent = cam.GetComponent<Camera>();
         }
         AddElementToList();
-        Car carA = carModel.GetComponent<Car>();
-        statGrip = carA.steer;
-        statSusp = carA.suspensions;
-        statBrake = carA.brake;
-        statAccel = carA.acceleration;
-        statSpeed = carA.speed;
+        Car car = carModel.GetComponent<Car>();
+        statGrip = car.steer;
+        statSusp = car.suspensions;
+        statBrake = car.brake;
+        statAccel = car.acceleration;
+        statSpeed = car.speed;
         statAverage = ((int)statGrip + (int)statSusp + (int)statBrake + (int)statAccel + (int)statSpeed) / 5f;
-        gripMultiplier = carA.steerMultiplier;
-        suspMultiplier = carA.suspMultiplier;
-        accelMultiplier = carA.accelMultiplier;
-        speedMultiplier = carA.speedMultiplier;
-        brakeMultiplier = carA.brakeMultiplier;
+        gripMultiplier = car.steerMultiplier;
+        suspMultiplier = car.suspMultiplier;
+        accelMultiplier = car.accelMultiplier;
+        speedMultiplier = car.speedMultiplier;
+        brakeMultiplier = car.brakeMultiplier;
         // Better-rated cars get higher rival speed and angle limits, by average stat / 1.6.
         speedNear = (float)speedNear + (float)statAverage / 1.6f;
         angleNear = (float)angleNear + (float)statAverage / 1.6f;
@@ -985,7 +985,7 @@ public class CarBehavior : MonoBehaviour {
             CarSkidmark sc = obj.GetComponent<CarSkidmark>();
             sc.trailParent = skidmarkGroup.transform;
             sc.emit = false;
-            GameObject newTrail = Instantiate(obj.gameObject) as GameObject;
+            GameObject newTrail = Instantiate(obj.gameObject);
             newTrail.name = obj.name;
             CarSkidmark ns = newTrail.GetComponent<CarSkidmark>();
             ns.emit = true;

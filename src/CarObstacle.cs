@@ -131,16 +131,16 @@ public class CarObstacle : MonoBehaviour {
 		// about 73 steps after an impact.
 		tempDrag += 0.2f;
 		tempDrag = Mathf.Clamp (tempDrag, minDrag, maxDrag);
-		float dot = Vector3.Distance (transform.position, splinePoint);
+		float targetDistance = Vector3.Distance (transform.position, splinePoint);
 		// The target advances one unit of spline length per step only while the car is within 5.5
 		// units of it, so the target never runs far ahead.
-		if (dot < 5.5f) {
+		if (targetDistance < 5.5f) {
 
 			if (!reverse)
 				percent += 1f / spline.Length;
 			else
 				percent -= 1f / spline.Length;
-		}else if (dot > 50 && canDrive) {
+		}else if (targetDistance > 50 && canDrive) {
 			SetCarTransform ();
 			myRigidbody.velocity = new Vector3 (0, 0, 0);
 		}

@@ -106,7 +106,7 @@ public class CarPerformance : MonoBehaviour {
 					currentCar ["setup_" + part] = (int)(double)currentCar ["setup_" + part] - 1;
 					energy = 1; // make sure the value it's fine					
 					GameManager.Instance.Log ("An Energy bar has been depleted from part '" + part + "'.");
-					GoogleAnalyticsV4.instance.LogEvent ("Energy", part.ToString () , GameManager.Instance.GetPlayerLevel().ToString(), 0);
+					GoogleAnalyticsV4.instance.LogEvent ("Energy", part, GameManager.Instance.GetPlayerLevel().ToString(), 0);
 				}
 
 				// Stored rounded to 3 decimals so repeated subtraction does not build float noise.
@@ -188,7 +188,7 @@ public class CarPerformance : MonoBehaviour {
 
 		carData.speedSetup = (float)speedSetup / 15f;
 
-		carData.speedUsage = (float)((float)(int)speedUsage / (float)(int)GameManager.Instance.resistance_speed);
+		carData.speedUsage = (float)(int)speedUsage / (float)(int)GameManager.Instance.resistance_speed;
 	}
 
 	public void SetAISetup(float percent){

@@ -180,8 +180,7 @@ public class GhostBehavior : MonoBehaviour {
 	}
 
 	void SetGhostToFirstPosition() {
-		float targetPos = posList [0];
-		targetPosition = spline.GetPositionOnSpline(targetPos);
+		targetPosition = spline.GetPositionOnSpline(posList [0]);
 		transform.position = targetPosition;
 	}
 
@@ -196,9 +195,9 @@ public class GhostBehavior : MonoBehaviour {
 				// Targets are taken one and two spaceGain units ahead, wrapped into 0..1 so the
 				// finish line loops; e.g. 0.999 + 1/500 gives 0.001.
 				float posToUse = Mathf.Repeat (pos + spaceGain / spline.Length, 1);
-				float posToUse2 = Mathf.Repeat (posList [posCount] + spaceGain * 2 / spline.Length, 1);
+				float nextPosToUse = Mathf.Repeat (posList [posCount] + spaceGain * 2 / spline.Length, 1);
 				targetPosition = spline.GetPositionOnSpline(posToUse);
-				nextPoint = spline.GetPositionOnSpline(posToUse2);
+				nextPoint = spline.GetPositionOnSpline(nextPosToUse);
 				posCount++;
 
 				if (posCount >= posList.Length) {

@@ -325,7 +325,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// percent is a position from 0 to 1 within a group's span; reverse is ignored on circuits.
 	/// </summary>
 	private void SpawnObstacle(float percent, bool reverse) {
-		CarObstacle carObstacle = ((GameObject)Instantiate(this.obstacleTemplate)).GetComponent<CarObstacle>();
+		CarObstacle carObstacle = Instantiate(this.obstacleTemplate).GetComponent<CarObstacle>();
 		// Cars stay parked until InitObstacles enables driving.
 		carObstacle.canDrive = false;
 		
@@ -361,7 +361,7 @@ public class ObstaclesManager : MonoBehaviour {
 	/// </summary>
 	private GameObject GetRandomTrafficModel() {
 		int random = Random.Range(0, this.availableGenericCars.Count);
-		GameObject current = (GameObject)Instantiate((GameObject)this.availableGenericCars[random]);
+		GameObject current = Instantiate((GameObject)this.availableGenericCars[random]);
 		this.availableGenericCars.RemoveAt(random);
 		return current;
 	}

@@ -32,7 +32,7 @@ public class PlayerCamera : MonoBehaviour
 	public GameObject finishTarget;
 	float initTime;
 	float finishTime = 0.01f;
-	float finishTime2;
+	float finishRotationTime;
 	Transform finishStage;
 			
 	Vector3 startCameraPosition = new Vector3 (0.0f, 3.5f, -6.6f);
@@ -328,10 +328,10 @@ public class PlayerCamera : MonoBehaviour
 			pointYToLook += 0.04f;
 			Vector3 pointToLook = humanCarTransform.position + new Vector3 (0, 3 + pointYToLook, 0);
 			playerCamera.transform.LookAt (pointToLook);
-			finishTime2 = 0.001f;
+			finishRotationTime = 0.001f;
 		} else {
-			finishTime2 += 0.001f;
-			playerCamera.transform.rotation = Quaternion.Lerp (playerCamera.transform.rotation, finishTarget.transform.rotation, finishTime2);
+			finishRotationTime += 0.001f;
+			playerCamera.transform.rotation = Quaternion.Lerp (playerCamera.transform.rotation, finishTarget.transform.rotation, finishRotationTime);
 		}
 
 		canMoveSnowEmitter = !canMoveSnowEmitter;

@@ -154,10 +154,10 @@ public class RaceManager : MonoBehaviour
             }
             foreach (GameObject carPrefab in carModels)
             {
-                Car auxCar = carPrefab.GetComponent<Car>();
-                GameManager.Instance.Log("Car available" + auxCar.ID);
-                foreach (Car.Paint paint in auxCar.availablePaints)
-                    GameManager.Instance.Log("Paint of car " + auxCar.ID + " available: " + paint.ID);
+                Car car = carPrefab.GetComponent<Car>();
+                GameManager.Instance.Log("Car available" + car.ID);
+                foreach (Car.Paint paint in car.availablePaints)
+                    GameManager.Instance.Log("Paint of car " + car.ID + " available: " + paint.ID);
             }
 
             // One slot per opponent plus one for the player. testRaceAlone overrides this to a
@@ -167,13 +167,13 @@ public class RaceManager : MonoBehaviour
                 racers = 1;
             carScripts = new CarBehavior[racers];
             int difficultyIndex = 0;
-            ObscuredInt userStars = (int) ObscuredPrefs.GetInt("user_stars");
+            ObscuredInt userStars = ObscuredPrefs.GetInt("user_stars");
             ObscuredPrefs.SetInt("log_lastDiff", userStars);
             float randomProbability = Random.Range(0.0f, 1.0f);
             // A stored roll from an earlier race is reused, so a retry gets the same victory
             // chances. Only a negative previousProbability triggers a fresh roll.
             if (GameManager.Instance.previousProbability >= 0)
-                randomProbability = (float) GameManager.Instance.previousProbability;
+                randomProbability = GameManager.Instance.previousProbability;
             GameManager.Instance.previousProbability = randomProbability;
             string[] difficultyLines = GameManager.Instance.difficultyLevels.text.Split('\n');
             // The star count picks a row of the difficulty table, clamped to its last line. With
@@ -183,7 +183,7 @@ public class RaceManager : MonoBehaviour
             // every AI car takes the low-victory branch and carries the malus.
             if ((int) userStars == 0)
                 randomProbability = -1.0f;
-            float helpValue = (float) GameManager.Instance.guiElements.userView.CalculateHelpValue();
+            float helpValue = GameManager.Instance.guiElements.userView.CalculateHelpValue();
             // Rounds half away from zero to three decimals, e.g. 0.1235 becomes 0.124. The same
             // rounded value is logged, stored in "user_help" and given to every AI car.
             helpValue = (float) Math.Round((decimal) helpValue, 3, MidpointRounding.AwayFromZero);
@@ -199,7 +199,7 @@ public class RaceManager : MonoBehaviour
                 // Challenge, Tournament and Tutorial. The array therefore needs at least racers +
                 // 1 entries here.
                 GameObject myVehicule =
-                    (GameObject) Instantiate(vehicle, startPositions[i + 1].transform.position,
+                    Instantiate(vehicle, startPositions[i + 1].transform.position,
                         startPositions[i + 1].transform.rotation);
                 myVehicule.transform.parent = null;
                 if (GameManager.Instance.testRaceAlone)
@@ -210,7 +210,7 @@ public class RaceManager : MonoBehaviour
                 carScripts[i] = myVehicule.GetComponent<CarBehavior>();
 
                 GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
-                GameObject modeloAux = null;
+                GameObject carModel = null;
 
                 // The player takes grid slot racers - trackStars - 1, so more stars on this track
                 // put the player further forward. With 4 racers and 0 stars the player is at index
@@ -218,7 +218,7 @@ public class RaceManager : MonoBehaviour
                 // (startPositions[1], the front).
                 if (i == racers - trackStars - 1 || GameManager.Instance.testRaceAlone)
                 {
-                    modeloAux = GetCarModelById(carId, paintId);
+                    carModel = GetCarModelById(carId, paintId);
                 }
                 else
                 {
@@ -227,19 +227,19 @@ public class RaceManager : MonoBehaviour
                     // in GreenLight during SingleRace, so a repeat race rebuilds the same field in
                     // the same order.
                     if (GameManager.Instance.previousOpponents.Count > 0)
-                        modeloAux = GetCarModelById((string) GameManager.Instance.previousOpponents[aiCounter],
+                        carModel = GetCarModelById((string) GameManager.Instance.previousOpponents[aiCounter],
                             (string) GameManager.Instance.previousOpponentsPaints[aiCounter]);
                     else
                     {
-                        modeloAux = GetRandomCarModel();
+                        carModel = GetRandomCarModel();
                     }
                 }
 
-                modeloAux.transform.parent = carCollider.transform;
-                modeloAux.transform.localPosition = Vector3.zero;
-                modeloAux.transform.localScale = Vector3.one;
-                modeloAux.transform.localEulerAngles = Vector3.zero;
-                modeloAux.name = "Car_Model";
+                carModel.transform.parent = carCollider.transform;
+                carModel.transform.localPosition = Vector3.zero;
+                carModel.transform.localScale = Vector3.one;
+                carModel.transform.localEulerAngles = Vector3.zero;
+                carModel.name = "Car_Model";
 
                 if (i == racers - trackStars - 1 || GameManager.Instance.testRaceAlone)
                 {
@@ -256,7 +256,7 @@ public class RaceManager : MonoBehaviour
                 }
 
                 CarBehavior carAI = myVehicule.GetComponent<CarBehavior>();
-                carAI.carId = modeloAux.GetComponent<Car>().ID;
+                carAI.carId = carModel.GetComponent<Car>().ID;
                 carAI.paintId = GameManager.Instance.previousOpponents.Count > 0
                     ? (string) GameManager.Instance.previousOpponentsPaints[aiCounter]
                     : (string) paintsIDUsedInRace[paintsIDUsedInRace.Count - 1];
@@ -389,21 +389,21 @@ public class RaceManager : MonoBehaviour
             racers = 1;
 
             GameObject myVehicule =
-                (GameObject) Instantiate(vehicle, startPositions[0].transform.position,
+                Instantiate(vehicle, startPositions[0].transform.position,
                     startPositions[0].transform.rotation);
             myVehicule.transform.parent = null;
             playerCarBehavior = myVehicule.GetComponent<CarBehavior>();
 
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
-            GameObject modeloAux =
+            GameObject carModel =
                 GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
                     ObscuredPrefs.GetString("user_selectedPaint"));
-            modeloAux.transform.parent = carCollider.transform;
-            modeloAux.transform.localPosition = Vector3.zero;
-            modeloAux.transform.localScale = Vector3.one;
-            modeloAux.transform.localEulerAngles = Vector3.zero;
-            modeloAux.name = "Car_Model";
+            carModel.transform.parent = carCollider.transform;
+            carModel.transform.localPosition = Vector3.zero;
+            carModel.transform.localScale = Vector3.one;
+            carModel.transform.localEulerAngles = Vector3.zero;
+            carModel.name = "Car_Model";
 
             playerCarBehavior.AI = false;
             playerCarBehavior.calcStartTime = 0;
@@ -417,11 +417,11 @@ public class RaceManager : MonoBehaviour
             if (GameManager.Instance.selectedTrack.sceneryID == "100")
                 itsOnGenericScenery = true;
 
-            string trackIDAux = GameManager.Instance.selectedTrack.trackID;
+            string trackID = GameManager.Instance.selectedTrack.trackID;
 
             bool trackOffRoad = false;
-            if (trackIDAux == "107" || trackIDAux == "208" || trackIDAux == "209" || trackIDAux == "210" ||
-                trackIDAux == "302" || trackIDAux == "510")
+            if (trackID == "107" || trackID == "208" || trackID == "209" || trackID == "210" ||
+                trackID == "302" || trackID == "510")
                 trackOffRoad = true;
 
 
@@ -450,8 +450,8 @@ public class RaceManager : MonoBehaviour
             // (Summer).
             while (index < GameManager.Instance.guiElements.tournamentView.currentTournament.tracks.Length)
             {
-                ObscuredString idAux = GameManager.Instance.guiElements.tournamentView.currentTournament.tracks[index];
-                if (idAux == GameManager.Instance.selectedTrack.trackID)
+                ObscuredString trackId = GameManager.Instance.guiElements.tournamentView.currentTournament.tracks[index];
+                if (trackId == GameManager.Instance.selectedTrack.trackID)
                 {
                     palette = GameManager.Instance.guiElements.tournamentView.currentTournament.palettes[index];
                     break;
@@ -484,21 +484,21 @@ public class RaceManager : MonoBehaviour
                 carModels.Add(carPrefab);
             racers = 1;
             GameObject myVehicule =
-                (GameObject)Instantiate(vehicle, startPositions[0].transform.position,
+                Instantiate(vehicle, startPositions[0].transform.position,
                     startPositions[0].transform.rotation);
             myVehicule.transform.parent = null;
             playerCarBehavior = myVehicule.GetComponent<CarBehavior>();
 
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
-            GameObject modeloAux =
+            GameObject carModel =
                 GetCarModelById(ObscuredPrefs.GetString("user_selectedCar"),
                     ObscuredPrefs.GetString("user_selectedPaint"));
-            modeloAux.transform.parent = carCollider.transform;
-            modeloAux.transform.localPosition = Vector3.zero;
-            modeloAux.transform.localScale = Vector3.one;
-            modeloAux.transform.localEulerAngles = Vector3.zero;
-            modeloAux.name = "Car_Model";
+            carModel.transform.parent = carCollider.transform;
+            carModel.transform.localPosition = Vector3.zero;
+            carModel.transform.localScale = Vector3.one;
+            carModel.transform.localEulerAngles = Vector3.zero;
+            carModel.name = "Car_Model";
 
             playerCarBehavior.AI = false;
             playerCarBehavior.calcStartTime = 0;
@@ -548,7 +548,7 @@ public class RaceManager : MonoBehaviour
                 // and car 2 between 0.51 and 0.81.
                 float position = 0.33333333f * i + Random.Range(-0.15f, 0.15f);
                 position = Mathf.Clamp(position, 0.1f, 0.9f);
-                GameObject myVehicule = (GameObject) Instantiate(vehicle, spline.GetPositionOnSpline(position),
+                GameObject myVehicule = Instantiate(vehicle, spline.GetPositionOnSpline(position),
                     spline.GetOrientationOnSpline(position));
                 myVehicule.transform.parent = null;
                 // Rebuilds the rotation from the forward vector with world up, which keeps the
@@ -558,12 +558,12 @@ public class RaceManager : MonoBehaviour
 
                 GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
-                GameObject modeloAux = GetRandomCarModel();
-                modeloAux.transform.parent = carCollider.transform;
-                modeloAux.transform.localPosition = Vector3.zero;
-                modeloAux.transform.localScale = Vector3.one;
-                modeloAux.transform.localEulerAngles = Vector3.zero;
-                modeloAux.name = "Car_Model";
+                GameObject carModel = GetRandomCarModel();
+                carModel.transform.parent = carCollider.transform;
+                carModel.transform.localPosition = Vector3.zero;
+                carModel.transform.localScale = Vector3.one;
+                carModel.transform.localEulerAngles = Vector3.zero;
+                carModel.name = "Car_Model";
 
                 myVehicule.GetComponent<CarBehavior>().AI = true;
                 myVehicule.GetComponent<CarBehavior>().isDemoAI = true;
@@ -598,7 +598,7 @@ public class RaceManager : MonoBehaviour
             carScripts = new CarBehavior[racers];
             for (int i = 0; i < racers; i++)
             {
-                GameObject myVehicule = (GameObject)Instantiate(vehicle, startPositions[0].transform.position,
+                GameObject myVehicule = Instantiate(vehicle, startPositions[0].transform.position,
                     startPositions[0].transform.rotation);
                 myVehicule.transform.parent = null;
                 carScripts[i] = myVehicule.GetComponent<CarBehavior>();
@@ -606,14 +606,14 @@ public class RaceManager : MonoBehaviour
                 GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
                 carCollider.gameObject.layer = 21;
 
-                GameObject modeloAux =
+                GameObject carModel =
                     GetCarModelById(SimulationSystem.Instance.carIdProgressive.ToString(),
                         availablePaints[UnityEngine.Random.Range(0, availablePaints.Count)].ToString());
-                modeloAux.transform.parent = carCollider.transform;
-                modeloAux.transform.localPosition = Vector3.zero;
-                modeloAux.transform.localScale = Vector3.one;
-                modeloAux.transform.localEulerAngles = Vector3.zero;
-                modeloAux.name = "Car_Model";
+                carModel.transform.parent = carCollider.transform;
+                carModel.transform.localPosition = Vector3.zero;
+                carModel.transform.localScale = Vector3.one;
+                carModel.transform.localEulerAngles = Vector3.zero;
+                carModel.name = "Car_Model";
 
                 CarBehavior carAI = myVehicule.GetComponent<CarBehavior>();
                 carAI.AI = true;
@@ -764,14 +764,14 @@ public class RaceManager : MonoBehaviour
             if (GameManager.Instance.testRaceAlone)
                 racers = 1;
             carScripts = new CarBehavior[racers];
-            ObscuredInt userStars = (int) ObscuredPrefs.GetInt("user_stars");
+            ObscuredInt userStars = ObscuredPrefs.GetInt("user_stars");
             ObscuredPrefs.SetInt("log_lastDiff", userStars);
             // heavyPerformanceDice is fixed at 17, so every AI car here takes the case 17 setup
             // with a cheat value of -0.54.
             int aiCounter = 0, heavyPerformanceDice = 17;
             for (int i = 0; i < racers; i++)
             {
-                GameObject myVehicule = (GameObject) Instantiate(vehicle, startPositions[0].transform.position,
+                GameObject myVehicule = Instantiate(vehicle, startPositions[0].transform.position,
                     startPositions[0].transform.rotation);
                 myVehicule.transform.parent = null;
                 if (GameManager.Instance.testRaceAlone)
@@ -785,31 +785,31 @@ public class RaceManager : MonoBehaviour
                 GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
                 carCollider.gameObject.layer = 21;
 
-                GameObject modeloAux = null;
+                GameObject carModel = null;
 
                 // Same player-slot rule as in SingleRace. Every car still spawns at
                 // startPositions[0].
                 if (i == racers - trackStars - 1 || GameManager.Instance.testRaceAlone)
                 {
-                    modeloAux = GetCarModelById(carId, paintId);
+                    carModel = GetCarModelById(carId, paintId);
                 }
                 else
                 {
                     // Both branches pick the same car and paint, so previous opponents have no
                     // effect in this mode.
                     if (GameManager.Instance.previousOpponents.Count > 0)
-                        modeloAux = GetCarModelById("1900", "1902");
+                        carModel = GetCarModelById("1900", "1902");
                     else
                     {
-                        modeloAux = GetCarModelById("1900", "1902");
+                        carModel = GetCarModelById("1900", "1902");
                     }
                 }
 
-                modeloAux.transform.parent = carCollider.transform;
-                modeloAux.transform.localPosition = Vector3.zero;
-                modeloAux.transform.localScale = Vector3.one;
-                modeloAux.transform.localEulerAngles = Vector3.zero;
-                modeloAux.name = "Car_Model";
+                carModel.transform.parent = carCollider.transform;
+                carModel.transform.localPosition = Vector3.zero;
+                carModel.transform.localScale = Vector3.one;
+                carModel.transform.localEulerAngles = Vector3.zero;
+                carModel.name = "Car_Model";
 
                 if (i == racers - trackStars - 1 || GameManager.Instance.testRaceAlone)
                 {
@@ -824,7 +824,7 @@ public class RaceManager : MonoBehaviour
                 }
 
                 CarBehavior carAI = myVehicule.GetComponent<CarBehavior>();
-                carAI.carId = modeloAux.GetComponent<Car>().ID;
+                carAI.carId = carModel.GetComponent<Car>().ID;
                 carAI.paintId = string.Empty;
                 carAI.AI = true;
                 carAI.calcStartTime = 0;
@@ -936,19 +936,19 @@ public class RaceManager : MonoBehaviour
             racers = 1;
 
             GameObject myVehicule =
-                (GameObject) Instantiate(vehicle, startPositions[0].transform.position,
+                Instantiate(vehicle, startPositions[0].transform.position,
                     startPositions[0].transform.rotation);
             myVehicule.transform.parent = null;
             playerCarBehavior = myVehicule.GetComponent<CarBehavior>();
 
             GameObject carCollider = myVehicule.transform.Find("Car_Collider").gameObject;
 
-            GameObject modeloAux = GetCarModelById("700", "703");
-            modeloAux.transform.parent = carCollider.transform;
-            modeloAux.transform.localPosition = Vector3.zero;
-            modeloAux.transform.localScale = Vector3.one;
-            modeloAux.transform.localEulerAngles = Vector3.zero;
-            modeloAux.name = "Car_Model";
+            GameObject carModel = GetCarModelById("700", "703");
+            carModel.transform.parent = carCollider.transform;
+            carModel.transform.localPosition = Vector3.zero;
+            carModel.transform.localScale = Vector3.one;
+            carModel.transform.localEulerAngles = Vector3.zero;
+            carModel.name = "Car_Model";
 
             playerCarBehavior.AI = false;
             playerCarBehavior.calcStartTime = 0;
@@ -966,13 +966,13 @@ public class RaceManager : MonoBehaviour
 
     private void SaveCarLogData()
     {
-        GameManager.Instance.Log((string)ObscuredPrefs.GetString("user_selectedCar"));
-        Hashtable idx3 = GameManager.Instance.GetSelectedCar();
+        GameManager.Instance.Log(ObscuredPrefs.GetString("user_selectedCar"));
+        Hashtable currentCar = GameManager.Instance.GetSelectedCar();
         // Wear is the average of the five converted usage values, each converted with its own
         // resistance. Energy is the plain sum of the five setup values. The stored fields are
         // doubles and are truncated to int first.
-        float wear = (GameManager.Instance.ConvertUsageValue((int) (double) idx3["usage_grip"], GameManager.Instance.resistance_grip) + GameManager.Instance.ConvertUsageValue((int) (double) idx3["usage_susp"], GameManager.Instance.resistance_susp) + GameManager.Instance.ConvertUsageValue((int) (double) idx3["usage_brake"], GameManager.Instance.resistance_brake) + GameManager.Instance.ConvertUsageValue((int) (double) idx3["usage_accel"], GameManager.Instance.resistance_accel) + GameManager.Instance.ConvertUsageValue((int) (double) idx3["usage_speed"], GameManager.Instance.resistance_speed)) / 5f;
-        int energy = (int) (double) idx3["setup_grip"] + (int)(double) idx3["setup_susp"] + (int)(double) idx3["setup_brake"] + (int)(double) idx3["setup_accel"] + (int)(double) idx3["setup_speed"];
+        float wear = (GameManager.Instance.ConvertUsageValue((int) (double) currentCar["usage_grip"], GameManager.Instance.resistance_grip) + GameManager.Instance.ConvertUsageValue((int) (double) currentCar["usage_susp"], GameManager.Instance.resistance_susp) + GameManager.Instance.ConvertUsageValue((int) (double) currentCar["usage_brake"], GameManager.Instance.resistance_brake) + GameManager.Instance.ConvertUsageValue((int) (double) currentCar["usage_accel"], GameManager.Instance.resistance_accel) + GameManager.Instance.ConvertUsageValue((int) (double) currentCar["usage_speed"], GameManager.Instance.resistance_speed)) / 5f;
+        int energy = (int) (double) currentCar["setup_grip"] + (int)(double) currentCar["setup_susp"] + (int)(double) currentCar["setup_brake"] + (int)(double) currentCar["setup_accel"] + (int)(double) currentCar["setup_speed"];
         ObscuredPrefs.SetFloat("log_lastCarWear", wear);
         ObscuredPrefs.SetInt("log_lastCarEnergy", energy);
     }
@@ -995,7 +995,7 @@ public class RaceManager : MonoBehaviour
                 foreach (Car.Paint paint in c.availablePaints)
                     if (paint.ID == paintId)
                     {
-                        GameObject returnedCar = (GameObject) Instantiate(car);
+                        GameObject returnedCar = Instantiate(car);
                         returnedCar.GetComponent<MeshRenderer>().material = paint.paintMaterial;
                         return returnedCar;
                     }
@@ -1011,7 +1011,7 @@ public class RaceManager : MonoBehaviour
     private GameObject GetRandomCarModel()
     {
         int someCar = Random.Range(0, carModels.Count);
-        GameObject tempAi = (GameObject) Instantiate((GameObject) carModels[someCar]);
+        GameObject tempAi = Instantiate((GameObject) carModels[someCar]);
         Car c = tempAi.GetComponent<Car>();
         int somePaint = Random.Range(0, c.availablePaints.Length);
         string paint = c.availablePaints[somePaint].ID;
@@ -1020,8 +1020,7 @@ public class RaceManager : MonoBehaviour
         {
             // The rejected instance is destroyed; only the retry's result is returned.
             Destroy(tempAi);
-            GameObject temp = GetRandomCarModel();
-            return temp;
+            return GetRandomCarModel();
         }
 
         paintsIDUsedInRace.Add(paint);
@@ -1083,16 +1082,16 @@ public class RaceManager : MonoBehaviour
         }
 
         string currentCarModel = string.Empty, currentCarID = string.Empty;
-        ObscuredString idc = ObscuredPrefs.GetString("user_selectedCar");
-        bool idcFound = false;
+        ObscuredString selectedCarId = ObscuredPrefs.GetString("user_selectedCar");
+        bool selectedCarFound = false;
         foreach (GameObject carPrefab in GameManager.Instance.availableCars)
         {
-            Car auxCar = carPrefab.GetComponent<Car>();
-            if (auxCar.ID == idc)
+            Car car = carPrefab.GetComponent<Car>();
+            if (car.ID == selectedCarId)
             {
-                currentCarModel = auxCar.title;
-                currentCarID = auxCar.ID;
-                idcFound = true;
+                currentCarModel = car.title;
+                currentCarID = car.ID;
+                selectedCarFound = true;
                 break;
             }
         }
@@ -1426,10 +1425,10 @@ public class RaceManager : MonoBehaviour
         {
             float trackPreviousTime =
                 ObscuredPrefs.GetFloat("trk_" + (string) GameManager.Instance.selectedTrack.trackID + "_time");
-            bool itsFirstTime = false;
+            bool hasStoredGhost = false;
             if (!string.IsNullOrEmpty(
                 ObscuredPrefs.GetString("ghost_" + (string) GameManager.Instance.selectedTrack.trackID)))
-                itsFirstTime = true;
+                hasStoredGhost = true;
 
             // A stored time under 1 s counts as no time. The first finish only stores the time,
             // and since it cannot also beat a value under 1 s, it never counts as a record.
@@ -1440,7 +1439,7 @@ public class RaceManager : MonoBehaviour
                 ObscuredPrefs.SetInt("trk_" + (string) GameManager.Instance.selectedTrack.trackID + "_update", 1);
             }
 
-            if (!itsFirstTime)
+            if (!hasStoredGhost)
             {
                 GameManager.Instance.Log("Ghost saved for the first time in this track.");
                 ObscuredPrefs.SetString("ghost_" + (string) GameManager.Instance.selectedTrack.trackID, ghostData);
@@ -1500,8 +1499,8 @@ public class RaceManager : MonoBehaviour
             ObscuredInt coinsAdded = 0;
 
             // Experience is read before AddExperience, so expGained is the difference after it.
-            ObscuredInt expBefore = (int) ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt startingExp = (int) GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt expBefore = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt startingExp = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool levelUp = false;
 
             switch (starsObtained)
@@ -1557,10 +1556,10 @@ public class RaceManager : MonoBehaviour
             }
 
             ObscuredPrefs.SetInt("scn_" + (string) GameManager.Instance.selectedScenery.sceneryID + "_stars", scenStars);
-            int temp = 0;
+            int userStars = 0;
             foreach (ITEMScenery sceneryClass in GameManager.Instance.availableSceneries)
-                temp += ObscuredPrefs.GetInt("scn_" + (string) sceneryClass.sceneryID + "_stars");
-            ObscuredPrefs.SetInt("user_stars", temp);
+                userStars += ObscuredPrefs.GetInt("scn_" + (string) sceneryClass.sceneryID + "_stars");
+            ObscuredPrefs.SetInt("user_stars", userStars);
 
             // The in-game view closes and the log is sent after 1 s; the finish screen follows
             // after 1 s of real time.
@@ -1582,8 +1581,8 @@ public class RaceManager : MonoBehaviour
             ObscuredPrefs.SetInt("log_totalPlays", ObscuredPrefs.GetInt("log_totalPlays") + 1);
 
 
-            ObscuredInt expBefore = (int) ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt startingExp = (int) GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt expBefore = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt startingExp = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool levelUp = GameManager.Instance.AddExperience(0.7f);
             GameManager.Instance.guiElements.singleRaceView.didLevelUp = levelUp;
             GameManager.Instance.guiElements.singleRaceView.startingExp = startingExp;
@@ -1604,8 +1603,8 @@ public class RaceManager : MonoBehaviour
             int previousRaces = 0;
             // tour_weekData maps track IDs to tables whose "time" is a string. A time over 1
             // counts as a track already raced this week.
-            Hashtable array = (Hashtable) JSON.JsonDecode(ObscuredPrefs.GetString("tour_weekData"));
-            foreach (DictionaryEntry item in array)
+            Hashtable weekData = (Hashtable) JSON.JsonDecode(ObscuredPrefs.GetString("tour_weekData"));
+            foreach (DictionaryEntry item in weekData)
             {
                 Hashtable track = (Hashtable) item.Value;
                 if (float.Parse((string) track["time"]) > 1f)
@@ -1619,18 +1618,18 @@ public class RaceManager : MonoBehaviour
             }
 
             
-            ObscuredInt nowTimestamp = (int) TimeManager.Instance.GetTimestamp();
+            ObscuredInt nowTimestamp = TimeManager.Instance.GetTimestamp();
             ObscuredPrefs.SetInt("log_totalRacesTour", ObscuredPrefs.GetInt("log_totalRacesTour") + 1);
             ObscuredPrefs.SetInt("log_totalPlays", ObscuredPrefs.GetInt("log_totalPlays") + 1);
 
-            ObscuredInt expBefore = (int) ObscuredPrefs.GetInt("user_exp");
-            ObscuredInt startingExp = (int) GameManager.Instance.GetCurrentLevelExperience();
+            ObscuredInt expBefore = ObscuredPrefs.GetInt("user_exp");
+            ObscuredInt startingExp = GameManager.Instance.GetCurrentLevelExperience();
             ObscuredBool levelUp = false;
 
             UpdateTourKMs(nowTimestamp);
             bool itsNewRecord = false;
             float totTime = 0f;
-            foreach (DictionaryEntry track in array)
+            foreach (DictionaryEntry track in weekData)
             {
                 Hashtable table = (Hashtable) track.Value;
                 if (track.Key.ToString() == GameManager.Instance.selectedTrack.trackID.ToString())
@@ -1654,7 +1653,7 @@ public class RaceManager : MonoBehaviour
             }
 
             // The week data is saved whether or not a record was set, so lastTime always persists.
-            ObscuredPrefs.SetString("tour_weekData", JSON.JsonEncode(array));
+            ObscuredPrefs.SetString("tour_weekData", JSON.JsonEncode(weekData));
 
             if (itsNewRecord)
             {
@@ -1663,7 +1662,7 @@ public class RaceManager : MonoBehaviour
                 // The tournament score exists only once every track has a time. A single missing
                 // time resets the score to 0.
                 float tournamentScore = 0;
-                foreach (DictionaryEntry track in array)
+                foreach (DictionaryEntry track in weekData)
                 {
                     Hashtable table = (Hashtable) track.Value;
                     float trackTime = float.Parse((string) table["time"]);
@@ -1706,7 +1705,7 @@ public class RaceManager : MonoBehaviour
             StartCoroutine(OpenFinishScreen(time));
 
             int totalTimes = 0;
-            foreach (DictionaryEntry track in array)
+            foreach (DictionaryEntry track in weekData)
             {
                 Hashtable table = (Hashtable) track.Value;
                 if (float.Parse((string) table["time"]) > 1f)

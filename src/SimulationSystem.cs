@@ -87,11 +87,11 @@ public class SimulationSystem : MonoBehaviour
     {
         // If no track matches, selectedTrack keeps its previous value, while the level load still
         // uses selectedTrackID.
-        foreach (ITEMTrack tracks in GameManager.Instance.availableTracks)
+        foreach (ITEMTrack track in GameManager.Instance.availableTracks)
         {
-            if (tracks.trackID == selectedTrackID.ToString())
+            if (track.trackID == selectedTrackID.ToString())
             {
-                GameManager.Instance.selectedTrack = tracks;
+                GameManager.Instance.selectedTrack = track;
                 break;
             }
         }
