@@ -110,8 +110,8 @@ public class GUIScreenPause : MonoBehaviour
     /// </summary>
     private void SavePlayerKMs()
     {
-        GameObject enemy = GameObject.Find("Car_HUMAN");
-        CarBehavior carBehavior = enemy.GetComponent<CarBehavior>();
+        GameObject playerCar = GameObject.Find("Car_HUMAN");
+        CarBehavior carBehavior = playerCar.GetComponent<CarBehavior>();
         carBehavior.SaveKMs();
 
         // Only Tournament mode also records tournament distance with a timestamp and runs a login

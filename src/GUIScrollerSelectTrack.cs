@@ -155,7 +155,7 @@ public class GUIScrollerSelectTrack : MonoBehaviour
 			}
 		}
 		// Keeps the result a valid index for the ten tracks, 0..9.
-		return (int)Mathf.Clamp(returnValue, 0, 9);
+		return Mathf.Clamp(returnValue, 0, 9);
 	}
 	IEnumerator DoSelectTrack()
 	{
