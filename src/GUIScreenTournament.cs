@@ -238,26 +238,26 @@ public class GUIScreenTournament : MonoBehaviour {
 			GameManager.Instance.Log("Daily tournament id " + dateTime.DayOfYear + " is going on.");
 		}
 
-        Hashtable hashtable = null;
+        Hashtable weekData = null;
 
         // A new week id resets the per-track week data. Each track gets its 1-based "number", zero
         // times and an empty ghost, so three tracks give numbers 1, 2 and 3.
-        if ((int)currentTournament.id != (int)ObscuredPrefs.GetInt("tour_lastWeekID"))
+        if ((int)currentTournament.id != ObscuredPrefs.GetInt("tour_lastWeekID"))
 		{
-			hashtable = new Hashtable();
-			int num = 1;
+			weekData = new Hashtable();
+			int trackNumber = 1;
 			foreach (string tournamentTrack in currentTournament.tracks)
 			{
-				Hashtable hashtable2 = new Hashtable();
-				hashtable2.Add("number", num);
-				hashtable2.Add("time", "0");
-				hashtable2.Add("lastTime", "0");
-				hashtable2.Add("ghost", string.Empty);
-				hashtable.Add(tournamentTrack, hashtable2);
-				num++;
+				Hashtable trackData = new Hashtable();
+				trackData.Add("number", trackNumber);
+				trackData.Add("time", "0");
+				trackData.Add("lastTime", "0");
+				trackData.Add("ghost", string.Empty);
+				weekData.Add(tournamentTrack, trackData);
+				trackNumber++;
 			}
 
-            ObscuredPrefs.SetString("tour_weekData", JSON.JsonEncode(hashtable));
+            ObscuredPrefs.SetString("tour_weekData", JSON.JsonEncode(weekData));
 			ObscuredPrefs.SetInt("tour_lastWeekID", (int)currentTournament.id);
 			ObscuredPrefs.SetInt("tour_weekScoreTimestamp", 0);
 			ObscuredPrefs.SetString("tour_currentClass", string.Empty);
@@ -283,54 +283,54 @@ public class GUIScreenTournament : MonoBehaviour {
 		}
 		else
 		{
-			hashtable = (Hashtable)JSON.JsonDecode(ObscuredPrefs.GetString("tour_weekData"));
+			weekData = (Hashtable)JSON.JsonDecode(ObscuredPrefs.GetString("tour_weekData"));
 			GameManager.Instance.Log("Weekly tournament id " + currentTournament.id + " is going on.");
 			CheckIfPlayerWon(false);
 		}
 
 		if (trackEntryParent.childCount == 0)
 		{
-			int num2 = 0;
+			int trackIndex = 0;
 
 			// These arrays are fixed at three entries. A tournament with more than three tracks
 			// overflows tourTracks, and only indices 0 to 2 get a best time.
 			GameManager.Instance.guiElements.singleRaceView.tourTracks = new string[3];
 			GameManager.Instance.guiElements.singleRaceView.tourTimes = new float[3];
 
-			foreach (string item2 in currentTournament.tracks)
+			foreach (string tournamentTrack in currentTournament.tracks)
 			{
-				GameObject gameObject = Instantiate(trackEntry);
-				gameObject.transform.SetParent(trackEntryParent);
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.name = "TourTrack_" + num2;
-				GUITournamentTrack component = gameObject.GetComponent<GUITournamentTrack>();
-				component.Init(item2, (int)currentTournament.colorValue, num2);
-				GameManager.Instance.guiElements.singleRaceView.tourTracks[num2] = ((object)item2).ToString();
+				GameObject rowObject = Instantiate(trackEntry);
+				rowObject.transform.SetParent(trackEntryParent);
+				rowObject.transform.localScale = Vector3.one;
+				rowObject.name = "TourTrack_" + trackIndex;
+				GUITournamentTrack row = rowObject.GetComponent<GUITournamentTrack>();
+				row.Init(tournamentTrack, (int)currentTournament.colorValue, trackIndex);
+				GameManager.Instance.guiElements.singleRaceView.tourTracks[trackIndex] = tournamentTrack.ToString();
 
-				switch (num2)
+				switch (trackIndex)
 				{
 					case 0:
 						// Best times of 20 seconds or less are treated as unset and leave the
 						// row's default text.
 						if (bestTime_1 > 20.0)
 						{
-							component.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_1);
+							row.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_1);
 						}
 						break;
 					case 1:
 						if (bestTime_2 > 20.0)
 						{
-							component.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_2);
+							row.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_2);
 						}
 						break;
 					case 2:
 						if (bestTime_3 > 20.0)
 						{
-							component.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_3);
+							row.bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(bestTime_3);
 						}
 						break;
 				}
-				num2++;
+				trackIndex++;
 			}
 		}
 
@@ -352,17 +352,17 @@ public class GUIScreenTournament : MonoBehaviour {
 	private void CheckIfPlayerWon(bool newTourStarted)
 	{
         string id = ObscuredPrefs.GetString("user_idLogin");
-		// flag stays true only when neither the weekly nor the daily check ran. It decides whether
+		// nothingChecked stays true only when neither the weekly nor the daily check ran. It decides whether
 		// the "new tournament" pages are shown.
-		bool flag = true;
+		bool nothingChecked = true;
 		playerWeekPosition = 0;
 		playerDayPosition = 0;
-		int num = 0;
-		int num2 = 0;
+		int weekPrize = 0;
+		int dayPrize = 0;
 		// A prize is paid at most once per id. The last checked id is stored right after the
 		// check, whether or not the player placed. A stored 0 means nothing has been checked yet,
 		// so no payout is attempted.
-		if (ObscuredPrefs.GetInt("tour_lastWeekCheckPrize") != (int)ObscuredPrefs.GetInt("tour_lastWeekID"))
+		if (ObscuredPrefs.GetInt("tour_lastWeekCheckPrize") != ObscuredPrefs.GetInt("tour_lastWeekID"))
 		{
 			if (ObscuredPrefs.GetInt("tour_lastWeekCheckPrize") == 0)
 			{
@@ -370,44 +370,44 @@ public class GUIScreenTournament : MonoBehaviour {
 			}
 			else
 			{
-				flag = false;
+				nothingChecked = false;
 				GameManager.Instance.Log("Checking if player has won weekly torunament...");
-				float num3 = 0f;
-				ArrayList arrayList = (ArrayList)previousTournamentResults["week_result"];
+				float weekScore = 0f;
+				ArrayList weekResults = (ArrayList)previousTournamentResults["week_result"];
 				// Only the top 20 places are scanned. Missing rows throw and are caught, which
-				// leaves a = "-1" so they never match the user id.
+				// leaves weekRowId = "-1" so they never match the user id.
 				for (int i = 0; i < 20; i++)
 				{
-					Hashtable hashtable = new Hashtable();
-					string a = "-1";
+					Hashtable weekRow = new Hashtable();
+					string weekRowId = "-1";
 					try
 					{
-						hashtable = (Hashtable)arrayList[i];
-						a = (string)hashtable["id"];
-						GameManager.Instance.Log("User id Previous Tournament week: " + a);
+						weekRow = (Hashtable)weekResults[i];
+						weekRowId = (string)weekRow["id"];
+						GameManager.Instance.Log("User id Previous Tournament week: " + weekRowId);
 					}
 					catch
 					{
 						GameManager.Instance.Log("Previous weekly leaderboard is empty.");
 					}
 
-					if (a == id)
+					if (weekRowId == id)
 					{
 						playerWeekPosition = i + 1;
 						print(GameManager.Instance.weeklyPrizesList[i]);
 						// Position i indexes weeklyPrizesList directly. A list shorter than 20
 						// throws here for a player placed beyond its end.
-						num = Convert.ToInt32(GameManager.Instance.weeklyPrizesList[i]);
-						num3 = float.Parse((string)hashtable["week_score"]);
+						weekPrize = Convert.ToInt32(GameManager.Instance.weeklyPrizesList[i]);
+						weekScore = float.Parse((string)weekRow["week_score"]);
 						// Cash and the lifetime counters are raised before the check id is saved
 						// below. A throw between these writes and the save leaves the check open,
 						// and it runs again next time.
-						ObscuredPrefs.SetInt("user_cash", ObscuredPrefs.GetInt("user_cash") + num);
-						ObscuredPrefs.SetInt("log_cashAbsolute", ObscuredPrefs.GetInt("log_cashAbsolute") + num);
-						ObscuredPrefs.SetInt("log_tourWeekPrizeAbsolute", ObscuredPrefs.GetInt("log_tourWeekPrizeAbsolute") + num);
+						ObscuredPrefs.SetInt("user_cash", ObscuredPrefs.GetInt("user_cash") + weekPrize);
+						ObscuredPrefs.SetInt("log_cashAbsolute", ObscuredPrefs.GetInt("log_cashAbsolute") + weekPrize);
+						ObscuredPrefs.SetInt("log_tourWeekPrizeAbsolute", ObscuredPrefs.GetInt("log_tourWeekPrizeAbsolute") + weekPrize);
 						ObscuredPrefs.SetInt("log_tourWeekWon", ObscuredPrefs.GetInt("log_tourWeekWon") + 1);
-						BackendManager.Instance.GenerateLocalTransaction(num);
-						GameManager.Instance.Log("User placed " + playerWeekPosition + " and won " + num + " cash in the weekly tournament, with a total time of " + GameManager.Instance.ConvertSecondsToTime(num3) + ".");
+						BackendManager.Instance.GenerateLocalTransaction(weekPrize);
+						GameManager.Instance.Log("User placed " + playerWeekPosition + " and won " + weekPrize + " cash in the weekly tournament, with a total time of " + GameManager.Instance.ConvertSecondsToTime(weekScore) + ".");
 						break;
 					}
 				}
@@ -424,10 +424,10 @@ public class GUIScreenTournament : MonoBehaviour {
 			GameManager.Instance.Log("Possible win of previous weekly tournament has already been checked.");
 		}
 
-		// flag2 is true only when the daily check had already been done. In that case no daily
+		// dayAlreadyChecked is true only when the daily check had already been done. In that case no daily
 		// result page is shown on a continuing week.
-		bool flag2 = false;
-		if (ObscuredPrefs.GetInt("tour_lastDayCheckPrize") != (int)ObscuredPrefs.GetInt("tour_lastDayID"))
+		bool dayAlreadyChecked = false;
+		if (ObscuredPrefs.GetInt("tour_lastDayCheckPrize") != ObscuredPrefs.GetInt("tour_lastDayID"))
 		{
 			if (ObscuredPrefs.GetInt("tour_lastDayCheckPrize") == 0)
 			{
@@ -435,45 +435,45 @@ public class GUIScreenTournament : MonoBehaviour {
 			}
 			else
 			{
-				flag = false;
+				nothingChecked = false;
 				GameManager.Instance.Log("Checking if player has won daily torunament...");
-				float num4 = 0f;
-				ArrayList arrayList2 = (ArrayList)previousTournamentResults["day_result"];
+				float dayScore = 0f;
+				ArrayList dayResults = (ArrayList)previousTournamentResults["day_result"];
 				for (int j = 0; j < 20; j++)
 				{
-					Hashtable hashtable2 = new Hashtable();
-					string a2 = "-1";
+					Hashtable dayRow = new Hashtable();
+					string dayRowId = "-1";
 					try
 					{
-						hashtable2 = (Hashtable)arrayList2[j];
-						a2 = (string)hashtable2["id"];
+						dayRow = (Hashtable)dayResults[j];
+						dayRowId = (string)dayRow["id"];
 					}
 					catch
 					{
 						GameManager.Instance.Log("Previous daily leaderboard is empty.");
 					}
 
-					if (a2 == id)
+					if (dayRowId == id)
 					{
 						playerDayPosition = j + 1;
 						// Prize entries may be stored as double or as another numeric type. The
 						// cast is tried as double first, with a direct int cast as the fallback.
 						try
 						{
-							num2 = (int)(double)GameManager.Instance.dailyPrizesList[j];
+							dayPrize = (int)(double)GameManager.Instance.dailyPrizesList[j];
 						}
 						catch
 						{
-							num2 = (int)GameManager.Instance.dailyPrizesList[j];
+							dayPrize = (int)GameManager.Instance.dailyPrizesList[j];
 						}
 
-						num4 = float.Parse((string)hashtable2["day_score"]);
-						ObscuredPrefs.SetInt("user_cash", ObscuredPrefs.GetInt("user_cash") + num2);
-						ObscuredPrefs.SetInt("log_cashAbsolute", ObscuredPrefs.GetInt("log_cashAbsolute") + num2);
-						ObscuredPrefs.SetInt("log_tourDayPrizeAbsolute", ObscuredPrefs.GetInt("log_tourDayPrizeAbsolute") + num2);
+						dayScore = float.Parse((string)dayRow["day_score"]);
+						ObscuredPrefs.SetInt("user_cash", ObscuredPrefs.GetInt("user_cash") + dayPrize);
+						ObscuredPrefs.SetInt("log_cashAbsolute", ObscuredPrefs.GetInt("log_cashAbsolute") + dayPrize);
+						ObscuredPrefs.SetInt("log_tourDayPrizeAbsolute", ObscuredPrefs.GetInt("log_tourDayPrizeAbsolute") + dayPrize);
 						ObscuredPrefs.SetInt("log_tourDayWon", ObscuredPrefs.GetInt("log_tourDayWon") + 1);
-						BackendManager.Instance.GenerateLocalTransaction(num2);
-						GameManager.Instance.Log("User placed " + playerDayPosition + " and won " + num2 + " cash in the daily tournament, with a score of " + num4.ToString("N3") + " kms.");
+						BackendManager.Instance.GenerateLocalTransaction(dayPrize);
+						GameManager.Instance.Log("User placed " + playerDayPosition + " and won " + dayPrize + " cash in the daily tournament, with a score of " + dayScore.ToString("N3") + " kms.");
 						break;
 					}
 				}
@@ -487,58 +487,58 @@ public class GUIScreenTournament : MonoBehaviour {
 		}
 		else
 		{
-			flag2 = true;
+			dayAlreadyChecked = true;
 			GameManager.Instance.Log("Possible win of previous daily tournament has already been checked.");
 		}
 
-        string text = string.Empty;
+        string weekMessage = string.Empty;
 		if (playerWeekPosition > 0)
 		{
-			text = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_position_2p"), playerWeekPosition, num);
+			weekMessage = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_position_2p"), playerWeekPosition, weekPrize);
 			GameManager.Instance.UpdatePlayerPerformance(2f);
 			ObscuredPrefs.SetInt("user_wonTournaments", ObscuredPrefs.GetInt("user_wonTournaments") + 1);
 		}
 		else
 		{
-			text = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_notranked_1p"), "20");
+			weekMessage = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_notranked_1p"), "20");
 		}
 
-        string text2 = string.Empty;
+        string dayMessage = string.Empty;
 		if (playerDayPosition > 0)
 		{
-			text2 = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_position_2p"), playerDayPosition, num2);
+			dayMessage = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_position_2p"), playerDayPosition, dayPrize);
 			GameManager.Instance.UpdatePlayerPerformance(2f);
 			ObscuredPrefs.SetInt("user_wonTournaments", ObscuredPrefs.GetInt("user_wonTournaments") + 1);
 		}
 		else
 		{
-			text2 = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_notranked_1p"), "20");
+			dayMessage = string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_notranked_1p"), "20");
 			// Not placed on the previous day: if less than 24 hours of the week remain, an extra
 			// line is added to the message.
 			span = currentTournament.endDate - TimeManager.Instance.GetDateTime();
             if (span.TotalHours < 24.0)
 			{
-				text2 = text2 + "\n\n" + LanguageManager.Instance.GetLocalizedString("pr_tour_lessaday");
+				dayMessage = dayMessage + "\n\n" + LanguageManager.Instance.GetLocalizedString("pr_tour_lessaday");
 			}
 		}
 		if (newTourStarted)
 		{
 			// For a new week the pages show only if at least one of the checks actually ran.
 			// Otherwise the first-ever launch would show empty results.
-			if (!flag)
+			if (!nothingChecked)
 			{
 				GameManager.Instance.guiElements.infoView.AddPageTextImage(string.Format(LanguageManager.Instance.GetLocalizedString("pr_tour_newtour_1p"), "\"" + (string)currentTournament.title + "\""), string.Empty, null, string.Empty);
-				GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevweek_1p") + "\n\n" + text, string.Empty, null, string.Empty);
-				GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevday_1p") + "\n\n" + text2, string.Empty, null, LanguageManager.Instance.GetLocalizedString("ok"));
+				GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevweek_1p") + "\n\n" + weekMessage, string.Empty, null, string.Empty);
+				GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevday_1p") + "\n\n" + dayMessage, string.Empty, null, LanguageManager.Instance.GetLocalizedString("ok"));
 				GameManager.Instance.guiElements.infoView.Init(GUIInfo.Character.Manager, delegate
 				{
 					Invoke("RefreshAllBars", 0.4f);
 				});
 			}
 		}
-		else if (!flag2)
+		else if (!dayAlreadyChecked)
 		{
-			GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevday_1p") + "\n\n" + text2, string.Empty, null, LanguageManager.Instance.GetLocalizedString("ok"));
+			GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tour_prevday_1p") + "\n\n" + dayMessage, string.Empty, null, LanguageManager.Instance.GetLocalizedString("ok"));
 			GameManager.Instance.guiElements.infoView.Init(GUIInfo.Character.Manager, delegate
 			{
 				GameManager.Instance.Invoke("RefreshCash", 0.4f);
@@ -585,12 +585,12 @@ public class GUIScreenTournament : MonoBehaviour {
 	{
 		// The stored day score is converted for display by metersMultiplier. Leaderboard scores
 		// below get the same scale, so all three markers share units.
-		float num = (ObscuredPrefs.GetFloat("tour_dayScore") * (float)GameManager.Instance.metersMultiplier);
-		// num2 starts at -1 as "no minimum yet". With an empty daily leaderboard it stays -1, and
+		float playerScore = (ObscuredPrefs.GetFloat("tour_dayScore") * (float)GameManager.Instance.metersMultiplier);
+		// lowestScore starts at -1 as "no minimum yet". With an empty daily leaderboard it stays -1, and
 		// the clamp below puts the last marker at 0.
-		float num2 = -1f;
-		float num3 = 0f;
-		ArrayList arrayList = (ArrayList)data["day_leaderboard"];
+		float lowestScore = -1f;
+		float highestScore = 0f;
+		ArrayList dayLeaderboard = (ArrayList)data["day_leaderboard"];
 
         try
 		{
@@ -600,89 +600,89 @@ public class GUIScreenTournament : MonoBehaviour {
 		{
 			playerDayPosition = 0;
 		}
-		foreach (Hashtable item in arrayList)
+		foreach (Hashtable item in dayLeaderboard)
 		{
-			float num4 = float.Parse((string)item["day_score"]) * (float)GameManager.Instance.metersMultiplier;
-			if (num4 > num3)
+			float score = float.Parse((string)item["day_score"]) * (float)GameManager.Instance.metersMultiplier;
+			if (score > highestScore)
 			{
-				num3 = num4;
+				highestScore = score;
 			}
-			if (num4 < num2 || num2 < 0f)
+			if (score < lowestScore || lowestScore < 0f)
 			{
-				num2 = num4;
+				lowestScore = score;
 			}
 		}
-		int num5 = 0;
+		int dayPrize = 0;
 		// Only places 1 to 20 earn a daily prize. The index is clamped so a prize list shorter
 		// than 20 pays its last entry instead of throwing.
 		if (playerDayPosition >= 1 && playerDayPosition <= 20)
 		{
 			int index = Mathf.Clamp(playerDayPosition - 1, 0, GameManager.Instance.dailyPrizesList.Count - 1);
-			num5 = (int)(double)GameManager.Instance.dailyPrizesList[index];
+			dayPrize = (int)(double)GameManager.Instance.dailyPrizesList[index];
 		}
 
 		// The best marker shows the first prize and the last marker shows the final prize. An
 		// empty dailyPrizesList throws on both lines.
 		markerBestCash.text = ((int)(double)GameManager.Instance.dailyPrizesList[0]).ToString("N0");
 		markerLastCash.text = ((int)(double)GameManager.Instance.dailyPrizesList[GameManager.Instance.dailyPrizesList.Count - 1]).ToString("N0");
-		int num6 = 1;
+		int trackNumber = 1;
 
-		ArrayList arrayList2 = (ArrayList)data["week_leaderboard"];
+		ArrayList weekLeaderboard = (ArrayList)data["week_leaderboard"];
 
-        if (arrayList2.Count > 0)
+        if (weekLeaderboard.Count > 0)
 		{
 			GameManager.Instance.guiElements.singleRaceView.tourGhosts = new string[3];
-			Hashtable hashtable = (Hashtable)arrayList2[0];
-			Hashtable hashtable2 = (Hashtable)JSON.JsonDecode(WWW.UnEscapeURL(GameManager.Instance.DecompressString((string)hashtable["custom"])));
-			AvatarManager.Instance.GetAvatarByID((string)hashtable["id_fb"], (string)hashtable["id"], this);
-			bestTime_1 = float.Parse((string)hashtable["week_score_1"]);
-			bestTime_2 = float.Parse((string)hashtable["week_score_2"]);
-			bestTime_3 = float.Parse((string)hashtable["week_score_3"]);
+			Hashtable leaderRow = (Hashtable)weekLeaderboard[0];
+			Hashtable leaderCustomData = (Hashtable)JSON.JsonDecode(WWW.UnEscapeURL(GameManager.Instance.DecompressString((string)leaderRow["custom"])));
+			AvatarManager.Instance.GetAvatarByID((string)leaderRow["id_fb"], (string)leaderRow["id"], this);
+			bestTime_1 = float.Parse((string)leaderRow["week_score_1"]);
+			bestTime_2 = float.Parse((string)leaderRow["week_score_2"]);
+			bestTime_3 = float.Parse((string)leaderRow["week_score_3"]);
 
-            foreach (Transform item2 in trackEntryParent)
+            foreach (Transform row in trackEntryParent)
 			{
 				// Track rows are matched to week_score_1..3 by child order. Row order must follow
 				// the track order used when the rows were built.
-				float num7 = float.Parse((string)hashtable["week_score_" + num6]);
-				item2.GetComponent<GUITournamentTrack>().bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(num7);
+				float trackBestTime = float.Parse((string)leaderRow["week_score_" + trackNumber]);
+				row.GetComponent<GUITournamentTrack>().bestTimeText.text = GameManager.Instance.ConvertSecondsToTime(trackBestTime);
 
-				Hashtable hashtable3 = (Hashtable)JSON.JsonDecode((string)hashtable2["tour_weekData"]);
+				Hashtable leaderWeekData = (Hashtable)JSON.JsonDecode((string)leaderCustomData["tour_weekData"]);
 
-                if (hashtable3 != null)
+                if (leaderWeekData != null)
 				{
-					foreach (Hashtable value in hashtable3.Values)
+					foreach (Hashtable trackData in leaderWeekData.Values)
 					{
 						// Ghost slots come from each track's 1-based "number", so number 1 fills
 						// tourGhosts[0].
-						int index2 = (int)(double)value["number"] - 1;
-						GameManager.Instance.guiElements.singleRaceView.tourGhosts[index2] = (string)value["ghost"];
+						int ghostIndex = (int)(double)trackData["number"] - 1;
+						GameManager.Instance.guiElements.singleRaceView.tourGhosts[ghostIndex] = (string)trackData["ghost"];
 					}
 				}
-				num6++;
+				trackNumber++;
 			}
 		}
 		else
 		{
-			foreach (Transform item3 in trackEntryParent)
+			foreach (Transform row in trackEntryParent)
 			{
-				item3.GetComponent<GUITournamentTrack>().bestTimeText.text = "-'--\"---";
+				row.GetComponent<GUITournamentTrack>().bestTimeText.text = "-'--\"---";
 			}
 		}
 
 		// The best value is raised to the player's own score so the bar is never overfull.
 		// Example: your 12 km against a top of 10 km gives a scale of 12 and a position of 1.0.
-		if (num3 < num)
+		if (highestScore < playerScore)
 		{
-			num3 = num;
+			highestScore = playerScore;
 		}
-		markerYou_km_target = num;
+		markerYou_km_target = playerScore;
 		// When every score is 0 this divides 0 by 0 and gives NaN. FixedUpdate resets NaN
 		// positions to 0.
-		markerYou_pos_target = num / num3;
-		markerYou_cash_target = num5;
-		markerLast_km_target = Mathf.Clamp(num2, 0f, float.PositiveInfinity);
-		markerLast_pos_target = markerLast_km_target / num3;
-		markerBest_km_target = num3;
+		markerYou_pos_target = playerScore / highestScore;
+		markerYou_cash_target = dayPrize;
+		markerLast_km_target = Mathf.Clamp(lowestScore, 0f, float.PositiveInfinity);
+		markerLast_pos_target = markerLast_km_target / highestScore;
+		markerBest_km_target = highestScore;
 	}
 
 	public void ReceiveAvatar(Texture2D avatar)
@@ -729,15 +729,15 @@ public class GUIScreenTournament : MonoBehaviour {
 		}
 
         kmBar.fillAmount = markerYou_pos;
-		Vector3[] array = new Vector3[4];
-		kmBar.GetComponent<RectTransform>().GetWorldCorners(array);
-		Vector3 vector = array[0];
-		Vector3 vector2 = array[2];
-		float num = Mathf.Abs(vector2.x - vector.x);
+		Vector3[] corners = new Vector3[4];
+		kmBar.GetComponent<RectTransform>().GetWorldCorners(corners);
+		Vector3 bottomLeft = corners[0];
+		Vector3 topRight = corners[2];
+		float barWidth = Mathf.Abs(topRight.x - bottomLeft.x);
 		// Both markers take the last marker's y, so they stay on one line. x is the bar's left
 		// edge plus the clamped fraction of its world width.
-		markerYou.position = new Vector2(vector.x + num * Mathf.Clamp01(markerYou_pos), markerLast.position.y);
-		markerLast.position = new Vector2(vector.x + num * Mathf.Clamp01(markerLast_pos), markerLast.position.y);
+		markerYou.position = new Vector2(bottomLeft.x + barWidth * Mathf.Clamp01(markerYou_pos), markerLast.position.y);
+		markerLast.position = new Vector2(bottomLeft.x + barWidth * Mathf.Clamp01(markerLast_pos), markerLast.position.y);
 
         if (miles)
 		{
@@ -888,7 +888,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		GameManager.Instance.DisableShadows();
 
         // Only the value 1 selects miles; any other stored value gives kilometres.
-        if ((int)ObscuredPrefs.GetInt("settings_miles") == 1)
+        if (ObscuredPrefs.GetInt("settings_miles") == 1)
 		{
 			miles = true;
 		}
@@ -904,8 +904,8 @@ public class GUIScreenTournament : MonoBehaviour {
 		GameManager.Instance.guiElements.scrollerMainMenu.FadeOut();
 		// InitActiveTournament must run before the per-track SetUserTime calls and the timers,
 		// since it may rebuild the rows.
-		int num = InitActiveTournament();
-		if (num == -2)
+		int initResult = InitActiveTournament();
+		if (initResult == -2)
 		{
 			// No tournament is running (the week ended and the list holds no next one): back to
 			// the main menu with the message the menu gives for it.
@@ -913,7 +913,7 @@ public class GUIScreenTournament : MonoBehaviour {
 			GoBack();
 			return;
 		}
-		if (num >= 0)
+		if (initResult >= 0)
 		{
 			GameManager.Instance.guiElements.tournamentLadderView.FadeIn();
 			return;
@@ -962,7 +962,7 @@ public class GUIScreenTournament : MonoBehaviour {
 		GameManager.Instance.guiElements.inputBlocker.SetActive(false);
 		GameManager.Instance.guiElements.infoView.AddPageTextImage(LanguageManager.Instance.GetLocalizedString("pr_tut_tour_1"), LanguageManager.Instance.GetLocalizedString("pr_tut_tour_2"), tutorialIntro, string.Empty);
 
-        if ((int)ObscuredPrefs.GetInt("settings_miles") == 0)
+        if (ObscuredPrefs.GetInt("settings_miles") == 0)
 		{
 			GameManager.Instance.guiElements.infoView.AddPageTextImage(string.Format(LanguageManager.Instance.GetLocalizedString("pr_tut_tour_3_1p"), LanguageManager.Instance.GetLocalizedString("pr_settings_kilometers").ToLower()), string.Empty, tutorialDaily, string.Empty);
 		}

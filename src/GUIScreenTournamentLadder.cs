@@ -63,7 +63,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
             // player's own row below the ladder. Ranks never overwrite it because they only use
             // child indices 0 to 16.
             for (int i = 0; i < (ladderLength - 2); i++) {
-                GameObject row = (GameObject)Instantiate(ladderEntry);
+                GameObject row = Instantiate(ladderEntry);
                 row.transform.SetParent(entriesList);
                 row.transform.localScale = Vector3.one;
 
@@ -72,7 +72,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
                 }
             }
 
-            threeDotsEntry = (GameObject)Instantiate(threeDots);
+            threeDotsEntry = Instantiate(threeDots);
             threeDotsEntry.transform.SetParent(entriesList);
             threeDotsEntry.transform.localScale = Vector3.one;
             threeDotsEntry.transform.SetAsLastSibling();
@@ -99,7 +99,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
         }
 
         for (int i = 0; i < ladderLength; i++) {
-            string fbId=string.Empty;
+            string userId=string.Empty;
             string username = "-";
             string time = "-'--\"---";
             string level = "-";
@@ -124,7 +124,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
             }
 
             if (userData!=null) {
-                fbId = (string)userData["id"];
+                userId = (string)userData["id"];
 
                 float finalTime = float.Parse((string)(userData["week_score_1"])) + float.Parse((string)(userData["week_score_2"])) +
                     float.Parse((string)(userData["week_score_3"]));
@@ -140,7 +140,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
 
                 // The player's row is found by matching the server id with the stored login id. It
                 // then uses local name, level and flag instead of server fields.
-                if (fbId == CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("user_idLogin")) {
+                if (userId == CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("user_idLogin")) {
                     
                     username = GameManager.Instance.GetPlayerUsername();
                     GameManager.Instance.Log("-----Player FB name tournament" + username);
@@ -180,19 +180,19 @@ public class GUIScreenTournamentLadder : MonoBehaviour
                 prize = GameManager.Instance.weeklyPrizesList[i].ToString();
             }
 
-            entry.Init((i + 1), username, time, level, prize, flag, fbId);
+            entry.Init((i + 1), username, time, level, prize, flag, userId);
 
         }
-        if (!playerInLeaderboard && playerInternalWeekPosition > 20) {
+        if (!playerInLeaderboard && playerInternalWeekPosition > ladderLength) {
             GameManager.Instance.Log("------ Not in 20th ranking");
             // This total comes from the week data stored on the device, not from the server
             // response.
-            Hashtable workoutWeek = (Hashtable)JSON.JsonDecode(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("tour_weekData"));
+            Hashtable weekData = (Hashtable)JSON.JsonDecode(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("tour_weekData"));
             float totalTime = 0;
             try {
                 // A value that fails to parse stops the loop and keeps the partial sum.
-                foreach (Hashtable workout in workoutWeek.Values) {
-                    totalTime += float.Parse((string)workout["time"]);
+                foreach (Hashtable trackData in weekData.Values) {
+                    totalTime += float.Parse((string)trackData["time"]);
                 }
             }catch {
                 
