@@ -148,9 +148,9 @@ public class ENTRYFriend : MonoBehaviour
         {
             if (child != transform)
             {
-                ENTRYFriend refTarget = child.GetComponent<ENTRYFriend>();
-                refTarget.CancelConfirm();
-                refTarget.CancelDeletion();
+                ENTRYFriend sibling = child.GetComponent<ENTRYFriend>();
+                sibling.CancelConfirm();
+                sibling.CancelDeletion();
             }
         }
 
@@ -182,11 +182,11 @@ public class ENTRYFriend : MonoBehaviour
 
         for (int i = 0; i < BackendManager.Instance.friendList.Length; i++)
         {
-            Friend tempFrd = BackendManager.Instance.friendList[i];
+            Friend listedFriend = BackendManager.Instance.friendList[i];
 
             try
             {
-                if (tempFrd._userId == friend._userId)
+                if (listedFriend._userId == friend._userId)
                 {
                     // The slot is set to null rather than removed, so the array length stays the
                     // same. Empty slots throw on _userId, and the catch skips them.
@@ -221,9 +221,9 @@ public class ENTRYFriend : MonoBehaviour
         {
             if (child != transform)
             {
-                ENTRYFriend refTarget = child.GetComponent<ENTRYFriend>();
-                refTarget.CancelConfirm();
-                refTarget.CancelDeletion();
+                ENTRYFriend sibling = child.GetComponent<ENTRYFriend>();
+                sibling.CancelConfirm();
+                sibling.CancelDeletion();
             }
         }
 
@@ -367,10 +367,10 @@ public class ENTRYFriend : MonoBehaviour
         {
             try
             {
-                ENTRYChallenge challenge = t.GetComponent<ENTRYChallenge>();
-                if (friend._userId.ToString() == challenge.challenge.opponent.id.ToString())
+                ENTRYChallenge entry = t.GetComponent<ENTRYChallenge>();
+                if (friend._userId.ToString() == entry.challenge.opponent.id.ToString())
                 {
-                    if (challenge.challengeStatus == ENTRYChallenge.ChallengeStatus.RequestWait)
+                    if (entry.challengeStatus == ENTRYChallenge.ChallengeStatus.RequestWait)
                         requestsForThisFriend++;
                 }
             }

@@ -62,43 +62,43 @@ public class GUIScreenChallenge : MonoBehaviour {
 	/// type.
 	/// </summary>
 	public void NewChallenge50(){
-		LaunchNewChallenge(1);
+		LaunchNewChallenge(ChallengeType.ChallengeCov);
 	}
 
 	public void NewChallenge200(){
-		LaunchNewChallenge(2);
+		LaunchNewChallenge(ChallengeType.ChallengeCopper);
 	}
 
 	public void NewChallenge1K(){
-		LaunchNewChallenge(3);
+		LaunchNewChallenge(ChallengeType.ChallangeGold);
 	}
 
 	public void NewChallenge5K(){
-		LaunchNewChallenge(4);
+		LaunchNewChallenge(ChallengeType.ChallangeEmerald);
 	}
 
 	public void NewChallenge10K(){
-		LaunchNewChallenge(5);
+		LaunchNewChallenge(ChallengeType.ChallangeRuby);
 	}
 
 	public void NewChallenge20K(){
-		LaunchNewChallenge(6);
+		LaunchNewChallenge(ChallengeType.ChallangeSapphire);
 	}
 
 	public void NewChallenge100K(){
-		LaunchNewChallenge(7);
+		LaunchNewChallenge(ChallengeType.ChallangeAmethyst);
 	}
 
 	public void NewChallenge200K(){
-		LaunchNewChallenge(8);
+		LaunchNewChallenge(ChallengeType.ChallangeTourmaine);
 	}
 
 	public void NewChallenge1M(){
-		LaunchNewChallenge(9);
+		LaunchNewChallenge(ChallengeType.ChallangeTitanium);
 	}
 
 	public void NewChallenge5M(){
-		LaunchNewChallenge(10);
+		LaunchNewChallenge(ChallengeType.ChallangeOnyx);
 	}
 
 	#endregion
@@ -118,7 +118,7 @@ public class GUIScreenChallenge : MonoBehaviour {
 	}
 
 	public ENTRYChallenge AddNewChallenge(){
-		GameObject newEntry = Instantiate(challengeEntry, challengeList.transform) as GameObject;
+		GameObject newEntry = Instantiate(challengeEntry, challengeList.transform);
 		// Starts with zero height so the entry's fade-in can grow it from flat.
 		newEntry.transform.localScale = new Vector3(1f, 0f, 1f);
 		ENTRYChallenge entry = newEntry.GetComponent<ENTRYChallenge>();

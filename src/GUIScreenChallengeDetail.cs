@@ -129,7 +129,7 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 		animator = animationHandle.GetComponent<GUIAnimator> ();
 
 		for (int i = 0; i < 50; i++) {
-			GameObject fake = (GameObject)GameObject.Instantiate (fakeAvatar);
+			GameObject fake = GameObject.Instantiate (fakeAvatar);
 			fake.transform.SetParent (avatarRoller.transform);
 			fake.transform.localScale = Vector3.one;
 			fakeAvatars.Add (fake.GetComponent<RawImage> ());
@@ -826,21 +826,21 @@ public class GUIScreenChallengeDetail : MonoBehaviour {
 						dotsGroup.transform.GetChild (i - 1).GetComponent<Image> ().sprite = dotOn;
 				}
 				// fetch proper data
-				ChallengeRound d = (ChallengeRound)challenge.rounds [i - 1];
+				ChallengeRound round = (ChallengeRound)challenge.rounds [i - 1];
 				try
 				{   
-					if(d.timePlayer1 !=  null && d.timePlayer1 > 0){
+					if(round.timePlayer1 !=  null && round.timePlayer1 > 0){
 						// A mark is only shown when both players have a time. A tie shows the lose
 						// checkmark.
-						if(d.timePlayer2 !=  null && d.timePlayer2 > 0){
+						if(round.timePlayer2 !=  null && round.timePlayer2 > 0){
 							dotsGroup.transform.GetChild (i - 1).GetChild (0).GetComponent<Image> ().sprite = checkmarkLose;
 							dotsGroup.transform.GetChild (i - 1).GetChild (0).GetComponent<Image> ().color = Color.white;
 							if (challenge.userIsPlayerOne) {
-								if (d.timePlayer1 < d.timePlayer2) {
+								if (round.timePlayer1 < round.timePlayer2) {
 									dotsGroup.transform.GetChild (i - 1).GetChild (0).GetComponent<Image> ().sprite = checkmarkWon;
 								}
 							} else {
-								if (d.timePlayer2 < d.timePlayer1) {
+								if (round.timePlayer2 < round.timePlayer1) {
 									dotsGroup.transform.GetChild (i - 1).GetChild (0).GetComponent<Image> ().sprite = checkmarkWon;
 								}
 							}

@@ -113,18 +113,18 @@ public class GUIScreenFriendList : MonoBehaviour
 
         List<GameObject> friendList = new List<GameObject>();
 
-        foreach (Friend entryFriend in BackendManager.Instance.friendList)
+        foreach (Friend friend in BackendManager.Instance.friendList)
         {
             // A friend whose entry fails to build is skipped, and the rest of the list is still
             // shown.
             try
             {
-                GameObject temp = Instantiate(friendEntry);
-                temp.name = "EntryFriend";
+                GameObject entryObject = Instantiate(friendEntry);
+                entryObject.name = "EntryFriend";
 
-                ENTRYFriend friend = temp.GetComponent<ENTRYFriend>();
-                friend.friend = entryFriend;
-                friendList.Add(temp);
+                ENTRYFriend entry = entryObject.GetComponent<ENTRYFriend>();
+                entry.friend = friend;
+                friendList.Add(entryObject);
             }
             catch
             {
@@ -143,10 +143,10 @@ public class GUIScreenFriendList : MonoBehaviour
 
         // Entries are parented only after sorting, so sibling order, and with it display order,
         // follows priority.
-        foreach (GameObject obj in friendList)
+        foreach (GameObject entryObject in friendList)
         {
-            obj.transform.SetParent(scroller);
-            obj.transform.localScale = Vector3.one;
+            entryObject.transform.SetParent(scroller);
+            entryObject.transform.localScale = Vector3.one;
         }
 
         RefreshFriends();
