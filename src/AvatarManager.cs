@@ -33,16 +33,16 @@ public class AvatarManager: MonoBehaviour {
 	}
 	
     void Start() {
-		ObscuredInt genVal = (ObscuredInt)ObscuredPrefs.GetInt("user_tempAvatarId");
+		ObscuredInt storedId = (ObscuredInt)ObscuredPrefs.GetInt("user_tempAvatarId");
 		// A stored 0 means no id has been saved yet. A new id from 1 to 15 is picked and stored,
 		// so it stays the same across sessions.
-		if(genVal == 0) {
+		if(storedId == 0) {
 			this.genericAvatarID = (ObscuredInt)Random.Range(1, 16);
 			ObscuredPrefs.SetInt("user_tempAvatarId", (int)this.genericAvatarID);
 			GameManager.Instance.Log("Default avatar id for this user has been set (" + this.genericAvatarID + ").");
 		}
 		else {
-			this.genericAvatarID = genVal;
+			this.genericAvatarID = storedId;
 			GameManager.Instance.Log("Default avatar id for this user has been loaded (" + this.genericAvatarID + ").");
 		}
 		// defaultAvatars needs at least 15 entries because ids run up to 15.

@@ -601,25 +601,25 @@ public class FacebookManager : MonoBehaviour
     /// </summary>
     private bool IsAndroidFBAppPresent()
     {
-        AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 
-        AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
         AndroidJavaObject packageManager = currentActivity.Call<AndroidJavaObject>("getPackageManager");
 
         AndroidJavaObject appList = packageManager.Call<AndroidJavaObject>("getInstalledPackages", 0);
 
-        int num = appList.Call<int>("size");
+        int packageCount = appList.Call<int>("size");
 
-        for(int i=0; i<num; i++)
+        for(int i=0; i<packageCount; i++)
         {
 
             AndroidJavaObject appInfo = appList.Call<AndroidJavaObject>("get", i);
 
-            string packageNew = appInfo.Get<string>("packageName");
+            string packageName = appInfo.Get<string>("packageName");
             appInfo.Dispose();
 
-            if(packageNew.CompareTo("com.facebook.katana")==0)
+            if(packageName.CompareTo("com.facebook.katana")==0)
             {
                 return true;
             }

@@ -377,27 +377,27 @@ public class LogManager : MonoBehaviour {
     /// written as its \u007c escape, so each log survives the round trip as one entry.
     /// </summary>
     private void AddLogToSendQueue (string json) {
-        string encryptedLogList = ObscuredPrefs.GetString("log_queue");
-        string[] compressedLogList = new string[] {};
+        string rawLogList = ObscuredPrefs.GetString("log_queue");
+        string[] logList = new string[] {};
         // An empty stored string means an empty queue. Splitting it would produce one blank entry.
-        if (encryptedLogList.Length > 0) {
-            compressedLogList = GameManager.Instance.DecompressString(encryptedLogList).Split('|');
+        if (rawLogList.Length > 0) {
+            logList = GameManager.Instance.DecompressString(rawLogList).Split('|');
         }
         ArrayList fixedList = new ArrayList();
-        foreach (string temp in compressedLogList) {
+        foreach (string temp in logList) {
             fixedList.Add(temp);
         }
         fixedList.Add(json.Replace("|", "\\u007c"));
 
-        string newEncryptedLogList = string.Empty;
+        string newLogList = string.Empty;
         for (int i=0; i<fixedList.Count; i++) {
-            newEncryptedLogList += fixedList[i];
+            newLogList += fixedList[i];
             if (i < fixedList.Count-1) {
-                newEncryptedLogList += "|";
+                newLogList += "|";
             }
         }
-        GameManager.Instance.Log("There are now " + fixedList.Count + " offline logs. [Click to view JSON]" + "\n\nSAVED JSON:\n"+newEncryptedLogList);
-        ObscuredPrefs.SetString("log_queue",GameManager.Instance.CompressString(newEncryptedLogList));
+        GameManager.Instance.Log("There are now " + fixedList.Count + " offline logs. [Click to view JSON]" + "\n\nSAVED JSON:\n"+newLogList);
+        ObscuredPrefs.SetString("log_queue",GameManager.Instance.CompressString(newLogList));
     }
 
     /// <summary>
