@@ -1587,7 +1587,7 @@ public class BackendManager : MonoBehaviour
 				{
 					newOpponent.id = (ObscuredString) GetOptimizedOpponentId(newChallenge.idPlayer2);
 				}else{
-					newOpponent.id = (ObscuredString) newChallenge.idPlayer2;
+					newOpponent.id = newChallenge.idPlayer2;
                 }
 			}else{
 
@@ -1599,7 +1599,7 @@ public class BackendManager : MonoBehaviour
 				{
 					newOpponent.id = (ObscuredString) GetOptimizedOpponentId(newChallenge.idPlayer1);
 				}else{
-					newOpponent.id = (ObscuredString) newChallenge.idPlayer1;
+					newOpponent.id = newChallenge.idPlayer1;
                 }
 			}
 			
@@ -1969,7 +1969,7 @@ public class BackendManager : MonoBehaviour
 	/// <param name="country">Country string, in alpha-2 format.</param>
 	public Texture GetFlag(ObscuredString country){
 		try{
-			Texture flag = (Texture) Resources.Load("Flags/" + (string) country.ToString().ToUpper());
+			Texture flag = (Texture) Resources.Load("Flags/" + country.ToString().ToUpper());
 
 			if(flag){
 				return flag;
@@ -2248,7 +2248,7 @@ public class BackendManager : MonoBehaviour
 			int listIndex = 0;
 			
 			foreach(var trackID in trackList){
-				newTournament.tracks[listIndex] = (string) trackID.ToString();
+				newTournament.tracks[listIndex] = trackID.ToString();
 				listIndex ++;
 			}
 			
@@ -3517,16 +3517,16 @@ public class BackendManager : MonoBehaviour
 	/// </summary>
 	public int GetChallengeValue(ObscuredInt type){
 		switch((int) type){
-			case 1: return 50;
-			case 2: return 200;
-			case 3: return 1000;
-			case 4: return 5000;
-			case 5: return 10000;
-			case 6: return 20000;
-			case 7: return 100000;
-			case 8: return 200000;
-			case 9: return 1000000;
-			case 10: return 5000000;
+			case ChallengeType.ChallengeCov: return 50;
+			case ChallengeType.ChallengeCopper: return 200;
+			case ChallengeType.ChallangeGold: return 1000;
+			case ChallengeType.ChallangeEmerald: return 5000;
+			case ChallengeType.ChallangeRuby: return 10000;
+			case ChallengeType.ChallangeSapphire: return 20000;
+			case ChallengeType.ChallangeAmethyst: return 100000;
+			case ChallengeType.ChallangeTourmaine: return 200000;
+			case ChallengeType.ChallangeTitanium: return 1000000;
+			case ChallengeType.ChallangeOnyx: return 5000000;
 			default: return 1000;
 		}
 	}
