@@ -75,13 +75,13 @@ public class CombineChildren : MonoBehaviour
 
         CombineInstance[] combine = new CombineInstance[0];
         for(var i = 0;i < totalMeshList.Count;i++){
-            var temp = (ArrayList)totalMeshList[i];
-            for(var j = 0;j < temp.Count;j++){
-                var loopFilter = (MeshFilter)temp[j];
+            var batch = (ArrayList)totalMeshList[i];
+            for(var j = 0;j < batch.Count;j++){
+                var loopFilter = (MeshFilter)batch[j];
                 if (!loopFilter) continue;
 
                 if (j == 0) {
-                    combine = new CombineInstance[temp.Count];
+                    combine = new CombineInstance[batch.Count];
                 }
 
                 // DoSwitch runs before the mesh is copied into the combine entry.
@@ -95,7 +95,7 @@ public class CombineChildren : MonoBehaviour
                 combine[j].transform = loopFilter.transform.localToWorldMatrix;
 
                 // The object is built once the last entry of a batch is filled.
-                if(j == (temp.Count - 1)) {
+                if(j == (batch.Count - 1)) {
                     currentObject = new GameObject();
                     currentObject.name = name;
                     currentObject.isStatic = true;

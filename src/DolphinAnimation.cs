@@ -50,16 +50,16 @@ public class DolphinAnimation : MonoBehaviour {
 
 		float sinus = Mathf.Sin(angle * Mathf.Deg2Rad);
 		// Phase-shifted waves make the tips and hip lag behind the main body motion.
-		float failSinus = Mathf.Sin((angle - 140F) * Mathf.Deg2Rad);
+		float tipSinus = Mathf.Sin((angle - 140F) * Mathf.Deg2Rad);
 		float halfSinus = Mathf.Sin((angle - 120F) * Mathf.Deg2Rad);
 
 		float tiltMul = nextPosition.x * 10F;
 
 		joint_back.transform.localEulerAngles = new Vector3(0F, 180F - tiltMul, sinus * 10F);
-		joint_back_tip.transform.localEulerAngles = new Vector3(0F, 180F - tiltMul, -failSinus * 40F);
+		joint_back_tip.transform.localEulerAngles = new Vector3(0F, 180F - tiltMul, -tipSinus * 40F);
 
 		joint_front.transform.localEulerAngles = new Vector3(0F, 0F + tiltMul, sinus * 10F);
-		joint_front_tip.transform.localEulerAngles = new Vector3(0F, 0F + tiltMul, -failSinus * 20F);
+		joint_front_tip.transform.localEulerAngles = new Vector3(0F, 0F + tiltMul, -tipSinus * 20F);
 		joint_hip.transform.localPosition = new Vector3(0F, -halfSinus / 2F, 0F);
 		joint_hip.transform.localEulerAngles = new Vector3(0F, 90F, halfSinus * 5);
 	}

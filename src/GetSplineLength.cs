@@ -5,8 +5,8 @@ public class GetSplineLength : MonoBehaviour {
 	#if UNITY_WP8
 	// Use this for initialization
 	void Start () {
-		Spline car = this.GetComponent<Spline>();
-		Debug.Log(car.Length);
+		Spline spline = this.GetComponent<Spline>();
+		Debug.Log(spline.Length);
 	}
 	#endif
 }

@@ -154,23 +154,23 @@ public class PlaceElementsText : MonoBehaviour
 				}
 			}
 
-			float r = 0;
+			float densitySum = 0;
 
 			foreach (string line in lines)
 			{
 				if (GameManager.Instance && !alwaysGenerateAll)
 				{
-					// Density accumulator: with a multiplier of 0.5, r goes 0.5 (skip), 1.0
+					// Density accumulator: with a multiplier of 0.5, densitySum goes 0.5 (skip), 1.0
 					// (place, back to 0), so every second line is kept.
-					r += GameManager.Instance.vegetationMultiplier;
+					densitySum += GameManager.Instance.vegetationMultiplier;
 
-					if (r < 1)
+					if (densitySum < 1)
 					{
 						continue;
 					}
 					else
 					{
-						r--;
+						densitySum--;
 					}
 				}
 				

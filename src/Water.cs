@@ -89,12 +89,12 @@ public class Water : MonoBehaviour
     /// </summary>
     void OnApplicationQuit()
     {
-        ResetMateraial();
+        ResetMaterial();
     }
 
     void OnDestroy()
     {
-        ResetMateraial();
+        ResetMaterial();
         // The mesh copy made in Awake belongs to this object.
         if (mesh)
         {
@@ -107,7 +107,7 @@ public class Water : MonoBehaviour
     /// <summary>
     /// Restores the tint and the zero offsets for every texture that FixedUpdate scrolls.
     /// </summary>
-    void ResetMateraial()
+    void ResetMaterial()
     {
         rend.sharedMaterial.color = naturalColor;
         rend.sharedMaterial.SetTextureOffset("_MainTex", new Vector2(0f, 0f));
