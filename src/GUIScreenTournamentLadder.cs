@@ -91,7 +91,7 @@ public class GUIScreenTournamentLadder : MonoBehaviour
         int playerInternalWeekPosition = 0;
         try {
             // Unboxing requires a boxed double. A missing key or any other type throws and leaves
-            // the position at 0, which never passes the > 20 check below.
+            // the position at 0, which never passes the > ladderLength check below.
             playerInternalWeekPosition = (int)((double)data["week_position"]);
             GameManager.Instance.Log("-------Player week position" + playerInternalWeekPosition);
         }catch {
